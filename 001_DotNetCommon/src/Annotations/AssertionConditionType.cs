@@ -1,0 +1,14 @@
+namespace DotNetCommon.Annotations
+{
+  /// <summary>
+  /// The numeric values are fixed, so existing members keep their numbers.
+  /// </summary>
+  public enum AssertionConditionType
+  {
+    IS_TRUE = 0,
+    IS_FALSE = 1,
+    IS_NULL = 2,
+    IS_NOT_NULL = 3,
+  }
+   
+}

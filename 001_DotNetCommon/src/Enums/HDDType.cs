@@ -1,0 +1,11 @@
+namespace DotNetCommon.Enums
+{
+    /// <summary>
+    /// Explicit numbers starting at 0, so default(HDDType) is Fixed.
+    /// </summary>
+    public enum HDDType
+    {
+        Fixed = 0,
+        Removable = 1
+    }
+}

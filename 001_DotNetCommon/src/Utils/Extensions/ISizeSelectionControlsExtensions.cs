@@ -1,0 +1,33 @@
+using System;
+
+using DotNetCommon.Enums;
+using DotNetCommon.Interfaces;
+
+namespace DotNetCommon.Utils.Extensions {
+    public static class ISizeSelectionControlsExtensions
+    {
+        /// <summary>
+        /// Sizes below 1 MB fall back to 64 MB. Sizes above 10 GB are rounded up to whole GB, and
+        /// everything else is rounded up to whole MB. For example, 1.5 MB (1572864 bytes) becomes 2
+        /// MB.
+        /// </summary>
+        public static void SetSize(this ISizeSelectionControls ISizeSelectionControls, long size)
+        {
+            if (size < Math.Pow(1024, 2))
+            {
+                ISizeSelectionControls.Size = 64;
+                ISizeSelectionControls.SizeMeasurement = SizeMeasurement.MB;
+            }
+            else if (size > Math.Pow(1024, 3) * 10)
+            {
+                ISizeSelectionControls.Size = (uint)Math.Ceiling(size / Math.Pow(1024, 3));
+                ISizeSelectionControls.SizeMeasurement = SizeMeasurement.GB;
+            }
+            else
+            {
+                ISizeSelectionControls.Size = (uint)Math.Ceiling(size / Math.Pow(1024, 2));
+                ISizeSelectionControls.SizeMeasurement = SizeMeasurement.MB;
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using DotNetCommon.View.SecondaryWindows;
+namespace DotNetCommon.View.SecondaryWindows
+{
+    /// <summary>
+    /// Implicit values start at 0. NotDefined comes last, so default(AddReplaceResult) is Replace,
+    /// not NotDefined.
+    /// </summary>
+    public enum AddReplaceResult
+    {
+        Replace,
+        ReplaceAll,
+        Leave,
+        LeaveAll,
+        None,
+        Cancelled,
+        NotDefined
+    }
+}

@@ -1,0 +1,36 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using DotNetCommon.Annotations;
+
+namespace DotNetCommon.ViewModel.Base
+{
+    /// <summary>
+    ///     属性变更通知基类.
+    /// </summary>
+    [DataContract]
+    public class NotifyPropertyChangedObject : INotifyPropertyChanged
+    {
+        #region INotifyPropertyChanged 成员
+
+        /// <summary>
+        /// Raised only through OnPropertyChanged. [DataContract] applies to members marked for it,
+        /// and this event is not marked.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        ///     通知属性变更.
+        /// </summary>
+        /// <param name="propertyName">属性名</param>
+        [NotifyPropertyChangedInvocator]
+        public virtual void OnPropertyChanged(string propertyName)
+        {
+            // The local copy keeps the null check and the call on the same delegate if the last
+            // handler is removed in between.
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null) handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        #endregion
+    }
+}

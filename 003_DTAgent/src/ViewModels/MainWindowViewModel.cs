@@ -1,0 +1,681 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using EngineLib;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils.Clases;
+using DTAgent.App;
+using System.Windows.Controls;
+using ElriNex;
+using System.Windows.Threading;
+using DotNetCommon.Devices;
+
+using JalraLia.NET.Common.Localization;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+
+using DotNetCommon.License;
+
+using DTClient.Preferences;
+using DTClient.Preferences.ViewModel;
+using DTAgent.Views;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
+using DTClient.Models;
+using DTClient.Views.UserControls;
+using DTClient.View.SecondaryWindows;
+using DTClient.Common.Models;
+using DotNetCommon;
+using DTClient.FileTransfer.Models;
+using Hardcodet.Wpf.TaskbarNotification;
+using System.Windows.Controls.Primitives;
+using DTClient.Enums;
+using JalraLia.NET.Common.View.SecondaryWindows.ProgressDialog;
+using ToastNotificationControl;
+using System.Runtime.InteropServices;
+using DotNetCommon.VirtualDisk;
+
+
+
+using System.Diagnostics;
+using System.IO;
+using Enterprise.Common.Models;
+
+using BaseApp = DTAgent.App.TrayBaseApp;
+
+namespace DTAgent.ViewModels
+{
+    /// <summary>
+    /// Carries out actions chosen on toast notifications. Any COM failure from the device service
+    /// is treated as the service having stopped.
+    /// </summary>
+    internal class ToastActionHandler : ToastNotificationControl.IToastActionHandler
+    {
+        /// <summary>
+        /// A path longer than this is cut to this many characters before being passed to Explorer.
+        /// </summary>
+        private const int MAX_PATH = 259;   // actually 260 - 1 
+
+        private MainWindowViewModel _parent;
+
+        public ToastActionHandler(MainWindowViewModel parent)
+        {
+            _parent = parent;
+        }
+
+        public void ShowInFolderByPath(string path)
+        {
+            BrowseToFile(path, true);
+        }
+
+        /// <summary>
+        /// A task id is looked up first as a backup task and then as a receive task; an id that
+        /// matches neither does nothing.
+        /// </summary>
+        public void ShowInFolderByTaskId(int taskId)
+        {
+            if (_parent.GetBackupTaskBaseInfoById(taskId, out TBackupTaskBaseInfo baseInfo))
+            {
+                TBackupTaskInfo taskInfo;
+                try
+                {
+                    taskInfo = BaseApp.networkDeviceManager.GetBackupTaskById(baseInfo);
+                }
+                catch (COMException)
+                {
+                    BaseApp.OnServiceStopped();
+                    return;
+                }
+
+                SerializableMap destinationTaskInfo = new SerializableMap();
+                destinationTaskInfo.LoadMap(taskInfo.bsDestination);
+
+                destinationTaskInfo.GetValue("name", out string name);
+                destinationTaskInfo.GetValue("path", out string path);
+
+                // For backups the destination path is opened itself, not its parent folder.
+                BrowseToFile(path, openParentFolder: false);
+            }
+            else if (_parent.GetReceiveTaskById(taskId, out FileTransferHandler.TransferTask task))
+            {
+                BrowseToFile(task.currFilePath);
+            }
+        }
+
+        /// <summary>
+        /// An existing file is opened with Explorer's /select switch so it is highlighted. A
+        /// missing file opens its parent folder when openParentFolder is true, else the path as
+        /// given. Every failure is only logged.
+        /// </summary>
+        public void BrowseToFile(string path, bool openParentFolder = true)
+        {
+            if (string.IsNullOrEmpty(path)) return;
+            try
+            {
+                // Example: a 300-character path keeps its first 259 characters; the cut path may
+                // then not exist and fall back to the folder branch.
+                if (path.Length > MAX_PATH)
+                {
+                    path = path.Substring(0, MAX_PATH);
+                }
+
+                string itemPath;
+                if (!File.Exists(path))
+                {
+                    //try to open parent folder
+                    if (openParentFolder)
+                    {
+                        path = Path.GetDirectoryName(path);
+                    }
+                    itemPath = path;
+                }
+                else
+                {
+                    itemPath = "/select, \"" + path + "\"";
+                }
+
+                Process.Start("explorer.exe", itemPath);
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine(ex.ToString());
+            }
+        }
+
+        public void AuthDevice(string devId, int type, bool isAuthorize, bool isSaveState)
+        {
+            try
+            {
+                BaseApp.networkDeviceManager.AddAuthDevice(devId, type, isAuthorize, isSaveState);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+            }
+        }
+
+        public void CancelTask(int taskId)
+        {
+            if (_parent.GetBackupTaskBaseInfoById(taskId, out TBackupTaskBaseInfo baseInfo))
+            {
+                CancelBackupTask(baseInfo);
+            }
+            else
+            {
+                try
+                {
+                    BaseApp.networkDeviceManager.CancelTask(taskId);
+                }
+                catch (COMException)
+                {
+                    BaseApp.OnServiceStopped();
+                }
+            }
+        }
+        
+        public void CancelBackupTask(TBackupTaskBaseInfo info)
+        {
+            try
+            {
+                BaseApp.networkDeviceManager.CancelBackupTask(info);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+            }
+        }
+
+        public void ResendTask(int taskId)
+        {
+            try
+            {
+                BaseApp.networkDeviceManager.ResendTask(taskId);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+            }
+        }
+
+        public void CancelResend(int taskId)
+        {
+            try
+            {
+                BaseApp.networkDeviceManager.CancelResend(taskId);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+            }
+        }
+
+        public void StopBrowsingMe(string devId)
+        {
+            try
+            {
+                BaseApp.networkDeviceManager.StopBrowsingMe(devId);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+            }
+        }
+
+        /// <summary>
+        /// Only the first entry whose key equals devId is changed; if no entry matches, or the
+        /// parameters cannot be read, nothing happens.
+        /// </summary>
+        public void BlockDevice(string devId)
+        {
+            TFTParameters tparam;
+            try
+            {
+                BaseApp.networkDeviceManager.GetParameters(out tparam);
+            }
+            catch (COMException)
+            {
+                // Unlike the other actions, a failure to read the parameters does not report the
+                // service as stopped.
+                return;
+            }
+            SerializableMap devicesAuth = new SerializableMap();
+            devicesAuth.LoadMap(tparam.bsDevicesAuth);
+            foreach (var item in devicesAuth.GetMap())
+            {
+                if (item.Key == devId)
+                {
+                    var dev = item.Value;
+                    SerializableMap input = new SerializableMap();
+                    input.LoadMap(dev);
+                    input.GetValue("name", out string name);
+                    input.GetValue("bal", out string bal);
+                    input.GetValue("tal", out string tal);
+
+                    // Levels that are missing or not numeric stay at 0 instead of aborting the
+                    // block.
+                    FileTransfer.eAccessLevel bal_l = 0;
+                    FileTransfer.eAccessLevel tal_l = 0;
+                    try
+                    {
+                        bal_l = (FileTransfer.eAccessLevel)Convert.ToInt32(bal);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    try
+                    {
+                        tal_l = (FileTransfer.eAccessLevel)Convert.ToInt32(tal);
+                    }
+                    catch (Exception)
+                    {
+                    }
+
+                    AuthDevice d = new AuthDevice()
+                    {
+                        Id = item.Key,
+                        Name = name,
+                        TransferAccessLevel = tal_l,
+                        BrowseAccessLevel = bal_l,
+                    };
+                    try
+                    {
+                        // Browse access is set to 2 while the transfer level is kept as it was;
+                        // browsing of this machine by the device is then stopped.
+                        BaseApp.networkDeviceManager.UpdateAuthDevice(d.Id, 2, (int)d.TransferAccessLevel);// deny
+                        BaseApp.networkDeviceManager.StopBrowsingMe(d.Id);
+                        return;
+                    }
+                    catch (COMException)
+                    {
+                        BaseApp.OnServiceStopped();
+                        return;
+                    }
+                }
+            }
+        }
+    }
+
+
+    public partial class DeviceMenuItem : NotifyPropertyChangedObject, IDSAsyncResultHandler
+    {
+        private MainWindowViewModel _parent;
+
+        private string _attachedDeviceId;
+        private bool _isiSCSI;
+        private bool _isWritable;
+
+        private string _name;
+        private EDeviceType _type;
+        private string _id;
+        private string _source;
+
+        #region Properties
+
+        /// <summary>
+        /// RefreshInfo queries the device service here, so constructing an item can throw if the
+        /// service is unavailable.
+        /// </summary>
+        public DeviceMenuItem(MainWindowViewModel parent, string id)
+        {
+            _parent = parent;
+            _id = id;
+            RefreshInfo();
+        }
+
+        public string Name
+        {
+            get
+            {
+                return _name;
+            }
+            set
+            {
+                if (_name == value)
+                    return;
+
+                _name = value;
+                OnPropertyChanged("Name");
+            }
+        }
+
+        public EDeviceType Type
+        {
+            get
+            {
+                return _type;
+            }
+            set
+            {
+                if (_type == value)
+                    return;
+
+                _type = value;
+                OnPropertyChanged("Type");
+            }
+        }
+
+        public string Id
+        {
+            get
+            {
+                return _id;
+            }
+            set
+            {
+                if (_id == value)
+                    return;
+
+                _id = value;
+                OnPropertyChanged("Id");
+            }
+        }
+
+        public string Source
+        {
+            get
+            {
+                return _source;
+            }
+            set
+            {
+                if (_source == value)
+                    return;
+
+                _source = value;
+                OnPropertyChanged("Source");
+            }
+        }
+
+        public bool IsDTLite
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public bool CanMount
+        {
+            get
+            {
+                return false;
+            }
+        }
+        #endregion
+
+        // mount device
+
+        #region Mount device
+
+        private RelayCommand _mountDevice;
+        public ICommand MountDeviceCommand
+        {
+            get
+            {
+                return _mountDevice ?? (_mountDevice = new RelayCommand(MountDevice));
+            }
+        }
+
+        private void MountDevice()
+        {
+            _parent.MountDevice(_id);
+        }
+        #endregion
+
+        // open device
+
+        #region Open device
+
+        private RelayCommand _openDevice;
+        public ICommand OpenDeviceCommand
+        {
+            get
+            {
+                return _openDevice ?? (_openDevice = new RelayCommand(OpenDevice));
+            }
+        }
+
+        private void OpenDevice()
+        {
+            TDevice device;
+
+            try
+            {
+                device = BaseApp.deviceManager.GetDeviceById(_id);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+                return;
+            }
+
+            DeviceUtils.OpenMountedImage(device);
+        }
+        #endregion
+
+        // remove device
+
+        #region Remove device
+
+        private RelayCommand _removeDevice;
+        public ICommand RemoveDeviceCommand
+        {
+            get
+            {
+                return _removeDevice ?? (_removeDevice = new RelayCommand(RemoveDevice));
+            }
+        }
+
+        /// <summary>
+        /// A RAM-backed device has its folder structure cleared before removal. _vdAction records
+        /// the action so a later "in use" result can be retried with the same operation.
+        /// </summary>
+        private void RemoveDevice()
+        {
+            try
+            {
+                TDevice device = BaseApp.deviceManager.GetDeviceById(_id);
+                if (!string.IsNullOrEmpty(DeviceUtils.GetRamXML(device)))
+                {
+                    DeviceUtils.RAMFolderClearStructure(device.bsPathXML, BaseApp.deviceManager, _id, this);
+                }
+                // Must be set before the async call, because OnActionFinished may read it through
+                // ProcessDeviceIsInUse.
+                _vdAction = DeviceUtils.VDAction.VD_DEVICE_REMOVE;
+                WaitDialog.ShowDialogStatic($@"{DTLocalization.GetString(4205)}...");
+                BaseApp.deviceManager.UnmountDevice(_id, 0, this);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+            }
+        }
+
+        public string RemoveDeviceHeader
+        {
+            get
+            {
+                return DTLocalization.GetString(5117);
+            }
+        }
+        #endregion
+
+        // unmount device
+
+        #region Unmount device
+
+        public bool CanUnmount
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        private RelayCommand _unmountDevice;
+        public ICommand UnmountDeviceCommand
+        {
+            get
+            {
+                return _unmountDevice ?? (_unmountDevice = new RelayCommand(UnmountDevice));
+            }
+        }
+
+        private void UnmountDevice()
+        {
+            try
+            {
+                TDevice device = BaseApp.deviceManager.GetDeviceById(_id);
+                if (!string.IsNullOrEmpty(DeviceUtils.GetRamXML(device)))
+                {
+                    DeviceUtils.RAMFolderClearStructure(device.bsPathXML, BaseApp.deviceManager, _id, this);
+                }
+                _vdAction = DeviceUtils.VDAction.VD_DEVICE_UNMOUNT;
+                WaitDialog.ShowDialogStatic($@"{DTLocalization.GetString(4205)}...");
+                // Empty source and path with flag 0 unmount only the media and keep the virtual
+                // drive; the in-use retry passes 1 instead.
+                BaseApp.deviceManager.ChangeMedia(_id, "", "", 0, 0, this);
+            }
+            catch (COMException)
+            {
+                BaseApp.OnServiceStopped();
+            }
+        }
+        #endregion
+
+
+        /// <summary>
+        /// Uses "-" for a letter when no physical device is found or the device path is empty.
+        /// Raising a change with a null name tells bindings that every property changed.
+        /// </summary>
+        public void RefreshInfo()
+        {
+            TDevice device = BaseApp.deviceManager.GetDeviceById(_id);
+            _type = device.edDeviceType;
+            IPhysicalDevice physDevice = DeviceUtils.FindPhysDevice(device.bsAttachedId, device.bsInterface);
+            _name = DeviceUtils.GetDeviceName(device.bsAttachedId,
+                                              device.bsSource,
+                                              physDevice != null ? Char.ConvertFromUtf32((int)physDevice.GetLetter()) : "-", 
+                                              device.edDeviceType, 
+                                              device.bsMediaLabel, 
+                                              (!string.IsNullOrEmpty(device.bsDevicePath)) ? device.bsDevicePath[0].ToString() : "-",
+                                              device.bsMountedFolder);
+            _attachedDeviceId = device.bsAttachedId;
+            _source = DeviceUtils.GetSource(device);
+            _isWritable = Convert.ToBoolean(device.bIsWritable);
+            _isiSCSI = Convert.ToBoolean(device.bIsiSCSI);
+
+            OnPropertyChanged(null);
+        }
+
+        /// <summary>
+        /// Retries the last unmount or remove with flag 1 instead of 0, asking first only while the
+        /// ConfirmImageIsInUse preference is on. COM errors here are ignored.
+        /// </summary>
+        private void ProcessDeviceIsInUse()
+        {
+            string message = DTLocalization.GetString(1512);
+            message = message.Replace("{0}", _name + "\n");
+
+            try
+            {
+                if (_vdAction == DeviceUtils.VDAction.VD_DEVICE_UNMOUNT)
+                {
+                    if ((bool)BaseApp.UserPreferencesManager.ConfirmImageIsInUse)
+                    {
+                        if (MessageBoxWithDoNotShowFromSettings.Show(BaseApp.m_MainWnd, DTLocalization.GetString(6379), message,
+                            MessageBoxButton.YesNo, MessageBoxImage.Question, null, BaseApp.UserPreferencesManager.ConfirmImageIsInUse) == MessageBoxResult.Yes)
+                        {
+                            BaseApp.deviceManager.ChangeMedia(_id, "", "",
+                                1,
+                                0, this);
+                        }
+                    }
+                    else
+                    {
+                        BaseApp.deviceManager.ChangeMedia(_id, "", "",
+                            1,
+                            0, this);
+                    }
+                }
+                else if (_vdAction == DeviceUtils.VDAction.VD_DEVICE_REMOVE)
+                {
+                    if ((bool)BaseApp.UserPreferencesManager.ConfirmImageIsInUse)
+                    {
+                        if (MessageBoxWithDoNotShowFromSettings.Show(BaseApp.m_MainWnd, DTLocalization.GetString(4927), message,
+                            MessageBoxButton.YesNo, MessageBoxImage.Question, null, BaseApp.UserPreferencesManager.ConfirmImageIsInUse) == MessageBoxResult.Yes)
+                        {
+                            BaseApp.deviceManager.UnmountDevice(_id, 1, this);
+                        }
+                    }
+                    else
+                    {
+                        BaseApp.deviceManager.UnmountDevice(_id, 1, this);
+                    }
+                }
+            }
+            catch (COMException)
+            {
+            }
+        }
+
+        #region IDSAsyncResultHandler
+        public void OnActionProcess(int percent, out int isCanceling)
+        {
+            isCanceling = 0;
+        }
+
+        /// <summary>
+        /// Result 2404 leads to the in-use prompt, which is dispatched to the UI thread because
+        /// this callback may arrive on another thread; any other result goes to the error handler.
+        /// </summary>
+        public void OnActionFinished(int result)
+        {
+            Tracer.TraceWrite(string.Format("OnActionFinished: {0}", result));
+
+            if (result == 2404)
+            {
+                Application.Current.Dispatcher.BeginInvoke(new Action(ProcessDeviceIsInUse));
+            }
+            else
+            {
+                ErrorHandler.ProcessError(result);
+            }
+
+            // The wait dialog is closed for every result, including before the in-use prompt runs.
+            WaitDialog.TryCloseWaitDialog();
+        }
+        #endregion
+    }
+
+    public class ImageMenuItem : NotifyPropertyChangedObject
+    {
+        private string _name;
+        private string _path;
+
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                if (_name == value)
+                    return;
+
+                _name = value;
+                OnPropertyChanged("Name");
+            }
+        }
+
+        public string Path
+        {
+            get { return _path; }
+            set
+            {
+                if (_path == value)
+                    return;
+
+                _path = value;
+                OnPropertyChanged("Path");
+            }
+        }
+    }
+}

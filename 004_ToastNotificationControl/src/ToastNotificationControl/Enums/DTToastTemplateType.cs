@@ -1,0 +1,21 @@
+namespace ToastNotificationControl.Enums
+{
+    /// <summary>
+    /// The template each toast uses. The view model's visibility and close behaviour branch on
+    /// these values.
+    /// </summary>
+    public enum DTToastTemplateType
+    {
+        ProgressReceive,
+        ProgressSend,
+        Authorization,
+        Info,
+        TaskPreparation,
+        ReceiveTaskResult,
+        SendTaskResult,
+        ReceiveTaskLog,
+        SendTaskLog,
+        CancelAuthorization,
+        BeingBrowsed
+    }
+}
