@@ -1,6 +1,6 @@
 using System.Windows.Input;
 
-namespace DotNetCommon.Interfaces {
+namespace JalraLia.NET.Common.Interfaces {
 	/// <summary>
 	/// Screen model for picking an image file; BrowseCommand lets the view trigger file choice,
 	/// ImagePath holds the result.

@@ -1,4 +1,4 @@
-namespace DotNetCommon.Interfaces {
+namespace JalraLia.NET.Common.Interfaces {
     /// <summary>
     /// Optional password entry; IsSetPasswordChecked toggles it, Password and PasswordConfirm hold
     /// both entries.

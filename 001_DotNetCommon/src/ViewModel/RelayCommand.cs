@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Input;
 
-namespace DotNetCommon.ViewModel
+namespace JalraLia.NET.Common.Utils.Clases
 {
     /// <summary>
     /// A command whose sole purpose is to 

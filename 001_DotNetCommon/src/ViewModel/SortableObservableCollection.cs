@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
-namespace DotNetCommon.ViewModel
+namespace JalraLia.NET.Common.Utils.Clases
 {
     /// <summary>
     /// ObservableCollection that can add many items or sort in place while raising one Reset

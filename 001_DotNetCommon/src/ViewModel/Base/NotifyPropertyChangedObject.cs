@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using DotNetCommon.Annotations;
 
-namespace DotNetCommon.ViewModel.Base
+namespace JalraLia.NET.Common.Utils.Clases
 {
     /// <summary>
     ///     属性变更通知基类.
