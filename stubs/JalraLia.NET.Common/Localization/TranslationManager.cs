@@ -1,0 +1,36 @@
+// Stand-in for the maker's shared WPF library (JalraLia.NET.Common): holds the program's translation provider and tells listeners when it changes.
+using System;
+
+namespace JalraLia.NET.Common.Localization
+{
+    /// <summary>Source of the texts; a program installs one through TranslationManager.InitLocalization.</summary>
+    public interface ITranslationProvider
+    {
+        string Translate(int id);
+    }
+
+    public class TranslationManager
+    {
+        private static readonly TranslationManager instance = new TranslationManager();
+        private ITranslationProvider _provider;
+
+        public static TranslationManager Instance
+        {
+            get { return instance; }
+        }
+
+        public event EventHandler LanguageChanged;
+
+        public static void InitLocalization(ITranslationProvider provider)
+        {
+            instance._provider = provider;
+            instance.LanguageChanged?.Invoke(instance, EventArgs.Empty);
+        }
+
+        /// <summary>Without a provider an id reads "#id".</summary>
+        public string Translate(int id)
+        {
+            return _provider != null ? _provider.Translate(id) : "#" + id;
+        }
+    }
+}
