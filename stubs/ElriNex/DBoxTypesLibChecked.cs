@@ -1,12 +1,12 @@
+// Stand-in for the device/backup/file-transfer service's COM type library (ElriNex): device enums and the file-transfer manager.
 namespace ElriNex {
     using System.Runtime.InteropServices;
     
     
     /// <summary>
-    /// Embedded interop types matched to the COM type library by the identifier. Names and numeric
+    /// Declarations of the COM type library's types. Names and numeric
     /// values must match the library exactly.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.EDeviceType")]
     public enum EDeviceType {
         
         enNotDefined = -1,
@@ -20,10 +20,11 @@ namespace ElriNex {
         enOther = 3,
     }
     
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.EHDDFSType")]
     public enum EHDDFSType {
         
         enNone = 0,
+        
+        ctDEF = enNone,
         
         enFAT = 1,
         
@@ -34,7 +35,6 @@ namespace ElriNex {
     /// The values are not contiguous. They are fixed by the type library and must not be
     /// renumbered.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.EWritebleDiscType")]
     public enum EWritebleDiscType {
         
         enCDR = 1,
@@ -50,7 +50,6 @@ namespace ElriNex {
     /// </summary>
     [ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("84D77B83-E2A7-42B0-B382-640E30A96AD9")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IDSFileTransferManager {
 
         [DispId(0x60020001)]
@@ -62,17 +61,27 @@ namespace ElriNex {
 
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [DispId(0x60020007)]
-        void AddEventHandler([MarshalAs(UnmanagedType.Interface), In] IFileTransferEventsHandler pEventHandler);
+        void AddEventHandler([MarshalAs(UnmanagedType.Interface), In] IFileTransferEventsHandler pEventHandler, [In] int nFlags = 0);
 
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [DispId(0x60020009)]
         void GetParameters(out TFTParameters pParameters);
+
+        void RemoveEventHandler(IFileTransferEventsHandler pEventHandler);
+        void SetAuthHandler(IFileTransferAuthHandler pAuthHandler);
+        TBackupTaskInfo GetBackupTaskById(TBackupTaskBaseInfo info);
+        void AddAuthDevice(string bsDevId, int nAuthType, bool bAllow, bool bSave);
+        void UpdateAuthDevice(string bsDevId, int nBrowseLevel, int nTransferLevel);
+        void CancelTask(int nTaskId);
+        void CancelBackupTask(TBackupTaskBaseInfo info);
+        void ResendTask(int nTaskId);
+        void CancelResend(int nTaskId);
+        void StopBrowsingMe(string bsDevId);
     }
 
 
     [ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("0895902C-131B-4AA1-98B4-2A5B1CEA3EA6")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IDSAsyncResultHandler {
         
         /// <summary>
@@ -92,7 +101,6 @@ namespace ElriNex {
     /// No explicit values, so the members are 0, 1 and 2 by declaration order. Reordering them
     /// would change the meaning of values coming from COM.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.EFTServiceStatus")]
     public enum EFTServiceStatus {
         efsStarted,
         efsStopped,

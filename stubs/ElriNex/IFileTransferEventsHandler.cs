@@ -1,18 +1,17 @@
+// Stand-in for the device/backup/file-transfer service's COM type library (ElriNex): the file-transfer sinks and their structs.
 using System;
 using System.Runtime.InteropServices;
 
 namespace ElriNex{
    /// <summary>
-   /// COM event sink for the file transfer service. TypeIdentifier with this Guid lets it be
-   /// matched by type equivalence, so the Guid and the method order must stay as they are.
+   /// The file transfer service's authorization and network device callbacks.
    /// </summary>
-   [ComImport, Guid("5F82AA3E-98CC-4EE1-B21E-7334DED2061A"),TypeIdentifier]
-   public interface IFileTransferEventsHandler
+   public interface IFileTransferAuthHandler
    {
+       void AuthorizeRequest(string devId, string devName, string ip, Int32 authType);
+       void OnAuthorizeWasStopped(string devId, string devName, Int32 err, Int32 authType);
        /// <summary>
-       /// DispIds run upward by one from 0x60020000, the numbering a type library gives members in
-       /// declaration order. A member added or moved must keep this sequence, or calls reach the
-       /// wrong handler.
+       /// DispIds are those of the first type library version; members added since carry none.
        /// </summary>
        [DispId(1610743808)]
        void OnDeviceRemoved([In][MarshalAs(UnmanagedType.BStr)] string id);
@@ -22,37 +21,95 @@ namespace ElriNex{
        void OnDeviceFound([In] TNetworkDevice device);
        [DispId(1610743811)]
        void OnDeviceNotFound([In] Int32 err);
+       void OnDeviceRenamed(string devID, string devName);
+   }
+
+   /// <summary>
+   /// COM event sink for the file transfer service, in the form the tray's FileTransferHandler
+   /// implements.
+   /// </summary>
+   [ComImport, Guid("5F82AA3E-98CC-4EE1-B21E-7334DED2061A")]
+   public interface IFileTransferEventsHandler
+   {
+       void OnPreparingSendingTask(Int32 taskID, string devName);
        [DispId(1610743812)]
-       void OnSendingTaskStarted([In] Int32 taskID, [In][MarshalAs(UnmanagedType.BStr)] string devName);
-       [DispId(1610743813)]
-       void OnSendingTaskUpdated([In] Int32 taskID, [In] Int32 fileCnt);
+       void OnSendingTaskStarted([In] Int32 taskID, [In][MarshalAs(UnmanagedType.BStr)] string devName, Int32 fileCnt);
        [DispId(1610743814)]
        void OnFileSendingStarted([In] Int32 taskID, [In][MarshalAs(UnmanagedType.BStr)] string path);
        [DispId(1610743815)]
        void OnSendingUpdateProgress([In] Int32 taskID, [In] Int32 value); 
        [DispId(1610743816)]
-       void OnFileSendingFinished([In] Int32 taskID, [In] Int32 err, [In][MarshalAs(UnmanagedType.BStr)] string path);
+       void OnFileSendingFinished([In] Int32 taskID, [In] Int32 err, Int32 warn, string originalPath, string savedToPath);
        [DispId(1610743817)]
-       void OnSendingTaskFinished([In] Int32 taskID, [In] Int32 err);
+       void OnSendingTaskFinished([In] Int32 taskID, [In] Int32 err, bool repeat);
        [DispId(1610743818)]
        void OnReceivingTaskStarted([In] Int32 taskID, [In][MarshalAs(UnmanagedType.BStr)] string devName, [In] Int32 fileCnt); 
        [DispId(1610743819)]
        void OnFileReceivingStarted([In] Int32 taskID, [In][MarshalAs(UnmanagedType.BStr)] string path, [In][MarshalAs(UnmanagedType.BStr)] string tmpPath); 
        [DispId(1610743820)]
-       void OnReceivingUpdateProgress([In] Int32 taskID, [In] Int32 value); 
+       void OnReceivingUpdateProgress([In] Int32 taskID, string originalPath, [In] Int32 value); 
        [DispId(1610743821)]
-       void OnFileReceivingFinished([In] Int32 taskID, [In] Int32 err, [MarshalAs(UnmanagedType.BStr)] string path);
+       void OnFileReceivingFinished([In] Int32 taskID, [In] Int32 err, Int32 warn, string savedToPath, string originalPath);
        [DispId(1610743822)]
        void OnReceivingTaskFinished([In] Int32 taskID, [In] Int32 err); 
        [DispId(1610743823)]
-       void OnAuthDeviceAdded([In][MarshalAs(UnmanagedType.BStr)] string devId, [In][MarshalAs(UnmanagedType.BStr)] string devName, [In]Boolean isAllowed); 
+       void OnAuthDeviceAdded([In][MarshalAs(UnmanagedType.BStr)] string devId, [In][MarshalAs(UnmanagedType.BStr)] string devName, Int32 browseAccessLevel, Int32 transferAccessLevel); 
+       void OnAuthDeviceUpdated(string devId, string devName, Int32 browseAccLevel, Int32 transferAccLevel);
+       void OnCategoriesRequestStarted(string devId);
+       void OnCategoryFound(string devId, TFSCategory cat);
+       void OnCategoriesRequestFinished(string devId, string devName, Int32 err);
+       void OnRequestContent(string devId, string path, bool foldersOnly);
+       void OnRequestContentStarted(string devId);
+       void OnRequestContentFinished(string devId, TFSList list, Int32 err);
+       void OnSmbStartedBrowsingMe(string devId, string devName);
+       void OnSmbFinishedBrowsingMe(string devId, Int32 err);
+       void OnStartedBrowsingSmb(string devId, string devName);
+       void OnFinishedBrowsingSmb(string devId, Int32 err);
+       void OnRemoveFilesStarted(string devId);
+       void OnFileRemoved(string devId, Int32 err, string path);
+       void OnRemoveFilesFinished(string devId, Int32 err);
+       void OnMkDirStarted(string devId);
+       void OnMkDirFinished(string devId, Int32 err);
+       void OnDownloadTaskStarted(Int32 taskID, string devName);
+       void OnOpenInAssociatedApp(string fileUri);
+       void OnDownloadTaskFinished(Int32 taskId, Int32 err);
+       void OnThumbnailGot(string devId, string forFileUri, string thumbnailPath, Int32 err);
+
+       #region IClientFileTransferEventsHandler
+       void OnBackupCreationInitStarted(string devId);
+       void OnBackupCategoriesGot(string devId, TFTCategoriesList catList, Int32 err);
+       void OnBackupCreationInitFinished(string devId, string devName, Int32 err);
+       void OnBackupTaskCreationStarted(string devId, string devName);
+       void OnBackupTaskCreationFinished(string devId, Int32 err);
+       void OnSmbStartedBackupTaskCreation(string devId, string devName);
+       void OnSmbFinishedBackupTaskCreation(string devId, Int32 err);
+       #endregion
+
+       #region IFileTransferEventsHandler_1
+       void OnRequestFoldersStarted(string devId);
+       void OnRequestFoldersFinished(string devId, TFSList list, Int32 err);
+       #endregion
+
+       #region IFileTransferEventsHandler_2
+       void OnBackupTaskRemoved(TBackupTaskBaseInfo info);
+       void OnBackupTaskAdded(TBackupTaskInfo info);
+       void OnBackupTaskCurrentStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskStatus status);
+       void OnBackupTaskLastStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskChangingEvent status, Int32 err);
+       void OnBackupTaskLastBackupTimeUpdated(TBackupTaskBaseInfo info, UInt32 time);
+       void OnBackupTaskCommitFinished(TBackupTaskBaseInfo info, Int32 err);
+       void OnBackupTasksRemoveFinished(Int32 err);
+       void OnBackupTaskStarted(TBackupTaskBaseInfo info);
+       void OnBackupTaskFinished(TBackupTaskBaseInfo info, Int32 err);
+       void OnSendingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress);
+       void OnReceivingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress);
+       #endregion
    }
 
   /// <summary>
   /// Field order, types and Pack = 8 must match the unmanaged record exactly. Reordering or
   /// resizing a field shifts every field after it.
   /// </summary>
-  [StructLayout(LayoutKind.Sequential, Pack = 8), TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TNetworkDevice")]
+  [StructLayout(LayoutKind.Sequential, Pack = 8)]
     public struct TNetworkDevice
     {
         [MarshalAs(UnmanagedType.BStr)]
@@ -73,7 +130,6 @@ namespace ElriNex{
     /// The numbers are shared with unmanaged code. The enum has no value 1, so there is no member
     /// to stand for it.
     /// </summary>
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TDeviceEmulationType")]
     public enum TDeviceEmulationType
     {
         etNotDefine = -1, 
@@ -85,7 +141,7 @@ namespace ElriNex{
     /// Each bSet* field is an Int32 that sits just before the value it concerns. Keep each pair
     /// together and in this order so the layout still matches.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 8), TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TDeviceParameters")]
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
     public struct TDeviceParameters
     {
         public Int32 bSetDvdRegion;
@@ -121,7 +177,7 @@ namespace ElriNex{
     /// <summary>
     /// Layout must match the unmanaged record. nImageSize is 64-bit so sizes above 2 GB fit.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 8), TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TCreateHDDImage")]
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
     public struct TCreateHDDImage
     {
         [MarshalAs(UnmanagedType.BStr)]
@@ -148,7 +204,7 @@ namespace ElriNex{
         [MarshalAs(UnmanagedType.BStr)]
         public string bsSID;
     }
-    [StructLayout(LayoutKind.Sequential, Pack = 8), TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TFTParameters")]
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
     public struct TFTParameters
     {
         [MarshalAs(UnmanagedType.BStr)]
@@ -156,12 +212,17 @@ namespace ElriNex{
         [MarshalAs(UnmanagedType.BStr)]
         public string bsStorage;
         public Int32 port;
+        /// <summary>
+        /// A map of device id to a map of name, bal (browse level) and tal (transfer level).
+        /// </summary>
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsDevicesAuth;
     }
     /// <summary>
     /// Fields mirror the unmanaged device record in order. Adding, removing or reordering any of
     /// them breaks the marshalling.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 8), TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TDevice")]
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
     public struct TDevice
     {
         [MarshalAs(UnmanagedType.BStr)]

@@ -1,3 +1,4 @@
+// Stand-in for the device/backup/file-transfer service's COM type library (ElriNex): the key of a backup task.
 using System.Runtime.InteropServices;
 
 namespace ElriNex
@@ -5,7 +6,7 @@ namespace ElriNex
     /// <summary>
     /// Marshalled COM structure, laid out in declaration order with 8-byte packing.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 8), TypeIdentifier("6FE0FCBC-62C7-463B-9774-338B026FF43E", "ElriNex.TBackupTaskBaseInfo")]
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
     public struct TBackupTaskBaseInfo
     {
         /// <summary>
