@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Microsoft.Win32;
-using System.ServiceProcess;
 using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
 using JalraLia.NET.Common.Interfaces;
@@ -16,7 +15,6 @@ using JalraLia.NET.Common.DSBaseApp;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon.License;
-using ViewModel;
 using EngineLib;
 using JalraLia.NET.Common.Utils;
 using DotNetCommon.Interfaces;
@@ -27,7 +25,7 @@ using System.Windows.Threading;
 using DotNetCommon.Localization;
 
 using DotNetCommon.ViewModel.Wizards.Base;
-using DotNetCommon.Licensing.LicenseViewModel;
+using static DotNetCommon.Licensing.LicenseViewModel;
 using DotNetCommon.ViewModel;
 
 namespace DotNetCommon
@@ -90,6 +88,7 @@ namespace DotNetCommon
         public static BaseMainWindow m_MainWnd { get; set; }
         public static bool bFileDialogOpened;
         public static DotNetCommon.License.DTLicense   m_License;
+        public static AdminRightsFeatures.AdminOperationsDecider AdminOperationsDecider;
 
         public static EngineLib.ISettings settings = null;
         public static EngineLib.ILanguageManager langManager = null;
@@ -502,6 +501,10 @@ namespace DotNetCommon
         {
             base.OnStartup(e);
 
+            // The registry root is set before the single-instance check, so a second copy writes
+            // its command-line argument under the key the running copy reads.
+            RegistryHelper.strRegKey = @"HKEY_CURRENT_USER\Software\JalraLia\" + BaseApp.PRODUCT_NAME + @"\";
+
             // check mutex
             try
             {
@@ -536,10 +539,8 @@ namespace DotNetCommon
 
             TraceWrite("*** Launched ***");
 
-            // The registry root is set only here, after the single-instance check. RegistryHelper
-            // calls made earlier in this method run before this assignment.
-            RegistryHelper.strRegKey = @"HKEY_CURRENT_USER\Software\JalraLia\" + BaseApp.PRODUCT_NAME + @"\";
-
+            // Blank stand-ins for the art the dialogs look up in the application's resources.
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/DotNetCommon;component/src/View/Resources/PlaceholderIcons.xaml") });
 
             // Order matters: first-run work and the settings-file repair come before the engine
             // starts. The main window is created only when the engine started successfully.

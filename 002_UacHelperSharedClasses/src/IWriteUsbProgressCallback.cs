@@ -2,13 +2,28 @@ using System.ServiceModel;
 
 namespace UacHelper.SharedClasses
 {
+    /// <summary>
+    /// A name after '=' is a second name of the same result, so both sides of the pipe agree on
+    /// the value whichever name they use.
+    /// </summary>
     public enum WriteFlashResult
     {
         Succes, 
+        Success = Succes,
         Failed,
+        UnknownError = Failed,
+        FormatCommonError = Failed,
+        WriteFlash_Error = Failed,
         Failed_VOLUME_IN_USE,
+        NeedRestart = Failed_VOLUME_IN_USE,
         Failed_ACCESS_DENIED,
-        Failed_UAC_REQUEST_DENIED
+        AccessDenied = Failed_ACCESS_DENIED,
+        Failed_UAC_REQUEST_DENIED,
+        DriveNotFound = Failed_UAC_REQUEST_DENIED,
+        WriteFlashErrorWinFormat = Failed_UAC_REQUEST_DENIED,
+        WriteFlash_NoAdminRights = Failed_UAC_REQUEST_DENIED,
+        MSC_ERR_IO = Failed_UAC_REQUEST_DENIED,
+        NotEmptySectors
     }
 
     public interface IWriteUsbProgressCallback

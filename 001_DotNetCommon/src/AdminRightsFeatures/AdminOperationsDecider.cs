@@ -55,6 +55,7 @@ namespace DotNetCommon.AdminRightsFeatures
 
         #region properties
 
+        private IWriteUsbProgressCallback _callbackInstance;
         public IWriteUsbProgressCallback CallbackInstance
         {
             get
@@ -87,6 +88,9 @@ namespace DotNetCommon.AdminRightsFeatures
             // Captures the creating thread's context, typically the UI thread, for use by the
             // shared WCF base class; constructing on a thread without a context stores null.
             BaseInterProcessCommunicationServiceWCF.SynchronizationContext = SynchronizationContext.Current;
+            // Setting the callback builds the pipe factory, so it exists before the first pipe
+            // call.
+            CallbackInstance = new CallbackHandlerDummy();
         }
 
         public override void RecreateFactory()
@@ -144,6 +148,34 @@ namespace DotNetCommon.AdminRightsFeatures
                 // The helper is stopped after this one-off setup call, whether it succeeded or
                 // timed out.
                 SendShutdownCommand();
+            }
+        }
+
+        public void CleanAll(out bool reboot)
+        {
+            reboot = false;
+            if (IsAdminRigts)
+            {
+                adminOperationsService.CleanAll(ref reboot);
+            }
+            else
+            {
+                if (StartWCFService())
+                {
+                    if (Ping())
+                    {
+                        try
+                        {
+                            PipeProxy.CleanAll(ref reboot);
+                        }
+                        catch (TimeoutException)
+                        {
+                        }
+                        // A timeout leaves reboot false, and the helper is still shut down
+                        // afterwards.
+                        SendShutdownCommand();
+                    }
+                }
             }
         }
 
@@ -288,6 +320,30 @@ namespace DotNetCommon.AdminRightsFeatures
             return result;
         }
 
+        public bool RegisterShellExtensions(bool bRegister)
+        {
+            bool result = false;
+            if (IsAdminRigts)
+            {
+                result = adminOperationsService.RegisterShellExtensions(bRegister);
+            }
+            else
+            {
+                if (StartWCFService())
+                {
+                    if (Ping())
+                    {
+                        result = PipeProxy.RegisterShellExtensions(bRegister);
+                    }
+                    else
+                    {
+                        DTMessageBox.Show(DTLocalization.GetString((int)LocalizationStringIndexes.string_CantStart_0_).Replace("{0}", "UAC"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    }
+                }
+            }
+            return result;
+        }
+
         public bool SetFileAssociations(List<ImageExtensionBase> listImageExtensions)
         {
             bool result = false;
@@ -362,6 +418,33 @@ namespace DotNetCommon.AdminRightsFeatures
 
             }
             return result;
+        }
+
+        public bool CreateBootableFlash(string imagePath, string drive, string password, 
+            BootableImageOS os, int async)
+        {
+            bool res = false;
+
+            if (IsAdminRigts)
+            {
+                res = adminOperationsService.CreateBootableFlash(imagePath, drive, password, os, async);
+            }
+            else
+            {
+                if (StartWCFService())
+                {
+                    if (Ping())
+                    {
+                        res = PipeProxy.CreateBootableFlash(imagePath, drive, password, os, async);
+                    }
+                    else
+                    {
+                        DTMessageBox.Show(DTLocalization.GetString((int)LocalizationStringIndexes.string_CantStart_0_).Replace("{0}", "UAC"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    }
+                }
+            }
+
+            return res;
         }
 
         /// <summary>

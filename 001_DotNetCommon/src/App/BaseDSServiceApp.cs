@@ -89,7 +89,7 @@ namespace DotNetCommon.App
 
         /// <summary>
         /// Called when the service stops. It reconnects, and if that fails it shuts the application
-        /// down. The event is raised without a null check, so a subscriber must exist.
+        /// down; after a reconnect the subscribers, if any, are told.
         /// </summary>
         public static void OnServiceStopped()
         {
@@ -100,7 +100,7 @@ namespace DotNetCommon.App
 				Application.Current.Shutdown();
 	            return;
 	        }
-            onServiceStoppedEvent();
+            onServiceStoppedEvent?.Invoke();
         }
     }
 }

@@ -1,10 +1,11 @@
 namespace DotNetCommon.Enums
 {
     /// <summary>
-    /// Numbering starts at 1, so 0 is not a defined file system.
+    /// FAT32 and NTFS are the file systems; ctDEF (0) makes none and takes the content as it is.
     /// </summary>
     public enum HDDFS
     {
+        ctDEF = 0,
         FAT32 = 1,
         NTFS = 2
     }

@@ -6,6 +6,8 @@ namespace DotNetCommon.Enums
     public enum HDDType
     {
         Fixed = 0,
-        Removable = 1
+        Removable = 1,
+        Third = 2,
+        Fourth = 3
     }
 }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.ExtensionMethods;
-using DotNetCommon.Utils.Collections;
 
 namespace DotNetCommon.FSExplorer
 {

@@ -117,8 +117,8 @@ namespace DotNetCommon.License
         }
 
         /// <summary>
-        /// Returns true when the app may go on running. A new version counts as success even if the
-        /// licence result is not, as long as update checks are enabled.
+        /// Returns true when the app may go on running, which needs a successful licence result. A new
+        /// version is offered on success, as long as update checks are enabled.
         /// </summary>
         bool CheckActivationResult(EngineLib.TCheckingResultInfo result)
         {
@@ -129,8 +129,7 @@ namespace DotNetCommon.License
 
             try
             {
-                if (result.Result == TLicenseCheckingResult.lcrSuccess ||
-                    (result.NewVersionAvailable != 0) && NeedToCheckForUpdates())
+                if (result.Result == TLicenseCheckingResult.lcrSuccess)
                 {
                     if (!isAgentMode)
                     {
@@ -206,9 +205,10 @@ namespace DotNetCommon.License
 
             if ((result.Result == TLicenseCheckingResult.lcrSuccess) || (result.NewVersionAvailable != 0))
             {
-                // An update period that has run out falls through to the error handling below,
-                // even if a new version is reported.
-                if (result.Result != TLicenseCheckingResult.lcrUpdatePeriodRanOut)
+                // An update period that has run out, or an invalid licence, falls through to the
+                // error handling below, even if a new version is reported.
+                if (result.Result != TLicenseCheckingResult.lcrUpdatePeriodRanOut &&
+                    result.Result != TLicenseCheckingResult.lcrInvalidLicense)
                 {
                     if (result.NewVersionAvailable != 0)
                     {
@@ -291,7 +291,7 @@ namespace DotNetCommon.License
             dialog.DoModalLicenseInfo();
             // The licence is refreshed in the main window even when the window is closing.
             if (dialog.IsTerminate())
-                _hostWindow.Close();
+                (_hostWindow as BaseMainWindow)?.Close(true);
             (_hostWindow as BaseMainWindow)?.UpdateLicense();
         }
         #endregion

@@ -64,9 +64,8 @@ namespace DotNetCommon.License
 
         private void OnActivateLicenseCommand()
         {
-            // Only an empty string is caught here; a null EMail from a field never edited passes
-            // this check.
-            if (EMail == "")
+            // An e-mail field never edited is null and counts as empty too.
+            if (string.IsNullOrEmpty(EMail))
             {
                 DTMessageBox.Show( DTLocalization.GetString(DTLocalizationStrings.stPleaseEnterYourEMail), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return;

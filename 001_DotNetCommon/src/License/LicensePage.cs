@@ -8,7 +8,6 @@ using JalraLia.NET.Common.Utils.Clases;
 using DotNetCommon.Utils;
 using DotNetCommon.View.SecondaryWindows;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
-using DotNetCommon.ViewModels;
 using EngineLib;
 using PureWinDSResources;
 using PureWinDSResources.Properties;
@@ -439,3 +438,4 @@ namespace DotNetCommon.License
         #endregion
     }
 }
+namespace PureWinDSResources.Properties { }

@@ -19,11 +19,13 @@ namespace DotNetCommon.License
         EnterEMail = 10,
         Finish = 11,
         UpdateAvailable = 12,
+        RegisterSubscriptionEMail = 13,
+        ConfirmSubscriptionUser = 14,
 
         /// <summary>
         /// Close and Back carry numbers above every page action.
         /// </summary>
-        Close = 13,
-        Back = 14
+        Close = 15,
+        Back = 16
     }
 }

@@ -326,7 +326,7 @@ namespace DotNetCommon.Licensing
                 RefreshLicenseInfo();
                 RefreshFeatures();
                 OnPropertyChanged("TotalPriceOfAllFeatures");
-                FullPackFeatureObject.RaisePropertyChanged("IsAvailable");
+                FullPackFeatureObject.OnPropertyChanged("IsAvailable");
                 // After a successful check, the bundle still being available means the check did
                 // not unlock everything it covers. The user then gets a purchase hint, with an
                 // upgrade link only for non-free licenses.

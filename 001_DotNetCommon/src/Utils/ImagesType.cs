@@ -13,6 +13,7 @@ namespace DotNetCommon.Utils
         AllImagesAndVhdAndIscsi,
         BurnEditAvailiableImages,
         BootableImages,
-        DtImages
+        DtImages,
+        AllInOne
     }
 }

@@ -1,7 +1,10 @@
 using ElriNex;
+using FileTransfer;
+using JalraLia.NET.Common.Localization;
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DotNetCommon.Utils.FileTransfer {
   /// <summary>
@@ -14,6 +17,10 @@ namespace DotNetCommon.Utils.FileTransfer {
     private List<IFileTransferDeviceEvents>   _deviceEventHandlers;
     private List<IFileTransferAuthEvents>     _authEventHandlers;
     private List<IFileTransferProgressEvents> _progressEventHandlers;
+    /// <summary>
+    /// Handlers of any of the interfaces in FileTransferEventManager.cs.
+    /// </summary>
+    private List<object>                      _otherEventHandlers;
 
     /// <summary>
     /// Created lazily on first access, with no locking. Construction registers the hub with the
@@ -33,6 +40,7 @@ namespace DotNetCommon.Utils.FileTransfer {
       _deviceEventHandlers   = new List<IFileTransferDeviceEvents>();
       _authEventHandlers     = new List<IFileTransferAuthEvents>();
       _progressEventHandlers = new List<IFileTransferProgressEvents>();
+      _otherEventHandlers    = new List<object>();
 
       App.BaseDSServiceApp.networkDeviceManager.AddEventHandler(this);
     }
@@ -57,6 +65,12 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
 
+    public void AddOtherEventsHandler(object handler) {
+      if (!_otherEventHandlers.Contains(handler)) {
+        _otherEventHandlers.Add(handler);
+      }
+    }
+
     public void RemoveDeviceHandler(IFileTransferDeviceEvents handler) {
       // Removing a handler that is not registered does nothing.
       if (_deviceEventHandlers.Contains(handler)) {
@@ -76,6 +90,28 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
     
+    public void RemoveOtherEventsHandler(object handler) {
+      _otherEventHandlers.Remove(handler);
+    }
+
+    /// <summary>
+    /// Text of a file-transfer error, after the device name when one is given: the cancelled text
+    /// for an abort, otherwise the generic error text with the code. The same for either side of
+    /// the transfer.
+    /// </summary>
+    public static string GetErrorText(DTError err, string devName, bool isSenderError = false) {
+      string text = err == DTError.ER_USER_ABORTED
+        ? DTLocalization.GetString(1201)
+        : DTLocalization.GetString(4579) + " " + (int)err;
+      return string.IsNullOrEmpty(devName) ? text : devName + ": " + text;
+    }
+
+    private void RaiseOtherEvent<T>(Action<T> callHandler) {
+      foreach (var evHandler in _otherEventHandlers.OfType<T>()) {
+        callHandler(evHandler);
+      }
+    }
+
     #region IFileTransferEventsHandler implementation
 
     public void OnDeviceRemoved(string id) {
@@ -105,9 +141,15 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
 
-    public void OnSendingTaskStarted(int taskID, String devName) {
+    public void OnPreparingSendingTask(int taskID, String devName) {
       foreach (var evHandler in _progressEventHandlers) {
-        evHandler.OnSendingTaskStarted(taskID, devName);
+        evHandler.OnPreparingSendingTask(taskID, devName);
+      }
+    }
+
+    public void OnSendingTaskStarted(int taskID, String devName, Int32 fileCnt) {
+      foreach (var evHandler in _progressEventHandlers) {
+        evHandler.OnSendingTaskStarted(taskID, devName, fileCnt);
       }
     }
 
@@ -129,15 +171,15 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
 
-    public void OnFileSendingFinished(int taskID, Int32 err, String path) {
+    public void OnFileSendingFinished(int taskID, Int32 err, Int32 warn, String originalPath, String savedToPath) {
       foreach (var evHandler in _progressEventHandlers) {
-        evHandler.OnFileSendingFinished(taskID, err, path);
+        evHandler.OnFileSendingFinished(taskID, err, warn, originalPath, savedToPath);
       }
     }
 
-    public void OnSendingTaskFinished(Int32 taskID, Int32 err) {
+    public void OnSendingTaskFinished(Int32 taskID, Int32 err, bool repeat) {
       foreach (var evHandler in _progressEventHandlers) {
-        evHandler.OnSendingTaskFinished(taskID, err);
+        evHandler.OnSendingTaskFinished(taskID, err, repeat);
       }
     }
     
@@ -153,15 +195,15 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
 
-    public void OnReceivingUpdateProgress(Int32 taskID, Int32 value) {
+    public void OnReceivingUpdateProgress(Int32 taskID, String originalPath, Int32 value) {
       foreach (var evHandler in _progressEventHandlers) {
-        evHandler.OnReceivingUpdateProgress(taskID, value);
+        evHandler.OnReceivingUpdateProgress(taskID, originalPath, value);
       }
     }
 
-    public void OnFileReceivingFinished(Int32 taskID, Int32 err, String path) {
+    public void OnFileReceivingFinished(Int32 taskID, Int32 err, Int32 warn, String savedToPath, String originalPath) {
       foreach (var evHandler in _progressEventHandlers) {
-        evHandler.OnFileReceivingFinished(taskID, err, path);
+        evHandler.OnFileReceivingFinished(taskID, err, warn, savedToPath, originalPath);
       }
     }
 
@@ -171,11 +213,62 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
 
-    public void OnAuthDeviceAdded(string devId, string devName, Boolean isAllowed) {
+    public void OnAuthDeviceAdded(string devId, string devName, Int32 browseAccessLevel, Int32 transferAccessLevel) {
       foreach (var evHandler in _authEventHandlers) {
-        evHandler.OnAuthDeviceAdded(devId, devName, isAllowed);
+        evHandler.OnAuthDeviceAdded(devId, devName, browseAccessLevel, transferAccessLevel);
       }
     }
+
+    public void OnAuthDeviceUpdated(string devId, string devName, Int32 browseAccessLevel, Int32 transferAccessLevel) {
+      foreach (var evHandler in _authEventHandlers) {
+        evHandler.OnAuthDeviceUpdated(devId, devName, browseAccessLevel, transferAccessLevel);
+      }
+    }
+
+    public void OnBackupTaskRemoved(TBackupTaskBaseInfo info) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskRemoved(info));
+    public void OnBackupTaskAdded(TBackupTaskInfo info) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskAdded(info));
+    public void OnBackupTaskCurrentStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskStatus status) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskCurrentStatusUpdated(info, status));
+    public void OnBackupTaskLastStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskChangingEvent status, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskLastStatusUpdated(info, status, err));
+    public void OnBackupTaskLastBackupTimeUpdated(TBackupTaskBaseInfo info, UInt32 time) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskLastBackupTimeUpdated(info, time));
+    public void OnBackupTasksRemoveFinished(Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTasksRemoveFinished(err));
+    public void OnBackupTaskCommitFinished(TBackupTaskBaseInfo info, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskCommitFinished(info, err));
+
+    public void OnRequestContent(string devId, string path, bool foldersOnly) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRequestContent(devId, path, foldersOnly));
+    public void OnRequestContentStarted(string devId) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRequestContentStarted(devId));
+    public void OnRequestContentFinished(string devId, TFSList list, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRequestContentFinished(devId, list, err));
+    public void OnSmbStartedBrowsingMe(string devId, string devName) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnSmbStartedBrowsingMe(devId, devName));
+    public void OnSmbFinishedBrowsingMe(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnSmbFinishedBrowsingMe(devId, err));
+    public void OnStartedBrowsingSmb(string devId, string devName) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnStartedBrowsingSmb(devId, devName));
+    public void OnFinishedBrowsingSmb(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnFinishedBrowsingSmb(devId, err));
+    public void OnRemoveFilesStarted(string devId) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRemoveFilesStarted(devId));
+    public void OnFileRemoved(string devId, Int32 err, string path) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnFileRemoved(devId, err, path));
+    public void OnRemoveFilesFinished(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRemoveFilesFinished(devId, err));
+    public void OnMkDirStarted(string devId) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnMkDirStarted(devId));
+    public void OnMkDirFinished(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnMkDirFinished(devId, err));
+    public void OnDownloadTaskStarted(Int32 taskID, string devName) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnDownloadTaskStarted(taskID, devName));
+    public void OnDownloadTaskFinished(Int32 taskId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnDownloadTaskFinished(taskId, err));
+
+    public void OnCategoriesRequestStarted(string devId) => RaiseOtherEvent<IFileTransferCategoriesEvents>(h => h.OnCategoriesRequestStarted(devId));
+    public void OnCategoryFound(string devId, TFSCategory cat) => RaiseOtherEvent<IFileTransferCategoriesEvents>(h => h.OnCategoryFound(devId, cat));
+    public void OnCategoriesRequestFinished(string devId, string devName, Int32 err) => RaiseOtherEvent<IFileTransferCategoriesEvents>(h => h.OnCategoriesRequestFinished(devId, devName, err));
+
+    public void OnBackupCreationInitStarted(string devId) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupCreationInitStarted(devId));
+    public void OnBackupCreationInitFinished(string devId, string devName, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupCreationInitFinished(devId, devName, err));
+    public void OnBackupCategoriesGot(string devId, TFTCategoriesList catList, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupCategoriesGot(devId, catList, err));
+    public void OnBackupTaskCreationStarted(string devId, string devName) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupTaskCreationStarted(devId, devName));
+    public void OnBackupTaskCreationFinished(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupTaskCreationFinished(devId, err));
+    public void OnRequestFoldersStarted(string devId) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnRequestFoldersStarted(devId));
+    public void OnRequestFoldersFinished(string devId, TFSList list, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnRequestFoldersFinished(devId, list, err));
+
+    public void OnBackupTaskStarted(TBackupTaskBaseInfo info) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnBackupTaskStarted(info));
+    public void OnBackupTaskFinished(TBackupTaskBaseInfo info, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnBackupTaskFinished(info, err));
+    public void OnSendingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnSendingBackupProgress(info, progress));
+    public void OnReceivingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnReceivingBackupProgress(info, progress));
+
+    public void OnThumbnailGot(string devId, string forFileUri, string thumbnailPath, Int32 err) => RaiseOtherEvent<IFileTransferThumbnailEvents>(h => h.OnThumbnailGot(devId, forFileUri, thumbnailPath, err));
+    public void OnOpenInAssociatedApp(string fileUri) => RaiseOtherEvent<IFileTransferGeneralEvents>(h => h.OnOpenInAssociatedApp(fileUri));
+    public void OnSmbStartedBackupTaskCreation(string devId, string devName) => RaiseOtherEvent<IFileTransferBackupTaskCreationHandlerEvents>(h => h.OnSmbStartedBackupTaskCreation(devId, devName));
+    public void OnSmbFinishedBackupTaskCreation(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationHandlerEvents>(h => h.OnSmbFinishedBackupTaskCreation(devId, err));
 
     #endregion
 

@@ -7,7 +7,8 @@ namespace DotNetCommon.Utils.FileTransfer
     /// </summary>
     public interface IFileTransferAuthEvents
     {
-        void OnAuthDeviceAdded(String devId, String devName, Boolean isAllowed);
+        void OnAuthDeviceAdded(String devId, String devName, Int32 browseAccessLevel, Int32 transferAccessLevel);
+        void OnAuthDeviceUpdated(String devId, String devName, Int32 browseAccessLevel, Int32 transferAccessLevel);
     }
     /// <summary>
     /// Device callbacks split out from the COM sink. An id string removes a device, while add and
@@ -26,19 +27,20 @@ namespace DotNetCommon.Utils.FileTransfer
     /// </summary>
     public interface IFileTransferProgressEvents
     {
-        void OnSendingTaskStarted(Int32 taskID, String devName);
+        void OnPreparingSendingTask(Int32 taskID, String devName);
+        void OnSendingTaskStarted(Int32 taskID, String devName, Int32 fileCnt);
         void OnSendingTaskUpdated(Int32 taskID, Int32 fileCnt);
         void OnFileSendingStarted(Int32 taskID, String path);
         void OnSendingUpdateProgress(Int32 taskID, Int32 value); 
-        void OnFileSendingFinished(Int32 taskID, Int32 err, String path);
-        void OnSendingTaskFinished(Int32 taskID, Int32 err);
+        void OnFileSendingFinished(Int32 taskID, Int32 err, Int32 warn, String originalPath, String savedToPath);
+        void OnSendingTaskFinished(Int32 taskID, Int32 err, bool repeat);
         void OnReceivingTaskStarted(Int32 taskID, String devName, Int32 fileCnt); 
         /// <summary>
         /// tmpPath is passed together with path, so both are known when a file starts arriving.
         /// </summary>
         void OnFileReceivingStarted(Int32 taskID, String path, String tmpPath); 
-        void OnReceivingUpdateProgress(Int32 taskID, Int32 value); 
-        void OnFileReceivingFinished(Int32 taskID, Int32 err, String path);
+        void OnReceivingUpdateProgress(Int32 taskID, String originalPath, Int32 value); 
+        void OnFileReceivingFinished(Int32 taskID, Int32 err, Int32 warn, String savedToPath, String originalPath);
         void OnReceivingTaskFinished(Int32 taskID, Int32 err);
     }
 }

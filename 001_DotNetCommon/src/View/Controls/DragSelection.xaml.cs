@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using DotNetCommon.Interfaces;
 using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils;
 
 namespace DotNetCommon.View.Controls
 {

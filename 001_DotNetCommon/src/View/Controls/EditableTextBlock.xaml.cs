@@ -19,7 +19,7 @@ namespace DotNetCommon.View.Controls
             InitializeComponent();
             // No focus rectangle is drawn when focus comes back to this control.
             this.FocusVisualStyle = null;
-            this.dpdescIsInEditModeProperty = DependencyPropertyDescriptor.FromProperty(IsInEditModeProperty, typeof(FrameworkElement));
+            this.dpdescIsInEditModeProperty = DependencyPropertyDescriptor.FromProperty(IsInEditModeProperty, typeof(EditableTextBlock));
             // The value-changed handler is added on Loaded and removed on Unloaded, so each
             // load/unload pair adds and removes one handler.
             this.Loaded += OnLoaded;

@@ -92,6 +92,7 @@ namespace DotNetCommon.View.Controls
         private void WindowHeaderButtons_Loaded(object sender, RoutedEventArgs e)
         {
             _hostWindow = VisualTreeHelperExt.FindParent<Window>(this);
+            _hostWindow.StateChanged += (o, args) => EventAggregator.FireWindowStateChanged();
             //三个按钮共用的图标资源
             _normalizeIcoDefault = Application.Current.TryFindResource("IcoNormalizeDefault") as ImageSource;
             _normalizeIcoHover = Application.Current.TryFindResource("IcoNormalizeHover") as ImageSource;

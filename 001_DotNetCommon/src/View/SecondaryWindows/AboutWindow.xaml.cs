@@ -10,7 +10,6 @@ using JalraLia.NET.Common.Utils;
 using DotNetCommon.License;
 using System.Windows.Threading;
 using DotNetCommon.Utils;
-using DotNetCommon.View.SecondaryWindows.Base;
 using EngineLib;
 
 #pragma warning disable 108

@@ -166,6 +166,7 @@ namespace DotNetCommon.View.SecondaryWindows
             {
                 Result = AddReplaceResult.Cancelled;
             }
+            base.OnClosing(e);
         }
         #endregion
     }

@@ -8,9 +8,13 @@ namespace DotNetCommon.View.SecondaryWindows
     public enum AddReplaceResult
     {
         Replace,
+        AlwaysReplace = Replace,
         ReplaceAll,
+        AllAlwaysReplace = ReplaceAll,
         Leave,
+        LeaveBoth = Leave,
         LeaveAll,
+        AllLeaveBoth = LeaveAll,
         None,
         Cancelled,
         NotDefined

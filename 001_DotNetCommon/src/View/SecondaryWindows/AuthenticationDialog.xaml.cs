@@ -66,12 +66,10 @@ namespace DotNetCommon.View.SecondaryWindows
         #endregion
 
         /// <summary>
-        /// WindowResult is set to OK before validation, so a rejected attempt still leaves OK set
-        /// while the window stays open.
+        /// WindowResult is set to OK only once the entry passes validation.
         /// </summary>
         protected override void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            WindowResult = MessageBoxResult.OK;
             // An empty login with a non-empty password keeps the window open without any message.
             if (Login == "" && Password != null)
             {
@@ -94,6 +92,7 @@ namespace DotNetCommon.View.SecondaryWindows
                 }
             }
 
+            WindowResult = MessageBoxResult.OK;
             Close();
         }
 

@@ -20,7 +20,6 @@ namespace DotNetCommon.View.SecondaryWindows
     using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
     using JalraLia.NET.Common.View.SecondaryWindows.MessageBoxManagement;
     using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
-    using DotNetCommon.View.SecondaryWindows.Base;
 
     /// <summary>
     /// Логика взаимодействия для ConnectionSettingsDialog.xaml
@@ -214,8 +213,6 @@ namespace DotNetCommon.View.SecondaryWindows
 
         public ConnectionSettingsDialog()
         {
-            DataContext = this;
-
             // The properties are assigned before InitializeComponent. Bindings therefore read the
             // initial values when they attach, rather than through change notifications.
             UseDTNetIsChecked   = Convert.ToBoolean(BaseApp.settings.GetIntGlobal("LSActivation", "Ini", (int) LicenseServer.LSActivationMode.lsamGlobalServer));
@@ -250,6 +247,7 @@ namespace DotNetCommon.View.SecondaryWindows
                     tbPassword.Password = ((ConnectionSettingsDialog) DataContext).Password;
                 }
             };
+            DataContext = this;
         }
 
         public void Apply()

@@ -1,5 +1,4 @@
 using System;
-using DotNetCommon.Res.i8n;
 
 namespace DotNetCommon.ViewModel.Base
 {

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using DotNetCommon.Annotations;
 
@@ -29,6 +32,27 @@ namespace JalraLia.NET.Common.Utils.Clases
             // handler is removed in between.
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null) handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        ///     Raises PropertyChanged with the name of the property the expression reads, e.g.
+        ///     () => Name.
+        /// </summary>
+        public void OnPropertyChanged<T>(Expression<Func<T>> propertyExpression)
+        {
+            OnPropertyChanged(((MemberExpression)propertyExpression.Body).Member.Name);
+        }
+
+        /// <summary>
+        ///     Stores the value and raises PropertyChanged; false when the value was already stored.
+        /// </summary>
+        protected bool SetProperty<T>(ref T storage, T value, string propertyName)
+        {
+            if (EqualityComparer<T>.Default.Equals(storage, value))
+                return false;
+            storage = value;
+            OnPropertyChanged(propertyName);
+            return true;
         }
 
         #endregion

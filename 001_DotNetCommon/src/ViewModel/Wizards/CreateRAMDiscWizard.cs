@@ -106,9 +106,10 @@ namespace DotNetCommon.ViewModel.Wizards
                         }
                         catch (COMException)
                         {
-                            // If the service is gone, the callback may never come, and the WaitOne
-                            // below would not return.
+                            // If the service is gone, the callback never comes, so the wait below
+                            // is released here.
                             BaseDSServiceApp.OnServiceStopped();
+                            manualResetTimer.Set();
                         }
 						manualResetTimer.WaitOne();
 						#endregion

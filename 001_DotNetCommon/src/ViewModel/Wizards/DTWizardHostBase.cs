@@ -138,7 +138,7 @@ namespace DotNetCommon.ViewModel.Wizards
 
             erase_pars.SetDevice(device.CurrentPhysicalDevice.Value);
             // The erase is asynchronous; Erase returns before the disc is erased, and
-            // IsEraseInProgress stays true until some other code clears it.
+            // IsEraseInProgress stays true until its progress page reports the end.
             erase_pars.SetAsynchronous(1);
             erase_pars.SetEraseType(EngineLib.EraseDiskType.edQuick);
             erase_pars.SetLogHandler(eraseProgressPageVM);
@@ -151,6 +151,12 @@ namespace DotNetCommon.ViewModel.Wizards
         {
             return true;
         }
+
+        void OnWizardOperationFinished(ProjectType projectType, bool isCanceling, int result)
+        {
+            if (projectType == ProjectType.EraseDisc && eraseProgressPageVM != null && eraseProgressPageVM.IsOperationFinished)
+                IsEraseInProgress = false;
+        }
         #endregion
 
         public DTWizardHostBase()
@@ -158,7 +164,7 @@ namespace DotNetCommon.ViewModel.Wizards
             // The panel starts hidden. The setter is not used, because _currentWizard is still
             // null at this point.
             _isHideWizardPanel = true;
-            
+            EventAggregator.OnWizardOperationFinished += OnWizardOperationFinished;
         }
 
         #region PublicMethodsSection

@@ -7,7 +7,6 @@ using DTLiteHelper;
 
 using DotNetCommon;
 using DotNetCommon.Utils;
-using DotNetCommon.Model;
 using DotNetCommon.ViewModel;
 using DotNetCommon.ViewModel.Wizards.Base;
 using DotNetCommon.ViewModel.Wizards.Pages;

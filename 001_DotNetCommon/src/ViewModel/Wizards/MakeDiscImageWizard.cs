@@ -6,11 +6,9 @@ using EngineLib;
 using DTLiteHelper;
 
 using DotNetCommon;
-using DotNetCommon.Model;
 using DotNetCommon.ViewModel;
 using DotNetCommon.ViewModel.Wizards.Base;
 using DotNetCommon.ViewModel.Wizards.Pages;
-using DotNetCommon.View.Language.Wizards.Pages;
 
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.View;

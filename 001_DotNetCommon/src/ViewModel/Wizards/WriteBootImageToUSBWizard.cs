@@ -7,10 +7,6 @@ namespace DotNetCommon.ViewModel.Wizards
   using System.Threading.Tasks;
 
   using DotNetCommon.Enums;
-  using DotNetCommon.Resources;
-  using DotNetCommon.Debugger;
-  using DotNetCommon.SysPrepImages;
-  using DotNetCommon.ViewModel.ChooseSource;
   using DotNetCommon.ViewModel.Wizards.Base;
   using DotNetCommon.ViewModel.Wizards.Pages;
   using DotNetCommon.Utils;
@@ -541,7 +537,7 @@ namespace DotNetCommon.ViewModel.Wizards
 
     public void GetMaxStages(out int pnMaxStages)
     {
-      _progressPage.GetCurrentStage(out pnMaxStages);
+      _progressPage.GetMaxStages(out pnMaxStages);
     }
 
     public void GetCurrentStage(out int pnStage)

@@ -7,7 +7,6 @@ using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.Clases;
 using DotNetCommon.Enums;
-using DotNetCommon.EventArguments;
 using DotNetCommon.Utils;
 using DotNetCommon.ViewModel.Base;
 using DotNetCommon.ViewModel.Wizards.Base;

@@ -9,8 +9,6 @@ using JalraLia.NET.Common.Interfaces;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.Clases;
 using DotNetCommon.Enums;
-using DotNetCommon.UsbDeviceUtils;
-using DotNetCommon.UsbDeviceUtils.Data;
 using DotNetCommon.Utils;
 using DotNetCommon.ViewModel.Wizards.Base;
 using DotNetCommon.ViewModel.Wizards.Pages.Base;
@@ -57,9 +55,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         public ObservableCollection<HDDFS> FileSystems
         {
-            // Built once from every HDDFS value in declaration order; SetDefaultValues picks the
-            // first as the default.
-            get { return _fileSystems ?? (_fileSystems = new ObservableCollection<HDDFS>(Enum.GetValues(typeof(HDDFS)).Cast<HDDFS>())); }
+            // Built once from every file system HDDFS names (ctDEF makes none); SetDefaultValues
+            // picks the first as the default.
+            get { return _fileSystems ?? (_fileSystems = new ObservableCollection<HDDFS>(Enum.GetValues(typeof(HDDFS)).Cast<HDDFS>().Where(fs => fs != HDDFS.ctDEF))); }
         }
 
         public string ImagePath

@@ -8,7 +8,6 @@ using ElriNex;
 using DotNetCommon.Utils;
 using DotNetCommon.View.SecondaryWindows;
 using DotNetCommon.ViewModel.Wizards.Base;
-using DotNetCommon.ViewModel.Wizards.Base.CustomButtonPanel;
 using DotNetCommon.ViewModel.Wizards.Pages.Base;
 using EngineLib;
 using System;
@@ -1312,10 +1311,12 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
         }
 
         /// <summary>
-        /// Pins stage math to a single stage so SetProgress(100) gives exactly 100%.
+        /// Pins stage math to a single stage so SetProgress(100) gives exactly 100%; the stage the
+        /// job reached is kept for the conversion's finish event.
         /// </summary>
         private void FinishOp(int result)
         {
+            int reachedStage = m_nStage;
             SetCurrentStage(1);
             SetMaxStages(1);
             SetProgress(100);
@@ -1327,7 +1328,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             var isOperationFailed = _isCanceling || result != 0;
             if (WizardType == ProjectType.ConvertImage)
             {
-                EventAggregator.FireConvertFinished(isOperationFailed, m_nStage);
+                EventAggregator.FireConvertFinished(isOperationFailed, reachedStage);
             }
 
             if (WizardType == ProjectType.GrabImage)

@@ -3,13 +3,11 @@ using JalraLia.NET.Common.View.SecondaryWindows;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using JalraLia.NET.Common.Interfaces;
 using JalraLia.NET.Common.Localization;
-using JalraLia.NET.Common.Utils.HID;
 using DotNetCommon.Enums;
 using DotNetCommon.ViewModel.Wizards.Pages.Base;
 using System.Windows;
 using DotNetCommon.ViewModel.Wizards.Base;
 using DotNetCommon.Utils;
-using LicenseManagement;
 
 namespace DotNetCommon.ViewModel.Wizards.Pages
 {

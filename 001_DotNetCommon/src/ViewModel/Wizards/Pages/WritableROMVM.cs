@@ -16,7 +16,6 @@ using Microsoft.Win32;
 using System.IO;
 using JalraLia.NET.Common.Utils;
 using DotNetCommon.Utils;
-using LicenseManagement;
 
 namespace DotNetCommon.ViewModel.Wizards.Pages
 {

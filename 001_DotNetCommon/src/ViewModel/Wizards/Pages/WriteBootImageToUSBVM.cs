@@ -1,5 +1,4 @@
 using DotNetCommon.Enums;
-using DotNetCommon.Resources;
 using DotNetCommon.Utils;
 using DotNetCommon.View.SecondaryWindows;
 using DotNetCommon.ViewModel.Base;
@@ -7,7 +6,6 @@ using DotNetCommon.ViewModel.Wizards.Base;
 using DotNetCommon.ViewModel.Wizards.Pages.Base;
 using JalraLia.NET.Common;
 using JalraLia.NET.Common.AdminRightsFeatures;
-using JalraLia.NET.Common.Enum;
 using JalraLia.NET.Common.Interfaces;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils.Clases;

@@ -4,7 +4,6 @@ using DotNetCommon.Interfaces;
 using DotNetCommon.Utils;
 using DotNetCommon.ViewModel.Base;
 using DotNetCommon.ViewModel.Wizards.Base;
-using DotNetCommon.ViewModel.Windows.Base;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils.Clases;
 using DTLiteHelper;
@@ -83,8 +82,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
         {
             get
             {
-                // Lists every HDDFS value once and keeps the same collection for later bindings.
-                return _fsAvailable ?? (_fsAvailable = new ObservableCollection<HDDFS>(Enum.GetValues(typeof(HDDFS)).Cast<HDDFS>()));
+                // Lists every file system HDDFS names once (ctDEF makes none) and keeps the same
+                // collection for later bindings.
+                return _fsAvailable ?? (_fsAvailable = new ObservableCollection<HDDFS>(Enum.GetValues(typeof(HDDFS)).Cast<HDDFS>().Where(fs => fs != HDDFS.ctDEF)));
             }
         }
 
