@@ -67,15 +67,6 @@ namespace ElriNex
     }
 
     /// <summary>
-    /// The tray names the type of the virtual drives this way; the service reports them as
-    /// optical drives.
-    /// </summary>
-    public static class TDeviceType
-    {
-        public const EDeviceType dtScsi = EDeviceType.enODD;
-    }
-
-    /// <summary>
     /// Keys of the parameter map a mount takes.
     /// </summary>
     public enum EAttributes

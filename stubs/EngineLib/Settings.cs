@@ -5,7 +5,6 @@ namespace EngineLib
 {
     public interface ISettings
     {
-        int GetInt(string name, string section);
         int GetInt(string name, string section, int defaultValue);
         int GetIntGlobal(string name, string section, int defaultValue);
         string GetString(string name, string section, string defaultValue);
@@ -28,11 +27,6 @@ namespace EngineLib
         {
             object value;
             return store.TryGetValue((section, name), out value) && value is T ? (T)value : defaultValue;
-        }
-
-        public int GetInt(string name, string section)
-        {
-            return Get(user, name, section, 0);
         }
 
         public int GetInt(string name, string section, int defaultValue)

@@ -52,14 +52,14 @@ namespace JalraLia.NET.Common.Utils
                 int.TryParse(hostString.Substring(colon + 1), out port);
         }
 
-        /// <summary>Creates the file's folder and the file itself; false when either cannot be made.</summary>
+        /// <summary>Creates the file's folder and tries the file there (a file made here is removed on close); false when either cannot be made.</summary>
         public static bool TryCreateFolderAndFile(string path)
         {
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 if (!File.Exists(path))
-                    File.Create(path).Dispose();
+                    File.Create(path, 1, FileOptions.DeleteOnClose).Dispose();
                 return true;
             }
             catch (Exception)
