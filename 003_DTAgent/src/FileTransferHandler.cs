@@ -244,7 +244,7 @@ namespace DTAgent
         {
             // The analytics event is sent before the lookup, so it is sent even for tasks this
             // handler never tracked.
-            SenderGoogleAnalytics.SendMessageEvent("Catch", "Send", ((DTError)err).ToString(), 0);
+            new SenderGoogleAnalytics().SendMessageEvent("Catch", "Send", ((DTError)err).ToString(), 0);
             TransferTask task;
             // TryRemove makes the finish event one-shot. A duplicate finish for the same id
             // returns here without showing a second toast.

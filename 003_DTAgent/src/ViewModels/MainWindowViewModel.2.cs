@@ -191,6 +191,7 @@ namespace DTAgent.ViewModels
 
         public void SubscribeToInterfaces()
         {
+            if (TrayBaseApp.IsCommandLineMode()) return;
             try
             {
                 // The handlers are created once. Any later call detaches the old registrations
@@ -215,6 +216,7 @@ namespace DTAgent.ViewModels
 
         public void UnsubscribeFromInterfaces()
         {
+            if (TrayBaseApp.IsCommandLineMode()) return;
             try
             {
                 TrayBaseApp.dsBusService.BackupManager.RemoveEventHandler(this);
@@ -283,7 +285,7 @@ namespace DTAgent.ViewModels
             }
             else if (info.License == LicenseType.ltFree)
             {
-                var text = JalraLia.NET.Common.Localization.DTLocalization.GetString(4460);
+                res = JalraLia.NET.Common.Localization.DTLocalization.GetString(4460);
             }
             // Every non-free license that is not verified gets the extra text appended, separated
             // by a space when text already exists.
@@ -523,7 +525,8 @@ namespace DTAgent.ViewModels
 
         public void Close()
         {
-            Application.Current.Shutdown();
+            TrayBaseApp.bSilentClose = true;
+            TrayBaseApp.m_MainWnd.Close();
         }
 
         /// <summary>
@@ -589,7 +592,7 @@ namespace DTAgent.ViewModels
         {
             for (var i = 0; i < _devicesCollection.Count; i++)
             {
-                if (_devicesCollection[i].Type == ElriNex.TDeviceType.dtScsi && !string.IsNullOrEmpty(_devicesCollection[i].Source))
+                if (_devicesCollection[i].Type == ElriNex.EDeviceType.enODD && !string.IsNullOrEmpty(_devicesCollection[i].Source))
                     return true;
             }
             return false;
@@ -721,14 +724,13 @@ namespace DTAgent.ViewModels
                 }
             }
             catch (IOException) { }
+            map.SaveMap(out sMap);
 
             WaitDialog.ShowDialogStatic(JalraLia.NET.Common.Localization.DTLocalization.GetString(4225));
             try
             {
-                // sMap was reset to empty above, so the map built here, including the ReadOnly
-                // flag, is not passed on.
                 TrayBaseApp.deviceManager.MountAsCryptedHDDImage(filePath, "", 0, this, sMap);
-                SenderGoogleAnalytics.SendMessageEventAsImageType(filePath);
+                new SenderGoogleAnalytics().SendMessageEventAsImageType(filePath);
             }
             catch (COMException)
             {
@@ -753,8 +755,8 @@ namespace DTAgent.ViewModels
             if (openDialog.ShowDialog() == true)
             {
                 Mount(openDialog.FileName, false, null, devId);
-                SenderGoogleAnalytics.SendMessageEvent("Application", "MountSource", "Explorer");
-                SenderGoogleAnalytics.SendMessageEvent("Application", "MountWay", "QuickMount");
+                new SenderGoogleAnalytics().SendMessageEvent("Application", "MountSource", "Explorer");
+                new SenderGoogleAnalytics().SendMessageEvent("Application", "MountWay", "QuickMount");
             }
             TrayBaseApp.bTrayIsLocked = false;
         }
@@ -933,7 +935,7 @@ namespace DTAgent.ViewModels
                 {
                     if (Environment.OSVersion.Version.Major >= 10 || !isArchive)
                     {
-                        if (Convert.ToBoolean(TrayBaseApp.settings.GetInt("MountType", "GuiNamespace")))
+                        if (Convert.ToBoolean(TrayBaseApp.settings.GetInt("MountType", "GuiNamespace", 0)))
                             mountDeviceId = GetDefaultDevice();
                     }
                 }
@@ -949,8 +951,8 @@ namespace DTAgent.ViewModels
                 {
                     TrayBaseApp.deviceManager.ChangeMedia(mountDeviceId, filePath, imagePassword, 0, 0, this);
                 }
-                SenderGoogleAnalytics.SendMessageEventAsEmulationType(filePath, currentMountEmulationType.ToString());
-                SenderGoogleAnalytics.SendMessageEventAsImageType(filePath);
+                new SenderGoogleAnalytics().SendMessageEventAsEmulationType(filePath, currentMountEmulationType.ToString());
+                new SenderGoogleAnalytics().SendMessageEventAsImageType(filePath);
             }
             catch (COMException)
             {
@@ -1055,13 +1057,13 @@ namespace DTAgent.ViewModels
             for (var i = 0; i < devCount; i++)
             {
                 var dev = TrayBaseApp.deviceManager.GetDevice(i);
-                if (dev.edDeviceType == TDeviceType.dtScsi && String.IsNullOrEmpty(dev.bsSource))
+                if (dev.edDeviceType == EDeviceType.enODD && String.IsNullOrEmpty(dev.bsSource))
                     return dev.bsId;
             }
             for (var i = 0; i < devCount; i++)
             {
                 var dev = TrayBaseApp.deviceManager.GetDevice(i);
-                if (dev.edDeviceType == TDeviceType.dtScsi)
+                if (dev.edDeviceType == EDeviceType.enODD)
                     return dev.bsId;
             }
             return "";
@@ -1391,6 +1393,11 @@ namespace DTAgent.ViewModels
         public void OnClosing()
         {
             UnsubscribeFromInterfaces();
+        }
+
+        public bool IsFileTransfering()
+        {
+            return _fileTransferhandler != null && _fileTransferhandler.IsTransfering();
         }
 
         public void Automount()

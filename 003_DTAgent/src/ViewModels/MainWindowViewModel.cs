@@ -8,7 +8,7 @@ using DTAgent.App;
 using System.Windows.Controls;
 using ElriNex;
 using System.Windows.Threading;
-using DotNetCommon.Devices;
+using DTAgent.Utilities;
 
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
@@ -16,29 +16,21 @@ using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 using DotNetCommon.License;
 
-using DTClient.Preferences;
-using DTClient.Preferences.ViewModel;
 using DTAgent.Views;
 using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
-using DTClient.Models;
-using DTClient.Views.UserControls;
 using DTClient.View.SecondaryWindows;
-using DTClient.Common.Models;
 using DotNetCommon;
 using DTClient.FileTransfer.Models;
 using Hardcodet.Wpf.TaskbarNotification;
 using System.Windows.Controls.Primitives;
-using DTClient.Enums;
 using JalraLia.NET.Common.View.SecondaryWindows.ProgressDialog;
 using ToastNotificationControl;
 using System.Runtime.InteropServices;
-using DotNetCommon.VirtualDisk;
 
 
 
 using System.Diagnostics;
 using System.IO;
-using Enterprise.Common.Models;
 
 using BaseApp = DTAgent.App.TrayBaseApp;
 

@@ -45,7 +45,7 @@ namespace DTAgent.Views
         /// These ids are fixed when the type is first used and are compared against incoming
         /// messages in WndProc.
         /// </summary>
-        protected static uint ExitMessage = RegisterWindowMessage("{FF1CD603-CBC6-48DE-BE52-D3C35254B3DB}");
+        protected static uint ExitMessage = RegisterWindowMessage(DotNetCommon.BaseApp.ShutdownAgentMessage);
         protected static uint LicenseChangedMessage = RegisterWindowMessage("{70CE1D07-FF72-4D1A-AAED-F128025ECD57}");
         protected static uint PreferencesChangedMessage = RegisterWindowMessage("{670ea5e2-6f16-4e30-abeb-34649e88a9f6}");
 
@@ -62,6 +62,7 @@ namespace DTAgent.Views
         public DTAgentBaseMainWindow()
         {
             ContentRendered += OnContentRendered;
+            Closing += MainWindow_Closing;
 
             BaseApp.m_MainWnd = this;
             Model = new MainWindowViewModel();
@@ -162,8 +163,8 @@ namespace DTAgent.Views
         }
 
         /// <summary>
-        /// Closing is always cancelled here; the view model's OnClosing does the actual shutdown
-        /// work. An active file transfer blocks exit entirely.
+        /// An active file transfer blocks exit entirely, and so does a "No" to the confirmation;
+        /// otherwise the view model unsubscribes and the window closes, which ends the app.
         /// </summary>
         public void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -210,6 +211,7 @@ namespace DTAgent.Views
             }
             MainWindowViewModel mainWindowViewModel = DataContext as MainWindowViewModel;
             mainWindowViewModel?.OnClosing();
+            e.Cancel = false;
         }
     }
 }

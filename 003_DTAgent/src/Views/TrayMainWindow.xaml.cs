@@ -28,11 +28,12 @@ namespace DTAgent.Views
         }
 
         /// <summary>
-        /// Each call adds another click handler to the tray icon; UnsubscribeBalloon must be raised
-        /// for the same type or a later click runs the handler more than once.
+        /// A new balloon replaces the one shown before, so only its click handler stays attached.
         /// </summary>
         private void ShowBalloon(object sender, OnShowBalloonEventArgs args)
         {
+            notifyIcon.TrayBalloonTipClicked -= (DataContext as MainWindowViewModel).OnLogBalloonClicked;
+            notifyIcon.TrayBalloonTipClicked -= (DataContext as MainWindowViewModel).OnOfferExistsBalloonClicked;
             notifyIcon.ShowBalloonTip(args.Title, args.Text, args.Icon);
 
             switch (args.Type)

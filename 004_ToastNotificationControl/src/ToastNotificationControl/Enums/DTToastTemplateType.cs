@@ -2,7 +2,7 @@ namespace ToastNotificationControl.Enums
 {
     /// <summary>
     /// The template each toast uses. The view model's visibility and close behaviour branch on
-    /// these values.
+    /// these values; the names at the end are those the tray's file-transfer handler uses.
     /// </summary>
     public enum DTToastTemplateType
     {
@@ -16,6 +16,14 @@ namespace ToastNotificationControl.Enums
         ReceiveTaskLog,
         SendTaskLog,
         CancelAuthorization,
-        BeingBrowsed
+        BeingBrowsed,
+        AuthorizeRequest = Authorization,
+        AuthorizationStopped = CancelAuthorization,
+        TaskPreparingToSend = TaskPreparation,
+        TaskSendingStarted = ProgressSend,
+        TaskSendingFinished = SendTaskResult,
+        TaskReceivingStarted = ProgressReceive,
+        TaskFinished = ReceiveTaskResult,
+        SmbConnected = BeingBrowsed
     }
 }

@@ -338,12 +338,13 @@ namespace ToastNotificationControl.ViewModels
         }
 
         /// <summary>
-        /// Closing an authorization toast counts as a one-time refusal. Closing a preparation toast
-        /// marks the task silent. Closing a failed send with repeat pending cancels the resend.
+        /// Closing an authorization toast that is still unanswered counts as a one-time refusal.
+        /// Closing a preparation toast marks the task silent. Closing a failed send with repeat
+        /// pending cancels the resend.
         /// </summary>
         private void CloseTask()
         {
-            if (Type == DTToastTemplateType.Authorization)
+            if (Type == DTToastTemplateType.Authorization && AuthRequests > 0)
             {
                 Parent.ToastActionHandler.AuthDevice(DeviceId, ((int)(AuthType)), false, false);
             }
@@ -490,6 +491,7 @@ namespace ToastNotificationControl.ViewModels
             }
             // Every path that reaches this line has sent its decision, so the close handler sends
             // nothing more for this state.
+            AuthRequests = 0;
             CloseTaskCommand.Execute(null);
         }
 
@@ -581,13 +583,17 @@ namespace ToastNotificationControl.ViewModels
             }
 
             /// <summary>
-            /// The declaration order sets the sort order used by CompareTo.
+            /// The declaration order sets the sort order used by CompareTo. OK, WR and ER are the
+            /// names the tray's file-transfer handler uses.
             /// </summary>
             public enum ErrorType
             {
                 NoError,
                 Warning,
-                Error
+                Error,
+                OK = NoError,
+                WR = Warning,
+                ER = Error
             }
         }
     }
