@@ -44,17 +44,15 @@ namespace DTAgent.App
         private static Mutex trayMutex;
         private static TrayUserPreferences _userPreferencesManager;
 
-        [DllImport("User32.dll")]
-        private static extern uint RegisterWindowMessage(string str);
-
-        [DllImport("engine.dll")]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        public static extern string GetOSDisplayString();
+        public static string GetOSDisplayString()
+        {
+            return DotNetCommon.BaseApp.GetOSDisplayString();
+        }
 
         /// <summary>
         /// The message the main program's licence pages broadcast after an activation.
         /// </summary>
-        public static uint LicenseChangedNotification = RegisterWindowMessage(DotNetCommon.BaseApp.LicenseChangedMessage);
+        public static uint LicenseChangedNotification = DotNetCommon.BaseApp.RegisterWindowMessage(DotNetCommon.BaseApp.LicenseChangedMessage);
 
         public static TrayUserPreferences UserPreferencesManager
         {
@@ -82,6 +80,7 @@ namespace DTAgent.App
                 if (exitOnFailure)
                 {
                     DTMessageBox.Show(DTLocalization.GetString(8737), MessageBoxButton.OK, MessageBoxImage.Error);
+                    bSilentClose = true;
                     Current.Shutdown();
                 }
                 return;

@@ -775,10 +775,11 @@ namespace DTAgent.ViewModels
             {
                 TDevice device = default(TDevice);
                 // If the image is already in a drive, that drive is opened in place of mounting it
-                // again, and the call counts as success.
+                // again, and the call counts as success. No result follows, so a shell mount ends here.
                 if (IsImageMounted(filePath, out device))
                 {
                     DeviceUtils.OpenMountedImage(device);
+                    if (App.TrayBaseApp.IsCommandLineMode()) ShutdownApp();
                     return true;
                 }
             }

@@ -59,9 +59,16 @@ namespace ToastNotificationControl
             ThreadHelper.ExecuteInMainDispatcher(() => _container.RemoveTask(taskId));
         }
 
-        public void RemoveToast(string devId)
+        /// <summary>
+        /// The toast of the device the tag names, or else of the task (a backup's id comes as text).
+        /// </summary>
+        public void RemoveToast(string tag)
         {
-            ThreadHelper.ExecuteInMainDispatcher(() => _container.RemoveTask(devId));
+            ThreadHelper.ExecuteInMainDispatcher(() =>
+            {
+                int.TryParse(tag, out int taskId);
+                _container.Tasks.Remove(_container.FindTask(0, tag) ?? _container.FindTask(taskId, tag));
+            });
         }
 
         private void Display(DTToastTemplateType type, Dictionary<string, string> values)

@@ -15,11 +15,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         public string Path { get; private set; }
 
-        public string Name
-        {
-            get { return System.IO.Path.GetFileNameWithoutExtension(Path); }
-        }
-
         public long Size { get; private set; }
     }
 }

@@ -209,9 +209,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 }
 
                 _discTypeStr = value;
-                // The notified name differs from this property's name, so bindings to DiscTypeStr
-                // receive no update from this setter.
-                OnPropertyChanged("MediaTypeStr");
+                OnPropertyChanged("DiscTypeStr");
             }
         }
 
@@ -226,8 +224,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 }
 
                 _discSizeStr = value;
-                // The notified name differs from this property's name, as with DiscTypeStr.
-                OnPropertyChanged("MediaSizeStr");
+                OnPropertyChanged("DiscSizeStr");
             }
         }
 
@@ -1523,7 +1520,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 }
 
                 _operationDescriptionDictionary = value;
-                OnPropertyChanged("WizardOperationDesc");
+                OnPropertyChanged("OperationDescriptionDictionary");
             }
         }
 

@@ -18,7 +18,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
     /// <summary>
     /// An entry of the data project as its tree shows it.
     /// </summary>
-    public class DataProjectItem : NotifyPropertyChangedObject, ISelectable
+    public class DataProjectItem : NotifyPropertyChangedObject
     {
         private readonly ObservableCollection<DataProjectItem> _items = new ObservableCollection<DataProjectItem>();
         private string _fileName;
@@ -63,7 +63,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
     /// The data project: the files and folders, kept in the engine's project tree that is burned
     /// or saved as an image, its file system, boot record, password and burn options.
     /// </summary>
-    public class WriteDataProjectVM : DataAudioDeviceSelectionVM, IBootableControls, IPasswordSetModel, ISelectableContainer
+    public class WriteDataProjectVM : DataAudioDeviceSelectionVM, IBootableControls, IPasswordSetModel
     {
         public readonly DataProjectTree fsTree = new DataProjectTree();
 
@@ -73,7 +73,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
         public Action<bool, long, bool> OnProgressChanged;
 
         private readonly IProjectTree _projectTree;
-        private readonly List<ISelectable> _selectedItems = new List<ISelectable>();
         private List<ViewModelItem<DiskFileSystemType>> _fileSystemCollection;
         private ViewModelItem<DiskFileSystemType> _currentFileSystem;
         private readonly List<ViewModelItem<TEmulationType>> _emulationTypesCollection = new List<ViewModelItem<TEmulationType>>
@@ -311,7 +310,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
         public void Clear()
         {
             _projectTree.Clear();
-            DeSelectAll();
             fsTree.Root[0].Items.Clear();
             fsTree.Root[0].FileName = DefaultLabel;
             PlannedSpace = 0;
@@ -319,36 +317,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 OnProgressChanged(false, 0, true);
             OnPropertyChanged("NextIsEnabled");
         }
-
-        #region Selection
-
-        public IEnumerable<ISelectable> ISelectedItems
-        {
-            get { return _selectedItems; }
-        }
-
-        public void SelectItem(ISelectable item, bool isSingleSelection = false)
-        {
-            if (isSingleSelection)
-                _selectedItems.Clear();
-            if (!_selectedItems.Contains(item))
-                _selectedItems.Add(item);
-            OnPropertyChanged("ISelectedItems");
-        }
-
-        public void DeSelectItem(ISelectable item)
-        {
-            _selectedItems.Remove(item);
-            OnPropertyChanged("ISelectedItems");
-        }
-
-        public void DeSelectAll()
-        {
-            _selectedItems.Clear();
-            OnPropertyChanged("ISelectedItems");
-        }
-
-        #endregion
 
         private void AddPlannedSpace(long size)
         {

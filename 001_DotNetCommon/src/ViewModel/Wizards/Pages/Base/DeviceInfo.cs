@@ -157,9 +157,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
         }
 
         /// <summary>
-        /// Close the disc after writing. Hides object.Finalize, which nothing here calls.
+        /// Close the disc after writing.
         /// </summary>
-        public new bool Finalize
+        public bool Finalize
         {
             get { return _finalize; }
             set { SetProperty(ref _finalize, value, "Finalize"); }
