@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DotNetCommon;
+using DotNetCommon.Enums;
+using DotNetCommon.Interfaces;
+using DotNetCommon.Utils;
+using DotNetCommon.Utils.Extensions;
+using DotNetCommon.ViewModel.SecondaryWindows;
+using DotNetCommon.ViewModel.Wizards.Base;
+using JalraLia.NET.Common.Utils.Clases;
+using Xunit;
+
+namespace DTAgent.Tests
+{
+    public class SmallJobsTests
+    {
+        private class SizeControls : ISizeSelectionControls
+        {
+            public bool IsSizeSelectionEnabled { get { return true; } }
+            public SizeMeasurement SizeMeasurement { get; set; }
+            public uint Size { get; set; }
+        }
+
+        [Theory]
+        [InlineData(1048575L, 64u, SizeMeasurement.MB)]
+        [InlineData(1572864L, 2u, SizeMeasurement.MB)]
+        [InlineData(10737418240L, 10240u, SizeMeasurement.MB)]
+        [InlineData(10737418241L, 11u, SizeMeasurement.GB)]
+        public void DiscSizeFromAFileIsRoundedUpAndAtLeast64MB(long bytes, uint size, SizeMeasurement measurement)
+        {
+            var controls = new SizeControls();
+
+            controls.SetSize(bytes);
+
+            Assert.Equal(size, controls.Size);
+            Assert.Equal(measurement, controls.SizeMeasurement);
+        }
+
+        [Fact]
+        public void RemovingSelectedKeyFilesSurvivesTheListReselecting()
+        {
+            var vm = new KeyFilesListControlVM();
+            vm.KeyFilesItemsControlCollection.Add("a.key");
+            vm.KeyFilesItemsControlCollection.Add("b.key");
+            vm.KeyFilesItemsControlCollection.Add("c.key");
+            var selected = new List<string> { "a.key", "c.key" };
+            vm.Select(selected);
+            // The list drops a removed item from its selection and hands the rest to Select again.
+            vm.KeyFilesItemsControlCollection.CollectionChanged += (s, e) =>
+            {
+                selected.RemoveAll(item => e.OldItems.Contains(item));
+                vm.Select(selected);
+            };
+
+            vm.RemoveItem();
+            Assert.Equal(new[] { "b.key" }, vm.KeyFilesItemsControlCollection);
+
+            vm.Select(new List<string> { "b.key" });
+            vm.DeSelectAll();
+            vm.RemoveItem();
+            Assert.Equal(new[] { "b.key" }, vm.KeyFilesItemsControlCollection);
+        }
+
+        [Fact]
+        public void SortAndAddRangeRaiseOneResetEach()
+        {
+            var collection = new SortableObservableCollection<int>();
+            var actions = new List<string>();
+            collection.CollectionChanged += (s, e) => actions.Add(e.Action.ToString());
+
+            collection.Sort((x, y) => x.CompareTo(y));
+            collection.AddRange(new[] { 5, 3, 9, 3, 1, 9, 0, 5, 2 });
+            collection.Sort((x, y) => x.CompareTo(y));
+
+            Assert.Equal(new[] { 0, 1, 2, 3, 3, 5, 5, 9, 9 }, collection);
+            Assert.Equal(new[] { "Reset", "Reset" }, actions);
+        }
+
+        [Fact]
+        public void WizardOperationFinishedReachesSubscribersUntilTheyLeave()
+        {
+            var received = new List<string>();
+            EventAggregator.WizardOperationFinishedHandler handler = (type, canceled, result) => received.Add(type + " " + canceled + " " + result);
+            EventAggregator.OnWizardOperationFinished += handler;
+
+            EventAggregator.FireWizardOperationFinished(ProjectType.CreateRAMDisc, true, 5);
+            EventAggregator.OnWizardOperationFinished -= handler;
+            EventAggregator.FireWizardOperationFinished(ProjectType.CreateRAMDisc, false, 0);
+
+            Assert.Equal(new[] { "CreateRAMDisc True 5" }, received);
+        }
+
+        [Fact]
+        public void SuccessShowsNoErrorDialog()
+        {
+            // Any other code opens a WPF message box, which cannot load under Mono.
+            ErrorHandler.ProcessError(0);
+        }
+
+        [Fact]
+        public void ResetToDefaultsGoesThroughThePropertiesAndNotifies()
+        {
+            var preferences = new UserPreferences { ConfirmExit = false, ConfirmDeleteImage = false };
+            var changed = new List<string>();
+            preferences.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            preferences.ResetToDefaults();
+
+            Assert.True(preferences.ConfirmExit);
+            Assert.True(preferences.ConfirmDeleteImage);
+            Assert.Equal(new[] { "ConfirmDeleteImage", "ConfirmExit" }, changed.OrderBy(name => name));
+        }
+
+        [Fact]
+        public void ReadyVolumeGivesItsOwnFiguresNotTheFallbacks()
+        {
+            DriveInfo drive = DriveInfo.GetDrives().First(d => d.IsReady && d.TotalSize > 0);
+            var usb = new UsbInfo(drive) { NotReadyTotalSize = -1, NotReadyAvailableFreeSpace = -1, NotReadyTotalFreeSpace = -1 };
+
+            Assert.Equal(drive.TotalSize, usb.TotalSize);
+            Assert.Equal(drive.DriveFormat, usb.DriveFormat);
+            Assert.True(usb.AvailableFreeSpace >= 0);
+            Assert.True(usb.TotalFreeSpace >= 0);
+        }
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using DotNetCommon.Utils;
+using DTAgent.Utilities;
+using ElriNex;
+using EngineLib;
+using Xunit;
+
+namespace DTAgent.Tests
+{
+    public class TrayDeviceUtilsTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "TrayDeviceUtilsTests-" + Guid.NewGuid().ToString("N"));
+        private readonly IDSDeviceManager _manager = new DSBusService().DeviceManager;
+
+        public TrayDeviceUtilsTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// The service's answer, as DeviceMenuItem and the view model receive it.
+        /// </summary>
+        private class Result : IDSAsyncResultHandler
+        {
+            private readonly ManualResetEventSlim _finished = new ManualResetEventSlim();
+            private int _result;
+
+            public void OnActionProcess(int nPercent, out int pbIsCanceled)
+            {
+                pbIsCanceled = 0;
+            }
+
+            public void OnActionFinished(int nErrorCode)
+            {
+                _result = nErrorCode;
+                _finished.Set();
+            }
+
+            public int Wait()
+            {
+                Assert.True(_finished.Wait(5000));
+                return _result;
+            }
+        }
+
+        /// <summary>
+        /// The menu name as DeviceMenuItem.RefreshInfo builds it.
+        /// </summary>
+        private static string MenuName(TDevice device)
+        {
+            IPhysicalDevice physDevice = DeviceUtils.FindPhysDevice(device.bsAttachedId, device.bsInterface);
+            return DeviceUtils.GetDeviceName(device.bsAttachedId, device.bsSource,
+                physDevice != null ? Char.ConvertFromUtf32((int)physDevice.GetLetter()) : "-",
+                device.edDeviceType, device.bsMediaLabel,
+                (!string.IsNullOrEmpty(device.bsDevicePath)) ? device.bsDevicePath[0].ToString() : "-",
+                device.bsMountedFolder);
+        }
+
+        [Fact]
+        public void MountingIntoAnEmptyDriveNamesItByLetterAndImage()
+        {
+            TDevice drive = _manager.GetDevice(0);
+            Assert.Equal("E:", MenuName(drive));
+            Assert.Equal("", DeviceUtils.GetSource(drive));
+
+            string image = Path.Combine(_folder, "disc one.iso");
+            var result = new Result();
+            _manager.ChangeMedia(drive.bsId, image, "", 0, 0, result);
+            Assert.Equal(0, result.Wait());
+
+            drive = _manager.GetDeviceById(drive.bsId);
+            Assert.Equal("E: disc one.iso", MenuName(drive));
+            Assert.Equal(image, DeviceUtils.GetSource(drive));
+        }
+
+        [Fact]
+        public void MountFolderFromTheMountMapReplacesTheLetter()
+        {
+            string image = Path.Combine(_folder, "disc.iso");
+            string folder = Path.Combine(_folder, "mounted here");
+            var map = new SerializableMap();
+            map.AddPair(EAttributes.MountFolderPath.ToString(), folder);
+            map.AddPair("DvdRegion", "1");
+            map.SaveMap(out string sMap);
+
+            var result = new Result();
+            _manager.Mount(image, null, 0, TDeviceEmulationType.etStandard, result, sMap);
+            Assert.Equal(0, result.Wait());
+
+            TDevice device = Enumerable.Range(0, _manager.DevicesCount).Select(_manager.GetDevice).Single(d => d.bsSource == image);
+            Assert.Equal(folder + " disc.iso", MenuName(device));
+        }
+
+        [Theory]
+        [InlineData("USB#1", "G", "", "G: disc.iso")]
+        [InlineData("", "-", "DATA DISC", "E: DATA DISC")]
+        public void AttachedDriveLetterAndMediaLabelWin(string attachedId, string letter, string mediaLabel, string expected)
+        {
+            string image = Path.Combine(_folder, "disc.iso");
+
+            Assert.Equal(expected, DeviceUtils.GetDeviceName(attachedId, image, letter, EDeviceType.enODD, mediaLabel, "E", ""));
+        }
+
+        [Fact]
+        public void RemovingARamDiskEmptiesItsFolderStructureAndKeepsItsSettings()
+        {
+            string pathXML = Path.Combine(_folder, "ram.xml");
+            File.WriteAllText(pathXML, "<?xml version=\"1.0\"?><RAMDisk Size=\"512\" Letter=\"R\"><Folder Name=\"Temp\"><Folder Name=\"a\" /></Folder>text</RAMDisk>");
+            var ramDisk = new TDevice { bsId = "7", bsPathXML = pathXML };
+
+            Assert.NotEqual("", DeviceUtils.GetRamXML(ramDisk));
+            DeviceUtils.RAMFolderClearStructure(ramDisk.bsPathXML, _manager, ramDisk.bsId, new Result());
+
+            XElement root = XDocument.Load(pathXML).Root;
+            Assert.Equal("RAMDisk", root.Name.LocalName);
+            Assert.True(root.IsEmpty);
+            Assert.Equal("512", (string)root.Attribute("Size"));
+            Assert.Equal("R", (string)root.Attribute("Letter"));
+            Assert.Equal("", DeviceUtils.GetRamXML(_manager.GetDevice(0)));
+        }
+    }
+}
