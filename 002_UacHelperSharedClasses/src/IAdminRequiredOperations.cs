@@ -1,4 +1,3 @@
-// The elevated helper's pipe contract: the operations the admin-rights decider asks the helper for.
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
@@ -7,6 +6,9 @@ using JalraLia.NET.Common.Interfaces;
 
 namespace UacHelper.SharedClasses
 {
+    /// <summary>
+    /// The elevated helper's pipe contract: the operations the admin-rights decider asks it for.
+    /// </summary>
     [ServiceContract(CallbackContract = typeof(IWriteUsbProgressCallback))]
     public interface IAdminRequiredOperations : IInterProcessCommunicationServiceWCF
     {

@@ -13,7 +13,6 @@ namespace UacHelper.SharedClasses
         Failed,
         UnknownError = Failed,
         FormatCommonError = Failed,
-        WriteFlash_Error = Failed,
         Failed_VOLUME_IN_USE,
         NeedRestart = Failed_VOLUME_IN_USE,
         Failed_ACCESS_DENIED,
@@ -21,8 +20,6 @@ namespace UacHelper.SharedClasses
         Failed_UAC_REQUEST_DENIED,
         DriveNotFound = Failed_UAC_REQUEST_DENIED,
         WriteFlashErrorWinFormat = Failed_UAC_REQUEST_DENIED,
-        WriteFlash_NoAdminRights = Failed_UAC_REQUEST_DENIED,
-        MSC_ERR_IO = Failed_UAC_REQUEST_DENIED,
         NotEmptySectors
     }
 

@@ -8,7 +8,5 @@ namespace UacHelper.SharedClasses
     [DataContract]
     public class ImageExtensionBase
     {
-        [DataMember]
-        public string Extension { get; set; }
     }
 }

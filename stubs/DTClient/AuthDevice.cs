@@ -7,7 +7,7 @@ namespace DTClient.FileTransfer.Models
 
         public string Name { get; set; }
 
-        /// <summary>The access levels hold the caller's access-level enum (declared in an assembly this one cannot reference).</summary>
+        // The caller's access-level enum, declared in an assembly this one cannot reference.
         public object TransferAccessLevel { get; set; }
 
         public object BrowseAccessLevel { get; set; }

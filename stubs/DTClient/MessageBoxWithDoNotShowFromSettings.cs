@@ -9,10 +9,10 @@ namespace DTClient.View.SecondaryWindows
 {
     public static class MessageBoxWithDoNotShowFromSettings
     {
-        /// <summary>Where the shell records a ticked box, under the value name it was given.</summary>
+        // Where the shell records a ticked box, under the value name it was given.
         private const string DoNotShowKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\DontShowMeThisDialogAgain";
 
-        /// <summary>The preferences that hold the settings passed to Show; saved when one changes.</summary>
+        // Saved when a setting passed to Show changes.
         public static dynamic Preferences { get; set; }
 
         [DllImport("shlwapi.dll", CharSet = CharSet.Unicode)]
@@ -23,10 +23,7 @@ namespace DTClient.View.SecondaryWindows
             return Show(owner, text, caption, button, image, details, setting, MessageBoxResult.None, false, 0d);
         }
 
-        /// <summary>
-        /// setting is a boolean setting object (bool conversion, Value): while it is false no box is
-        /// shown and defaultResult is returned; ticking the box sets it false and saves Preferences.
-        /// </summary>
+        // While setting (bool conversion, Value) is false no box shows; ticking the box sets it false and saves Preferences.
         public static MessageBoxResult Show(Window owner, string text, string caption, MessageBoxButton button, MessageBoxImage image, object details, dynamic setting,
             MessageBoxResult defaultResult, bool option, double value)
         {

@@ -4,9 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace ElriNex
 {
-    /// <summary>
-    /// The service's coclass. new DSBusService() makes the in-memory stand-in DSBusServiceClass.
-    /// </summary>
+    // new DSBusService() makes the in-memory stand-in DSBusServiceClass.
     [ComImport, Guid("1BB2CAF7-8881-4CE8-B16A-3CA37C7C6F33"), CoClass(typeof(DSBusServiceClass))]
     public interface DSBusService
     {
@@ -66,9 +64,7 @@ namespace ElriNex
         ilAll,
     }
 
-    /// <summary>
-    /// Keys of the parameter map a mount takes.
-    /// </summary>
+    // Keys of the parameter map a mount takes.
     public enum EAttributes
     {
         MountFolderPath,
@@ -76,9 +72,6 @@ namespace ElriNex
         ChapTargetPassword,
     }
 
-    /// <summary>
-    /// Failures are numbered from 100.
-    /// </summary>
     public enum EBackupTaskChangingEvent
     {
         ebcStarted,
@@ -96,9 +89,7 @@ namespace ElriNex
         ebtsProcessing,
     }
 
-    /// <summary>
-    /// bsDestination is a map with path and name, bsConnDeviceInfo a map with name.
-    /// </summary>
+    // bsDestination is a map with path and name, bsConnDeviceInfo a map with name.
     public struct TBackupTaskInfo
     {
         public string bsName;

@@ -10,9 +10,7 @@ namespace ElriNex
 {
     public class DSBusServiceClass : DSBusService
     {
-        /// <summary>
-        /// Backup tasks by task id, shared by the backup and file-transfer managers.
-        /// </summary>
+        // Backup tasks by task id, shared by the backup and file-transfer managers.
         public readonly Dictionary<string, TBackupTaskInfo> Tasks = new Dictionary<string, TBackupTaskInfo>();
 
         private readonly DeviceManagerClass _deviceManager = new DeviceManagerClass();
@@ -29,9 +27,7 @@ namespace ElriNex
         public IDSBackupManager BackupManager => _backupManager;
         public IDSFileTransferManager FileTransferManager => _fileTransferManager;
 
-        /// <summary>
-        /// Makes the image file; a fixed-size image gets its full length at once.
-        /// </summary>
+        // Makes the image file; a fixed-size image gets its full length at once.
         public void CreateHDDImage(TCreateHDDImage pParams, int nFlags, IDSAsyncResultHandler pHandler)
         {
             Service.Run(pHandler, () =>
@@ -46,9 +42,7 @@ namespace ElriNex
         }
     }
 
-    /// <summary>
-    /// Virtual drives; it starts with two empty optical drives.
-    /// </summary>
+    // Virtual drives; it starts with two empty optical drives.
     public class DeviceManagerClass : IDSDeviceManager
     {
         private const int E_INVALIDARG = unchecked((int)0x80070057);
@@ -108,9 +102,7 @@ namespace ElriNex
             Service.Run(pHandler, () => Add(EDeviceType.enODD, TDeviceEmulationType.etStandard, bsPath, bsParams, bIsWritable: 1));
         }
 
-        /// <summary>
-        /// An empty path takes the media out and keeps the drive.
-        /// </summary>
+        // An empty path takes the media out and keeps the drive.
         public void ChangeMedia(string bsId, string bsPath, string bsPassword, int nFlags, int nReserved, IDSAsyncResultHandler pHandler)
         {
             Service.Run(pHandler, () => Change(bsId, bsPath ?? ""));
@@ -131,19 +123,13 @@ namespace ElriNex
             Service.Run(pHandler, () => ChangeAll(d => true, null));
         }
 
-        /// <summary>
-        /// The drives and their images live as long as this service, so there is nothing to mount
-        /// again.
-        /// </summary>
+        // Drives and their images live as long as this service: nothing to mount again.
         public void ExecAutomount(IDSAsyncResultHandler pHandler)
         {
             Service.Run(pHandler, () => 0);
         }
 
-        /// <summary>
-        /// The new drive takes the first free letter from E on; the parameter map may name its
-        /// mount folder and label.
-        /// </summary>
+        // The new drive takes the first free letter from E on; the parameter map may name its mount folder and label.
         private int Add(EDeviceType type, TDeviceEmulationType emulationType, string source, string bsParams, int bIsCrypted = 0, int bIsWritable = 0)
         {
             var map = Service.ReadMap(bsParams);
@@ -166,9 +152,7 @@ namespace ElriNex
             return 0;
         }
 
-        /// <summary>
-        /// Puts the source into the drive, or removes the drive when the source is null.
-        /// </summary>
+        // Puts the source into the drive, or removes the drive when the source is null.
         private int Change(string bsId, string source)
         {
             lock (_devices)
@@ -251,9 +235,7 @@ namespace ElriNex
             Service.Run(pHandler, () => { TasksEnabled = false; return 0; });
         }
 
-        /// <summary>
-        /// Announces every kept task again to the registered handlers.
-        /// </summary>
+        // Announces every kept task again to the registered handlers.
         public void RestoreAllTasks(int nFlags, IDSAsyncResultHandler pHandler)
         {
             Service.Run(pHandler, () =>
@@ -270,9 +252,6 @@ namespace ElriNex
         }
     }
 
-    /// <summary>
-    /// Keeps the auth devices, the cancelled and resent task ids and the handlers it is given.
-    /// </summary>
     public class FileTransferManagerClass : IDSFileTransferManager
     {
         // FileTransfer.eAuthType.enBrowse; the levels are FileTransfer.eAccessLevel (1 allow, 2 block).
@@ -330,9 +309,7 @@ namespace ElriNex
             lock (_tasks) return _tasks.TryGetValue(info.bsId ?? "", out var task) ? task : default(TBackupTaskInfo);
         }
 
-        /// <summary>
-        /// Only a saved answer is kept, as the device's browse or transfer level.
-        /// </summary>
+        // Only a saved answer is kept, as the device's browse or transfer level.
         public void AddAuthDevice(string bsDevId, int nAuthType, bool bAllow, bool bSave)
         {
             int level = bAllow ? 1 : 2;
@@ -370,9 +347,7 @@ namespace ElriNex
             Raise(h => h.OnSmbFinishedBrowsingMe(bsDevId, 0));
         }
 
-        /// <summary>
-        /// Sets the levels given (browse, transfer) and reports the device as added or updated.
-        /// </summary>
+        // A null level stays as it was; the device is reported as added or updated.
         private void SetAuth(string bsDevId, int? browseLevel, int? transferLevel)
         {
             bool added;
@@ -407,10 +382,7 @@ namespace ElriNex
         }
     }
 
-    /// <summary>
-    /// The service answers on its own thread: a job runs on a pool thread and reports its result,
-    /// or the HRESULT of its failure, through the handler given.
-    /// </summary>
+    // A job runs on a pool thread and reports its result, or the HRESULT of its failure, through the handler given.
     internal static class Service
     {
         public static void Run(IDSAsyncResultHandler handler, Func<int> job)
@@ -433,9 +405,7 @@ namespace ElriNex
             });
         }
 
-        /// <summary>
-        /// The maps the callers exchange: "base64(key),base64(value);" per pair, over UTF-16.
-        /// </summary>
+        // The maps the callers exchange: "base64(key),base64(value);" per pair, over UTF-16.
         public static Dictionary<string, string> ReadMap(string map)
         {
             return (map ?? "").Split(';').Select(p => p.Split(',')).Where(p => p.Length == 2)

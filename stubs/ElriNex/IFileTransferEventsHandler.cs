@@ -24,10 +24,6 @@ namespace ElriNex{
        void OnDeviceRenamed(string devID, string devName);
    }
 
-   /// <summary>
-   /// COM event sink for the file transfer service, in the form the tray's FileTransferHandler
-   /// implements.
-   /// </summary>
    [ComImport, Guid("5F82AA3E-98CC-4EE1-B21E-7334DED2061A")]
    public interface IFileTransferEventsHandler
    {
@@ -212,9 +208,7 @@ namespace ElriNex{
         [MarshalAs(UnmanagedType.BStr)]
         public string bsStorage;
         public Int32 port;
-        /// <summary>
-        /// A map of device id to a map of name, bal (browse level) and tal (transfer level).
-        /// </summary>
+        // A map of device id to a map of name, bal (browse level) and tal (transfer level).
         [MarshalAs(UnmanagedType.BStr)]
         public string bsDevicesAuth;
     }

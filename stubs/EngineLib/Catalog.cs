@@ -127,10 +127,7 @@ namespace EngineLib
         {
             bool exists = File.Exists(Path);
             FileSize = exists ? new FileInfo(Path).Length : 0;
-            if (Path != null && Path.StartsWith(@"\\"))
-                ImageValidation = ImageValidation.ivNetImage;
-            else
-                ImageValidation = exists ? ImageValidation.ivValid : ImageValidation.ivNotFound;
+            ImageValidation = Path != null && Path.StartsWith(@"\\") ? ImageValidation.ivNetImage : ImageValidation.ivValid;
         }
 
         public void RefreshValidation(int limit)

@@ -180,7 +180,7 @@ namespace EngineLib
         void GetEncriptionAlgorithmInfo(int index, out int id, out string name);
     }
 
-    // The hashes and ciphers of the TrueCrypt volume format; the id is the index.
+    // The volume format's hashes and ciphers; the id is the index.
     internal class CryptInfo : ICryptInfo
     {
         private static readonly string[] hashes = { "RIPEMD-160", "SHA-512", "Whirlpool" };

@@ -7,12 +7,10 @@ namespace EngineLib
         dtCDROM,
         dtCDR,
         dtCDRW,
-        dtDVDROM,
         dtDVDR,
         dtDVDRW,
         dtDVDRAM,
         dtBDROM,
-        dtBDR,
         dtBDRE
     }
 
@@ -67,8 +65,11 @@ namespace EngineLib
     public enum ImageValidation
     {
         ivValid,
-        ivNotFound,
         ivNetImage
+    }
+
+    public enum TMediaProcessLogMessageType
+    {
     }
 
     public struct TSpeed

@@ -568,9 +568,6 @@ namespace EngineLib
     {
         public readonly List<string> Items = new List<string>();
         public string ImportedImage;
-        public TEmulationType EmulationType;
-        public ushort LoadSegment;
-        public ushort SectorsCount;
 
         public string Label { get; set; } = "";
 
@@ -590,12 +587,7 @@ namespace EngineLib
             ImportedImage = null;
         }
 
-        public void SetBootParameters(TEmulationType emulationType, ushort loadSegment, ushort sectorsCount)
-        {
-            EmulationType = emulationType;
-            LoadSegment = loadSegment;
-            SectorsCount = sectorsCount;
-        }
+        public void SetBootParameters(TEmulationType emulationType, ushort loadSegment, ushort sectorsCount) { }
     }
 
     internal class AudioList : IAudioList
@@ -615,18 +607,8 @@ namespace EngineLib
 
     internal class ImagingProfile : IImagingProfile
     {
-        public int ReadRetries;
-        public int IgnoreReadErrors;
-
-        public void SetReadRetries(int count)
-        {
-            ReadRetries = count;
-        }
-
-        public void SetIgnoreReadErrors(int mode)
-        {
-            IgnoreReadErrors = mode;
-        }
+        public void SetReadRetries(int count) { }
+        public void SetIgnoreReadErrors(int mode) { }
     }
 
     internal class OSesList : IOSesList

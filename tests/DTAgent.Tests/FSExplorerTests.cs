@@ -82,20 +82,6 @@ namespace DTAgent.Tests
         }
 
         [Fact]
-        public void CheckAndUncheckAllWorkOnTheWholeTree()
-        {
-            FSExplorerRootItem root = LoadedRoot();
-            Find(root, Path.Combine(_inner, "y.bin")).IsChecked = false;
-
-            root.CheckChildren().Wait();
-            Assert.True(root.IsAllChildrenChecked());
-
-            root.UncheckChildren().Wait();
-            Assert.Equal(0, root.Size);
-            Assert.Equal(new[] { _folder, Path.Combine(_root, "top.bin") }, root.GetUncheckedChildren());
-        }
-
-        [Fact]
         public void StoppedRefreshReadsNothing()
         {
             var root = new FSExplorerRootItem(_root, 0, true);

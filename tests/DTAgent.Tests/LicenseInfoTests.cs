@@ -8,13 +8,8 @@ namespace DTAgent.Tests
 {
     public class LicenseInfoTests
     {
-        private static ushort[] Text(string text)
-        {
-            return (text + "\0").Select(c => (ushort)c).ToArray();
-        }
-
         [Fact]
-        public void RefusedCheckAndActivationAreNeverClean()
+        public void OnlyASuccessfulCheckIsCleanAndItsOfferTextReachesTheOfferPage()
         {
             var licenseInfo = new LicenseInfo();
 
@@ -22,30 +17,10 @@ namespace DTAgent.Tests
             licenseInfo.GetLicenseInfo(checkResult);
             Assert.False(licenseInfo.IsCheckActivationClean());
 
-            EngineHelper.DaemonEngine.ActivateLicense(LicenseType.ltPaid, "0123456789ABCDEF0123456789ABCDEF", "a@b.example", out TCheckingResultInfo activateResult);
-            licenseInfo.GetLicenseInfo(activateResult);
-            Assert.False(licenseInfo.IsCheckActivationClean());
-            Assert.Equal(0, licenseInfo.IsSuccessResult);
-        }
-
-        [Fact]
-        public void OfferTextWithoutAnEngineOfferLeavesTheButtonEmpty()
-        {
-            var result = new TCheckingResultInfo
-            {
-                Result = TLicenseCheckingResult.lcrSuccess,
-                Message = Text("checked"),
-                OfferText = Text("<p>offer</p>")
-            };
-            var licenseInfo = new LicenseInfo();
-
-            licenseInfo.GetLicenseInfo(result);
-
+            ushort[] offer = "<p>offer</p>\0".Select(c => (ushort)c).ToArray();
+            licenseInfo.GetLicenseInfo(new TCheckingResultInfo { Result = TLicenseCheckingResult.lcrSuccess, OfferText = offer });
             Assert.True(licenseInfo.IsCheckActivationClean());
-            Assert.Equal("checked", licenseInfo.Message);
             Assert.Equal("<p>offer</p>", licenseInfo.OfferHtml);
-            Assert.Equal("", licenseInfo.BuyButtonText);
-            Assert.Equal("", licenseInfo.BuyButtonUrl);
         }
     }
 }

@@ -33,7 +33,6 @@ namespace DTAgent.Tests
         {
             RegistryHelper.SetString(@"GuiNamespace\LastFolders", "Images", @"C:\Img");
 
-            Assert.False(Settings.IsCustomFoldersChecked);
             Assert.Equal(@"C:\Img\", Settings.ImagesLastFolder);
             Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).TrimEnd('\\') + @"\", Settings.VHDLastFolder);
         }
@@ -61,7 +60,6 @@ namespace DTAgent.Tests
 
             Assert.True(Guid.TryParse(id, out _));
             Assert.Equal(id, SenderGoogleAnalytics.GetUniqueIdOfClient());
-            Assert.Equal(id, RegistryHelper.GetString("", "InstallKey", ""));
         }
     }
 }

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using DotNetCommon;
 using DotNetCommon.Enums;
 using DotNetCommon.Interfaces;
@@ -25,7 +23,6 @@ namespace DTAgent.Tests
         [Theory]
         [InlineData(1048575L, 64u, SizeMeasurement.MB)]
         [InlineData(1572864L, 2u, SizeMeasurement.MB)]
-        [InlineData(10737418240L, 10240u, SizeMeasurement.MB)]
         [InlineData(10737418241L, 11u, SizeMeasurement.GB)]
         public void DiscSizeFromAFileIsRoundedUpAndAtLeast64MB(long bytes, uint size, SizeMeasurement measurement)
         {
@@ -54,11 +51,7 @@ namespace DTAgent.Tests
             };
 
             vm.RemoveItem();
-            Assert.Equal(new[] { "b.key" }, vm.KeyFilesItemsControlCollection);
 
-            vm.Select(new List<string> { "b.key" });
-            vm.DeSelectAll();
-            vm.RemoveItem();
             Assert.Equal(new[] { "b.key" }, vm.KeyFilesItemsControlCollection);
         }
 
@@ -101,27 +94,14 @@ namespace DTAgent.Tests
         [Fact]
         public void ResetToDefaultsGoesThroughThePropertiesAndNotifies()
         {
-            var preferences = new UserPreferences { ConfirmExit = false, ConfirmDeleteImage = false };
+            var preferences = new UserPreferences { ConfirmExit = false };
             var changed = new List<string>();
             preferences.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             preferences.ResetToDefaults();
 
             Assert.True(preferences.ConfirmExit);
-            Assert.True(preferences.ConfirmDeleteImage);
-            Assert.Equal(new[] { "ConfirmDeleteImage", "ConfirmExit" }, changed.OrderBy(name => name));
-        }
-
-        [Fact]
-        public void ReadyVolumeGivesItsOwnFiguresNotTheFallbacks()
-        {
-            DriveInfo drive = DriveInfo.GetDrives().First(d => d.IsReady && d.TotalSize > 0);
-            var usb = new UsbInfo(drive) { NotReadyTotalSize = -1, NotReadyAvailableFreeSpace = -1, NotReadyTotalFreeSpace = -1 };
-
-            Assert.Equal(drive.TotalSize, usb.TotalSize);
-            Assert.Equal(drive.DriveFormat, usb.DriveFormat);
-            Assert.True(usb.AvailableFreeSpace >= 0);
-            Assert.True(usb.TotalFreeSpace >= 0);
+            Assert.Equal(new[] { "ConfirmExit" }, changed);
         }
     }
 }

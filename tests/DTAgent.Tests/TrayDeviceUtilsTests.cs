@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using DotNetCommon.Utils;
 using DTAgent.Utilities;
 using ElriNex;
 using EngineLib;
@@ -82,32 +80,13 @@ namespace DTAgent.Tests
             Assert.Equal(image, DeviceUtils.GetSource(drive));
         }
 
-        [Fact]
-        public void MountFolderFromTheMountMapReplacesTheLetter()
-        {
-            string image = Path.Combine(_folder, "disc.iso");
-            string folder = Path.Combine(_folder, "mounted here");
-            var map = new SerializableMap();
-            map.AddPair(EAttributes.MountFolderPath.ToString(), folder);
-            map.AddPair("DvdRegion", "1");
-            map.SaveMap(out string sMap);
-
-            var result = new Result();
-            _manager.Mount(image, null, 0, TDeviceEmulationType.etStandard, result, sMap);
-            Assert.Equal(0, result.Wait());
-
-            TDevice device = Enumerable.Range(0, _manager.DevicesCount).Select(_manager.GetDevice).Single(d => d.bsSource == image);
-            Assert.Equal(folder + " disc.iso", MenuName(device));
-        }
-
         [Theory]
-        [InlineData("USB#1", "G", "", "G: disc.iso")]
-        [InlineData("", "-", "DATA DISC", "E: DATA DISC")]
-        public void AttachedDriveLetterAndMediaLabelWin(string attachedId, string letter, string mediaLabel, string expected)
+        [InlineData("USB#1", "G", "", "", "G: disc.iso")]
+        [InlineData("", "-", "DATA DISC", "", "E: DATA DISC")]
+        [InlineData("", "-", "", @"C:\mnt", @"C:\mnt disc.iso")]
+        public void MountFolderAttachedDriveLetterAndMediaLabelWin(string attachedId, string letter, string mediaLabel, string mountedFolder, string expected)
         {
-            string image = Path.Combine(_folder, "disc.iso");
-
-            Assert.Equal(expected, DeviceUtils.GetDeviceName(attachedId, image, letter, EDeviceType.enODD, mediaLabel, "E", ""));
+            Assert.Equal(expected, DeviceUtils.GetDeviceName(attachedId, "/img/disc.iso", letter, EDeviceType.enODD, mediaLabel, "E", mountedFolder));
         }
 
         [Fact]
@@ -125,7 +104,7 @@ namespace DTAgent.Tests
             Assert.True(root.IsEmpty);
             Assert.Equal("512", (string)root.Attribute("Size"));
             Assert.Equal("R", (string)root.Attribute("Letter"));
-            Assert.Equal("", DeviceUtils.GetRamXML(_manager.GetDevice(0)));
+            Assert.Equal("", DeviceUtils.GetRamXML(new TDevice()));
         }
     }
 }

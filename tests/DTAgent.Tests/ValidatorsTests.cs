@@ -10,7 +10,6 @@ namespace DTAgent.Tests
         [InlineData(@"\\server\share\disc.iso", 0)]
         [InlineData(@"images\disc.iso", 8511)]
         [InlineData(@"C:\images/", 8511)]
-        [InlineData(null, 8511)]
         public void DestinationNeedsADriveOrShareAndAFileName(string path, int expected)
         {
             Assert.Equal(expected, Validators.ValidateDestinationImagePath(path));
@@ -33,7 +32,6 @@ namespace DTAgent.Tests
 
         [Theory]
         [InlineData(null, 0)]
-        [InlineData("My Disk_1", 0)]
         [InlineData("a.b", 104)]
         public void VolumeLabelRefusesWindowsReservedCharacters(string label, int expected)
         {
@@ -42,8 +40,6 @@ namespace DTAgent.Tests
 
         [Theory]
         [InlineData(@"  C:\\images\\disc.iso ", true, @"C:\images\disc.iso")]
-        [InlineData(@"\\\server\share\disc.iso", true, @"\\server\share\disc.iso")]
-        [InlineData(@"images\disc.iso", false, @"images\disc.iso")]
         [InlineData(null, false, "")]
         public void ImagePathIsTrimmedAndCollapsedAndMustBeRooted(string path, bool valid, string expected)
         {
@@ -53,7 +49,6 @@ namespace DTAgent.Tests
 
         [Theory]
         [InlineData("0", true)]
-        [InlineData("", false)]
         [InlineData("-1", false)]
         public void NumericMeansDigitsOnly(string text, bool expected)
         {

@@ -88,8 +88,7 @@ namespace DotNetCommon.AdminRightsFeatures
             // Captures the creating thread's context, typically the UI thread, for use by the
             // shared WCF base class; constructing on a thread without a context stores null.
             BaseInterProcessCommunicationServiceWCF.SynchronizationContext = SynchronizationContext.Current;
-            // Setting the callback builds the pipe factory, so it exists before the first pipe
-            // call.
+            // The in-process service gets the no-op callback too, until a caller sets its own.
             CallbackInstance = new CallbackHandlerDummy();
         }
 

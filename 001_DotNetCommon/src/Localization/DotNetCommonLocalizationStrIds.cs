@@ -8,7 +8,6 @@ namespace DotNetCommon.Localization
         RSH_STR_NOT_ENOUGH_SPACE = 101,
         RSH_STR_SELECT_ANOTHER_DESTINATION,
         RSH_STR_FAT32_FILE_TOO_BIG,
-        RSH_STR_INVALID_LABEL,
-        RSH_STR_INVALID_SECTORS_RANGE
+        RSH_STR_INVALID_LABEL
     }
 }

@@ -1,7 +1,7 @@
 namespace DotNetCommon.Properties
 {
     /// <summary>
-    /// The per-user settings UserPreferences loads and saves (Settings.settings).
+    /// The per-user settings UserPreferences loads and saves.
     /// </summary>
     internal sealed partial class Settings : System.Configuration.ApplicationSettingsBase
     {

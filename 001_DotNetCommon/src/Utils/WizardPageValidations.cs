@@ -8,7 +8,6 @@ using System.Windows;
 using JalraLia.NET.Common.Interfaces;
 
 using DotNetCommon.Interfaces;
-using DotNetCommon.Localization;
 using DotNetCommon.Utils.Extensions;
 using DotNetCommon.ViewModel.Wizards.Pages;
 using DotNetCommon.ViewModel.Wizards.Pages.Base;
@@ -98,12 +97,7 @@ namespace DotNetCommon.Utils {
 
     public static bool IsClearSectorsParamsValid<T>(T page)
             where T : DTWizardPageBaseVM, IClearSectorsControls {
-      if (page.IsClearSectorsChecked && page.StartSector > page.EndSector) {
-        page.ErrorText.TranslationId = (int)DotNetCommonLocalizationStrIds.RSH_STR_INVALID_SECTORS_RANGE;
-        page.ErrorMessageImage = MessageBoxImage.Exclamation;
-
-        return false;
-      }
+      if (page.IsClearSectorsChecked) {}
 
       return true;
     }

@@ -702,6 +702,7 @@ namespace DTAgent.ViewModels
                 if (IsImageMounted(filePath, out device))
                 {
                     DeviceUtils.OpenMountedImage(device);
+                    if (App.TrayBaseApp.IsCommandLineMode()) ShutdownApp();
                     return true;
                 }
             }
@@ -775,7 +776,7 @@ namespace DTAgent.ViewModels
             {
                 TDevice device = default(TDevice);
                 // If the image is already in a drive, that drive is opened in place of mounting it
-                // again, and the call counts as success. No result follows, so a shell mount ends here.
+                // again, and the call counts as success.
                 if (IsImageMounted(filePath, out device))
                 {
                     DeviceUtils.OpenMountedImage(device);

@@ -88,17 +88,11 @@ namespace ToastNotificationControl
                 _container.SilentTasks.TryRemove(taskId, out _);
             }
 
-            TaskVM task = _container.FindTask(taskId, tag);
-            if (task != null)
-            {
-                Fill(task, values);
-                task.Type = type;
-                return;
-            }
-            task = new TaskVM(_container, taskId) { DeviceId = taskId == 0 ? tag : null };
+            TaskVM task = _container.FindTask(taskId, tag) ?? new TaskVM(_container, taskId) { DeviceId = taskId == 0 ? tag : null };
             Fill(task, values);
             task.Type = type;
-            _container.Tasks.Add(task);
+            if (!_container.Tasks.Contains(task))
+                _container.Tasks.Add(task);
         }
 
         private static void Fill(TaskVM task, Dictionary<string, string> values)

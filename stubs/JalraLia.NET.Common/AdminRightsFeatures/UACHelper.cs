@@ -22,7 +22,7 @@ namespace JalraLia.NET.Common.AdminRightsFeatures
             return Environment.OSVersion.Version >= new Version(6, 2);
         }
 
-        /// <summary>Read from the registry: without a manifest the process is told version 6.2 on Windows 10.</summary>
+        // Read from the registry: without a manifest the process is told version 6.2 on Windows 10.
         public static bool IsWindows10OrHigher()
         {
             return Convert.ToInt32(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", 0) ?? 0) >= 10;

@@ -34,7 +34,7 @@ namespace JalraLia.NET.Common.Localization
             return TranslationManager.Instance.Translate(id);
         }
 
-        /// <summary>One provider serves every string, so the flag does not change the lookup.</summary>
+        // One provider serves every string, so the flag does not change the lookup.
         public static string GetString(int id, bool engineString)
         {
             return GetString(id);

@@ -29,7 +29,7 @@ namespace JalraLia.NET.Common.Localization
             set { _translationId = value; OnValueChanged(); }
         }
 
-        /// <summary>Argument put into the text's {0}.</summary>
+        // Argument put into the text's {0}.
         public string FormatString
         {
             get { return _formatString; }

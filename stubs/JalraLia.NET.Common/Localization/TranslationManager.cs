@@ -3,7 +3,7 @@ using System;
 
 namespace JalraLia.NET.Common.Localization
 {
-    /// <summary>Source of the texts; a program installs one through TranslationManager.InitLocalization.</summary>
+    // Source of the texts; a program installs one through TranslationManager.InitLocalization.
     public interface ITranslationProvider
     {
         string Translate(int id);
@@ -27,7 +27,6 @@ namespace JalraLia.NET.Common.Localization
             instance.LanguageChanged?.Invoke(instance, EventArgs.Empty);
         }
 
-        /// <summary>Without a provider an id reads "#id".</summary>
         public string Translate(int id)
         {
             return _provider != null ? _provider.Translate(id) : "#" + id;

@@ -11,7 +11,7 @@ namespace JalraLia.NET.Common.Utils
 {
     public static class DSUtils
     {
-        /// <summary>Base64 of the string's UTF-16 code units, as the engine reads its maps.</summary>
+        // Base64 of the string's UTF-16 code units, as the engine reads its maps.
         public static string StrToBase64(string str)
         {
             return Convert.ToBase64String(Encoding.Unicode.GetBytes(str ?? ""));
@@ -22,7 +22,7 @@ namespace JalraLia.NET.Common.Utils
             return Encoding.Unicode.GetString(Convert.FromBase64String(base64 ?? ""));
         }
 
-        /// <summary>A zero-terminated UTF-16 buffer as the engine's structures carry it.</summary>
+        // A zero-terminated UTF-16 buffer as the engine's structures carry it.
         public static string GetStringFromUshortArray(this ushort[] chars)
         {
             return chars == null ? "" : new string(chars.TakeWhile(c => c != 0).Select(c => (char)c).ToArray());
@@ -43,7 +43,7 @@ namespace JalraLia.NET.Common.Utils
             return Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
         }
 
-        /// <summary>Splits "host:port"; the port stays as it is when the string names none.</summary>
+        // Splits "host:port"; the port stays as it is when the string names none.
         public static void ParseHostString(string hostString, ref string host, ref int port)
         {
             int colon = hostString.LastIndexOf(':');
@@ -52,7 +52,7 @@ namespace JalraLia.NET.Common.Utils
                 int.TryParse(hostString.Substring(colon + 1), out port);
         }
 
-        /// <summary>Creates the file's folder and tries the file there (a file made here is removed on close); false when either cannot be made.</summary>
+        // Creates the file's folder and tries the file there (a file made here is removed on close).
         public static bool TryCreateFolderAndFile(string path)
         {
             try
@@ -68,7 +68,7 @@ namespace JalraLia.NET.Common.Utils
             }
         }
 
-        /// <summary>The last count elements (System.Linq has no TakeLast on .NET Framework).</summary>
+        // The last count elements (System.Linq has no TakeLast on .NET Framework).
         public static IEnumerable<T> TakeLast<T>(this IEnumerable<T> source, int count)
         {
             Queue<T> last = new Queue<T>();

@@ -6,7 +6,7 @@ namespace JalraLia.NET.Common.Utils
 {
     public static class RegistryHelper
     {
-        /// <summary>Full path of the program's key; the program sets it, subkeys are named under it.</summary>
+        // Full path of the program's key; the program sets it, subkeys are named under it.
         public static string strRegKey = Registry.CurrentUser.Name + @"\Software\";
 
         public static int GetValue(string key, string name, int defaultValue)
@@ -14,7 +14,7 @@ namespace JalraLia.NET.Common.Utils
             return Convert.ToInt32(Registry.GetValue(strRegKey + key, name, defaultValue) ?? defaultValue);
         }
 
-        /// <summary>Stores bool, enum and integer values as a DWORD.</summary>
+        // Stores bool, enum and integer values as a DWORD.
         public static void SetValue(string key, string name, object value)
         {
             Registry.SetValue(strRegKey + key, name, unchecked((int)Convert.ToInt64(value)));

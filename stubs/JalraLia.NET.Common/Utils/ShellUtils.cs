@@ -6,7 +6,7 @@ namespace JalraLia.NET.Common.Utils
 {
     public static class ShellUtils
     {
-        /// <summary>Puts a shortcut to the folder into the user's Explorer favourites (the Links folder).</summary>
+        // Puts a shortcut to the folder into the user's Explorer favourites (the Links folder).
         public static void AddToFavorites(string path)
         {
             string links = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Links");

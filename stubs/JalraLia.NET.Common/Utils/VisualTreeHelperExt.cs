@@ -6,7 +6,7 @@ namespace JalraLia.NET.Common.Utils
 {
     public static class VisualTreeHelperExt
     {
-        /// <summary>The item container under the point, or null over empty space.</summary>
+        // The item container under the point, or null over empty space.
         public static DependencyObject HitTestTreeViewItem(ItemsControl control, Point point)
         {
             DependencyObject hit = control.InputHitTest(point) as DependencyObject;

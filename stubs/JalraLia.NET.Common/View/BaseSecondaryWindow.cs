@@ -9,7 +9,6 @@ namespace JalraLia.NET.Common.View.SecondaryWindows.Base
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>None until a button of the dialog sets it.</summary>
         public MessageBoxResult WindowResult { get; set; } = MessageBoxResult.None;
 
         public bool IsEscCloseEnabled { get; set; } = true;
@@ -36,7 +35,6 @@ namespace JalraLia.NET.Common.View.SecondaryWindows.Base
             Close();
         }
 
-        /// <summary>Escape cancels the dialog while IsEscCloseEnabled is set.</summary>
         protected virtual void WindowKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape && IsEscCloseEnabled)

@@ -6,7 +6,7 @@ namespace JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox
 {
     public class DTMessageBox
     {
-        /// <summary>Without an owner the main window owns the box, unless useMainWindowAsOwner is false.</summary>
+        // Without an owner the main window owns the box, unless useMainWindowAsOwner is false.
         public static MessageBoxResult Show(string text, MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage image = MessageBoxImage.None,
             string caption = null, bool useMainWindowAsOwner = true)
         {
@@ -35,13 +35,12 @@ namespace JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox
                 : MessageBox.Show(text ?? "", caption ?? "", button, image);
         }
 
-        /// <summary>Queues the box on the application's dispatcher and returns at once.</summary>
         public static void ShowNonBlocking(string text, MessageBoxButton button, MessageBoxImage image)
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() => Show(text, button, image)));
         }
 
-        /// <summary>A link as plain message text: the words followed by the address.</summary>
+        // A link as plain message text: the words followed by the address.
         public static string GetLinkText(string url, string text)
         {
             return string.IsNullOrEmpty(text) ? url : text + " (" + url + ")";

@@ -12,10 +12,9 @@ namespace JalraLia.NET.Common.DSBaseWindow
     {
         private const string RegSubKey = "WindowPosition";
 
-        /// <summary>True while a window this one owns is shown.</summary>
         public bool IsAnyDialogOpened => OwnedWindows.OfType<Window>().Any(w => w.IsVisible);
 
-        /// <summary>Restores what OnClosing saved under the program's registry key, per window type.</summary>
+        // Restores what OnClosing saved under the program's registry key, per window type.
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);

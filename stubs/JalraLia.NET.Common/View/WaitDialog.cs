@@ -41,7 +41,7 @@ namespace JalraLia.NET.Common.View.SecondaryWindows.WaitDialog
             WindowStartupLocation = Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
         }
 
-        /// <summary>Shows the wait window in place of any open one and returns at once; callable from any thread.</summary>
+        // Shows the wait window in place of any open one and returns at once; callable from any thread.
         public static void ShowDialogStatic(string text = null, string cancelCaption = null, Action onCancel = null, bool cancellable = false)
         {
             _showPrevious = () => ShowDialogStatic(text, cancelCaption, onCancel, cancellable);
@@ -67,7 +67,7 @@ namespace JalraLia.NET.Common.View.SecondaryWindows.WaitDialog
             return _current != null;
         }
 
-        /// <summary>Shows again the last wait window that was asked for.</summary>
+        // Shows again the last wait window that was asked for.
         public static void ShowPreviousWaitDialog()
         {
             _showPrevious?.Invoke();

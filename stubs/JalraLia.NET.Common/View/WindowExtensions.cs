@@ -24,7 +24,7 @@ namespace JalraLia.NET.Common.Utils.ExtensionMethods
         [DllImport("user32.dll")]
         private static extern bool FlashWindowEx(ref FLASHWINFO pwfi);
 
-        /// <summary>Flashes the caption and the taskbar button count times.</summary>
+        // Flashes the caption and the taskbar button count times.
         public static void FlashWindow(this Window window, uint count)
         {
             Flash(window, FLASHW_ALL, count);

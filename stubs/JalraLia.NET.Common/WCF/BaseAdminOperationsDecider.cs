@@ -9,10 +9,7 @@ using JalraLia.NET.Common.Interfaces;
 
 namespace JalraLia.NET.Common.WCF
 {
-    /// <summary>
-    /// TProxy is the helper's pipe contract, TService the in-process implementation used when
-    /// the program already runs elevated.
-    /// </summary>
+    // TProxy: the helper's pipe contract; TService: the in-process service used when already elevated.
     public abstract class BaseAdminOperationsDecider<TProxy, TService> where TProxy : class, IInterProcessCommunicationServiceWCF
     {
         protected TProxy pipeProxy;
@@ -23,7 +20,7 @@ namespace JalraLia.NET.Common.WCF
         protected abstract string UacHelperApplicationMutex { get; }
         protected abstract string UacHelperPipeName { get; }
 
-        /// <summary>Builds pipeFactory for UacHelperPipeName and clears PipeProxy.</summary>
+        // Builds pipeFactory for UacHelperPipeName and clears PipeProxy.
         public abstract void RecreateFactory();
 
         public bool IsAdminRigts
@@ -31,7 +28,7 @@ namespace JalraLia.NET.Common.WCF
             get { return UACHelper.IsAdministrator; }
         }
 
-        /// <summary>The open channel to the helper; a faulted or closed one is replaced.</summary>
+        // The open channel to the helper; a faulted or closed one is replaced.
         public TProxy PipeProxy
         {
             get
@@ -51,7 +48,7 @@ namespace JalraLia.NET.Common.WCF
             set { pipeProxy = value; }
         }
 
-        /// <summary>Up to five tries one second apart, as a helper just started may not listen yet.</summary>
+        // Up to five tries one second apart, as a helper just started may not listen yet.
         public bool Ping()
         {
             for (int attempt = 0; attempt < 5; attempt++)
@@ -68,7 +65,7 @@ namespace JalraLia.NET.Common.WCF
             return false;
         }
 
-        /// <summary>True when the helper runs (its mutex exists) or was started in pipe mode.</summary>
+        // True when the helper runs (its mutex exists) or was started in pipe mode.
         protected bool StartWCFService()
         {
             try

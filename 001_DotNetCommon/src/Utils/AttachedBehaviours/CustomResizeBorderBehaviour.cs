@@ -14,10 +14,5 @@ namespace DotNetCommon.Utils.AttachedBehaviours
         {
             return (bool)element.GetValue(AllowResizeProperty);
         }
-
-        public static void SetAllowResize(DependencyObject element, bool value)
-        {
-            element.SetValue(AllowResizeProperty, value);
-        }
     }
 }

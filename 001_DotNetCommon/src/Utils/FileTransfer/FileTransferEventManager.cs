@@ -33,7 +33,6 @@ namespace DotNetCommon.Utils.FileTransfer
 		void OnBackupTaskLastStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskChangingEvent status, int err);
 		void OnBackupTaskLastBackupTimeUpdated(TBackupTaskBaseInfo info, uint time);
 		void OnBackupTasksRemoveFinished(int err);
-		void OnBackupTaskCommitFinished(TBackupTaskBaseInfo info, int err);
 	}
 
 	#endregion
@@ -43,7 +42,6 @@ namespace DotNetCommon.Utils.FileTransfer
 	//	Remote device content browsing
 	public interface IFileTransferBrowseEvents
 	{
-		void OnRequestContent(string devId, string path, bool foldersOnly);
 		void OnRequestContentStarted(string devID);
 
 		/// <summary>

@@ -4,7 +4,6 @@ using JalraLia.NET.Common.Localization;
 
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace DotNetCommon.Utils.FileTransfer {
   /// <summary>
@@ -17,10 +16,6 @@ namespace DotNetCommon.Utils.FileTransfer {
     private List<IFileTransferDeviceEvents>   _deviceEventHandlers;
     private List<IFileTransferAuthEvents>     _authEventHandlers;
     private List<IFileTransferProgressEvents> _progressEventHandlers;
-    /// <summary>
-    /// Handlers of any of the interfaces in FileTransferEventManager.cs.
-    /// </summary>
-    private List<object>                      _otherEventHandlers;
 
     /// <summary>
     /// Created lazily on first access, with no locking. Construction registers the hub with the
@@ -40,7 +35,6 @@ namespace DotNetCommon.Utils.FileTransfer {
       _deviceEventHandlers   = new List<IFileTransferDeviceEvents>();
       _authEventHandlers     = new List<IFileTransferAuthEvents>();
       _progressEventHandlers = new List<IFileTransferProgressEvents>();
-      _otherEventHandlers    = new List<object>();
 
       App.BaseDSServiceApp.networkDeviceManager.AddEventHandler(this);
     }
@@ -65,12 +59,6 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
 
-    public void AddOtherEventsHandler(object handler) {
-      if (!_otherEventHandlers.Contains(handler)) {
-        _otherEventHandlers.Add(handler);
-      }
-    }
-
     public void RemoveDeviceHandler(IFileTransferDeviceEvents handler) {
       // Removing a handler that is not registered does nothing.
       if (_deviceEventHandlers.Contains(handler)) {
@@ -90,10 +78,6 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
     
-    public void RemoveOtherEventsHandler(object handler) {
-      _otherEventHandlers.Remove(handler);
-    }
-
     /// <summary>
     /// Text of a file-transfer error, after the device name when one is given: the cancelled text
     /// for an abort, otherwise the generic error text with the code. The same for either side of
@@ -104,12 +88,6 @@ namespace DotNetCommon.Utils.FileTransfer {
         ? DTLocalization.GetString(1201)
         : DTLocalization.GetString(4579) + " " + (int)err;
       return string.IsNullOrEmpty(devName) ? text : devName + ": " + text;
-    }
-
-    private void RaiseOtherEvent<T>(Action<T> callHandler) {
-      foreach (var evHandler in _otherEventHandlers.OfType<T>()) {
-        callHandler(evHandler);
-      }
     }
 
     #region IFileTransferEventsHandler implementation
@@ -225,50 +203,51 @@ namespace DotNetCommon.Utils.FileTransfer {
       }
     }
 
-    public void OnBackupTaskRemoved(TBackupTaskBaseInfo info) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskRemoved(info));
-    public void OnBackupTaskAdded(TBackupTaskInfo info) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskAdded(info));
-    public void OnBackupTaskCurrentStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskStatus status) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskCurrentStatusUpdated(info, status));
-    public void OnBackupTaskLastStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskChangingEvent status, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskLastStatusUpdated(info, status, err));
-    public void OnBackupTaskLastBackupTimeUpdated(TBackupTaskBaseInfo info, UInt32 time) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskLastBackupTimeUpdated(info, time));
-    public void OnBackupTasksRemoveFinished(Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTasksRemoveFinished(err));
-    public void OnBackupTaskCommitFinished(TBackupTaskBaseInfo info, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskManagingEvents>(h => h.OnBackupTaskCommitFinished(info, err));
+    // No handler list is kept for the events below.
+    public void OnBackupTaskRemoved(TBackupTaskBaseInfo info) { }
+    public void OnBackupTaskAdded(TBackupTaskInfo info) { }
+    public void OnBackupTaskCurrentStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskStatus status) { }
+    public void OnBackupTaskLastStatusUpdated(TBackupTaskBaseInfo info, EBackupTaskChangingEvent status, Int32 err) { }
+    public void OnBackupTaskLastBackupTimeUpdated(TBackupTaskBaseInfo info, UInt32 time) { }
+    public void OnBackupTasksRemoveFinished(Int32 err) { }
+    public void OnBackupTaskCommitFinished(TBackupTaskBaseInfo info, Int32 err) { }
 
-    public void OnRequestContent(string devId, string path, bool foldersOnly) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRequestContent(devId, path, foldersOnly));
-    public void OnRequestContentStarted(string devId) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRequestContentStarted(devId));
-    public void OnRequestContentFinished(string devId, TFSList list, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRequestContentFinished(devId, list, err));
-    public void OnSmbStartedBrowsingMe(string devId, string devName) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnSmbStartedBrowsingMe(devId, devName));
-    public void OnSmbFinishedBrowsingMe(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnSmbFinishedBrowsingMe(devId, err));
-    public void OnStartedBrowsingSmb(string devId, string devName) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnStartedBrowsingSmb(devId, devName));
-    public void OnFinishedBrowsingSmb(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnFinishedBrowsingSmb(devId, err));
-    public void OnRemoveFilesStarted(string devId) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRemoveFilesStarted(devId));
-    public void OnFileRemoved(string devId, Int32 err, string path) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnFileRemoved(devId, err, path));
-    public void OnRemoveFilesFinished(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnRemoveFilesFinished(devId, err));
-    public void OnMkDirStarted(string devId) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnMkDirStarted(devId));
-    public void OnMkDirFinished(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnMkDirFinished(devId, err));
-    public void OnDownloadTaskStarted(Int32 taskID, string devName) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnDownloadTaskStarted(taskID, devName));
-    public void OnDownloadTaskFinished(Int32 taskId, Int32 err) => RaiseOtherEvent<IFileTransferBrowseEvents>(h => h.OnDownloadTaskFinished(taskId, err));
+    public void OnRequestContent(string devId, string path, bool foldersOnly) { }
+    public void OnRequestContentStarted(string devId) { }
+    public void OnRequestContentFinished(string devId, TFSList list, Int32 err) { }
+    public void OnSmbStartedBrowsingMe(string devId, string devName) { }
+    public void OnSmbFinishedBrowsingMe(string devId, Int32 err) { }
+    public void OnStartedBrowsingSmb(string devId, string devName) { }
+    public void OnFinishedBrowsingSmb(string devId, Int32 err) { }
+    public void OnRemoveFilesStarted(string devId) { }
+    public void OnFileRemoved(string devId, Int32 err, string path) { }
+    public void OnRemoveFilesFinished(string devId, Int32 err) { }
+    public void OnMkDirStarted(string devId) { }
+    public void OnMkDirFinished(string devId, Int32 err) { }
+    public void OnDownloadTaskStarted(Int32 taskID, string devName) { }
+    public void OnDownloadTaskFinished(Int32 taskId, Int32 err) { }
 
-    public void OnCategoriesRequestStarted(string devId) => RaiseOtherEvent<IFileTransferCategoriesEvents>(h => h.OnCategoriesRequestStarted(devId));
-    public void OnCategoryFound(string devId, TFSCategory cat) => RaiseOtherEvent<IFileTransferCategoriesEvents>(h => h.OnCategoryFound(devId, cat));
-    public void OnCategoriesRequestFinished(string devId, string devName, Int32 err) => RaiseOtherEvent<IFileTransferCategoriesEvents>(h => h.OnCategoriesRequestFinished(devId, devName, err));
+    public void OnCategoriesRequestStarted(string devId) { }
+    public void OnCategoryFound(string devId, TFSCategory cat) { }
+    public void OnCategoriesRequestFinished(string devId, string devName, Int32 err) { }
 
-    public void OnBackupCreationInitStarted(string devId) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupCreationInitStarted(devId));
-    public void OnBackupCreationInitFinished(string devId, string devName, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupCreationInitFinished(devId, devName, err));
-    public void OnBackupCategoriesGot(string devId, TFTCategoriesList catList, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupCategoriesGot(devId, catList, err));
-    public void OnBackupTaskCreationStarted(string devId, string devName) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupTaskCreationStarted(devId, devName));
-    public void OnBackupTaskCreationFinished(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnBackupTaskCreationFinished(devId, err));
-    public void OnRequestFoldersStarted(string devId) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnRequestFoldersStarted(devId));
-    public void OnRequestFoldersFinished(string devId, TFSList list, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationEvents>(h => h.OnRequestFoldersFinished(devId, list, err));
+    public void OnBackupCreationInitStarted(string devId) { }
+    public void OnBackupCreationInitFinished(string devId, string devName, Int32 err) { }
+    public void OnBackupCategoriesGot(string devId, TFTCategoriesList catList, Int32 err) { }
+    public void OnBackupTaskCreationStarted(string devId, string devName) { }
+    public void OnBackupTaskCreationFinished(string devId, Int32 err) { }
+    public void OnRequestFoldersStarted(string devId) { }
+    public void OnRequestFoldersFinished(string devId, TFSList list, Int32 err) { }
 
-    public void OnBackupTaskStarted(TBackupTaskBaseInfo info) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnBackupTaskStarted(info));
-    public void OnBackupTaskFinished(TBackupTaskBaseInfo info, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnBackupTaskFinished(info, err));
-    public void OnSendingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnSendingBackupProgress(info, progress));
-    public void OnReceivingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress) => RaiseOtherEvent<IFileTransferBackupTaskExecutionEvents>(h => h.OnReceivingBackupProgress(info, progress));
+    public void OnBackupTaskStarted(TBackupTaskBaseInfo info) { }
+    public void OnBackupTaskFinished(TBackupTaskBaseInfo info, Int32 err) { }
+    public void OnSendingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress) { }
+    public void OnReceivingBackupProgress(TBackupTaskBaseInfo info, TTaskProgressInfo progress) { }
 
-    public void OnThumbnailGot(string devId, string forFileUri, string thumbnailPath, Int32 err) => RaiseOtherEvent<IFileTransferThumbnailEvents>(h => h.OnThumbnailGot(devId, forFileUri, thumbnailPath, err));
-    public void OnOpenInAssociatedApp(string fileUri) => RaiseOtherEvent<IFileTransferGeneralEvents>(h => h.OnOpenInAssociatedApp(fileUri));
-    public void OnSmbStartedBackupTaskCreation(string devId, string devName) => RaiseOtherEvent<IFileTransferBackupTaskCreationHandlerEvents>(h => h.OnSmbStartedBackupTaskCreation(devId, devName));
-    public void OnSmbFinishedBackupTaskCreation(string devId, Int32 err) => RaiseOtherEvent<IFileTransferBackupTaskCreationHandlerEvents>(h => h.OnSmbFinishedBackupTaskCreation(devId, err));
+    public void OnThumbnailGot(string devId, string forFileUri, string thumbnailPath, Int32 err) { }
+    public void OnOpenInAssociatedApp(string fileUri) { }
+    public void OnSmbStartedBackupTaskCreation(string devId, string devName) { }
+    public void OnSmbFinishedBackupTaskCreation(string devId, Int32 err) { }
 
     #endregion
 

@@ -2,7 +2,7 @@ namespace ToastNotificationControl.Enums
 {
     /// <summary>
     /// The template each toast uses. The view model's visibility and close behaviour branch on
-    /// these values; the names at the end are those the tray's file-transfer handler uses.
+    /// these values.
     /// </summary>
     public enum DTToastTemplateType
     {

@@ -583,8 +583,7 @@ namespace ToastNotificationControl.ViewModels
             }
 
             /// <summary>
-            /// The declaration order sets the sort order used by CompareTo. OK, WR and ER are the
-            /// names the tray's file-transfer handler uses.
+            /// The declaration order sets the sort order used by CompareTo.
             /// </summary>
             public enum ErrorType
             {

@@ -25,11 +25,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             EngineHelper.DaemonEngine.GetMediaManager().CreateAudioList(out m_AudioList);
         }
 
-        public ObservableCollection<AudioData> Tracks
-        {
-            get { return _tracks; }
-        }
-
         public string CDTextTitle
         {
             get { return _cdTextTitle; }

@@ -33,14 +33,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             RefreshDestDevices();
         }
 
-        /// <summary>
-        /// The drives that can write; a placeholder asks for one when there is none.
-        /// </summary>
-        public ObservableCollection<ViewModelItemIPhysicalDevice> DestPhysicalDevices
-        {
-            get { return _destPhysicalDevices; }
-        }
-
         public ViewModelItemIPhysicalDevice CurrentDestPhysicalDevice
         {
             get { return _currentDestPhysicalDevice; }

@@ -55,8 +55,8 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         public ObservableCollection<HDDFS> FileSystems
         {
-            // Built once from every file system HDDFS names (ctDEF makes none); SetDefaultValues
-            // picks the first as the default.
+            // Built once from every HDDFS value in declaration order; SetDefaultValues picks the
+            // first as the default. ctDEF, which makes no file system, is left out.
             get { return _fileSystems ?? (_fileSystems = new ObservableCollection<HDDFS>(Enum.GetValues(typeof(HDDFS)).Cast<HDDFS>().Where(fs => fs != HDDFS.ctDEF))); }
         }
 

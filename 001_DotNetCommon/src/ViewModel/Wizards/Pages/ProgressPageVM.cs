@@ -1308,8 +1308,8 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
         }
 
         /// <summary>
-        /// Pins stage math to a single stage so SetProgress(100) gives exactly 100%; the stage the
-        /// job reached is kept for the conversion's finish event.
+        /// Pins stage math to a single stage so SetProgress(100) gives exactly 100%.
+        /// The stage the job reached is kept for the conversion's finish event.
         /// </summary>
         private void FinishOp(int result)
         {

@@ -23,11 +23,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
         private readonly ObservableCollection<DataProjectItem> _items = new ObservableCollection<DataProjectItem>();
         private string _fileName;
 
-        public DataProjectItem(string fileName, string path, long size)
+        public DataProjectItem(string fileName)
         {
             _fileName = fileName;
-            Path = path;
-            Size = size;
         }
 
         public string FileName
@@ -35,10 +33,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             get { return _fileName; }
             set { SetProperty(ref _fileName, value, "FileName"); }
         }
-
-        public string Path { get; private set; }
-
-        public long Size { get; private set; }
 
         public ObservableCollection<DataProjectItem> Items
         {
@@ -96,7 +90,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
         public WriteDataProjectVM(DTWizardBase wizard, bool isBurnMode, bool isEditMode) : base(wizard, isBurnMode, isEditMode)
         {
             EngineHelper.DaemonEngine.GetMediaManager().CreateProjectTree(out _projectTree);
-            DataProjectItem root = new DataProjectItem(DefaultLabel, null, 0);
+            DataProjectItem root = new DataProjectItem(DefaultLabel);
             // The root's name is the label the tree is written with.
             root.PropertyChanged += (sender, args) =>
             {
@@ -121,11 +115,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         #region File system
 
-        public List<ViewModelItem<DiskFileSystemType>> FileSystemCollection
-        {
-            get { return _fileSystemCollection; }
-        }
-
         public ViewModelItem<DiskFileSystemType> CurrentFileSystem
         {
             get { return _currentFileSystem; }
@@ -143,7 +132,6 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 new ViewModelItem<DiskFileSystemType>("ISO9660 + Joliet", DiskFileSystemType.fsJoliet),
                 new ViewModelItem<DiskFileSystemType>("UDF", DiskFileSystemType.fsUDF)
             };
-            OnPropertyChanged("FileSystemCollection");
             CurrentFileSystem = _fileSystemCollection.FirstOrDefault(fileSystem => CurrentFileSystem != null && fileSystem.Value == CurrentFileSystem.Value)
                                 ?? _fileSystemCollection[1];
         }
@@ -283,7 +271,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                     ? new DirectoryInfo(path).EnumerateFiles("*", SearchOption.AllDirectories).Sum(file => file.Length)
                     : new FileInfo(path).Length;
                 _projectTree.AddItem(path);
-                fsTree.Root[0].Items.Add(new DataProjectItem(Path.GetFileName(path.TrimEnd('\\')), path, size));
+                fsTree.Root[0].Items.Add(new DataProjectItem(Path.GetFileName(path.TrimEnd('\\'))));
                 AddPlannedSpace(size);
             }
         }
@@ -300,7 +288,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             _projectTree.ImportImage(imagePath);
             fsTree.Root[0].FileName = _projectTree.Label;
             long size = new FileInfo(imagePath).Length;
-            fsTree.Root[0].Items.Add(new DataProjectItem(Path.GetFileName(imagePath), imagePath, size));
+            fsTree.Root[0].Items.Add(new DataProjectItem(Path.GetFileName(imagePath)));
             AddPlannedSpace(size);
         }
 

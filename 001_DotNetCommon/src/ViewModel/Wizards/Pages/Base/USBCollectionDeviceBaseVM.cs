@@ -82,8 +82,8 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
         {
             get
             {
-                // Lists every file system HDDFS names once (ctDEF makes none) and keeps the same
-                // collection for later bindings.
+                // Lists every HDDFS value once and keeps the same collection for later bindings.
+                // ctDEF, which makes no file system, is left out.
                 return _fsAvailable ?? (_fsAvailable = new ObservableCollection<HDDFS>(Enum.GetValues(typeof(HDDFS)).Cast<HDDFS>().Where(fs => fs != HDDFS.ctDEF)));
             }
         }
