@@ -11,13 +11,12 @@ namespace DTAgent.Tests
     /// Points the program's registry key at a key of its own, as the program sets it at start, and
     /// removes it afterwards; the Registry collection keeps such classes from running at once.
     /// </summary>
-    [Collection("Registry")]
-    public class RegistryTests : IDisposable
+    public abstract class RegistryKeyTest : IDisposable
     {
         private readonly string _previousKey = RegistryHelper.strRegKey;
         private readonly string _key = @"Software\DTAgentTests\" + Guid.NewGuid().ToString("N");
 
-        public RegistryTests()
+        protected RegistryKeyTest()
         {
             RegistryHelper.strRegKey = Registry.CurrentUser.Name + @"\" + _key + @"\";
         }
@@ -27,7 +26,11 @@ namespace DTAgent.Tests
             RegistryHelper.strRegKey = _previousKey;
             Registry.CurrentUser.DeleteSubKeyTree(_key, false);
         }
+    }
 
+    [Collection("Registry")]
+    public class RegistryTests : RegistryKeyTest
+    {
         [Fact]
         public void FolderTheWizardsStoredComesBackWithASeparatorAndUnsetIsDocuments()
         {

@@ -1,28 +1,12 @@
-using System;
 using DTAgent.App;
 using JalraLia.NET.Common.Utils;
-using Microsoft.Win32;
 using Xunit;
 
 namespace DTAgent.Tests
 {
     [Collection("Registry")]
-    public class TrayUserPreferencesTests : IDisposable
+    public class TrayUserPreferencesTests : RegistryKeyTest
     {
-        private readonly string _previousKey = RegistryHelper.strRegKey;
-        private readonly string _key = @"Software\DTAgentTests\" + Guid.NewGuid().ToString("N");
-
-        public TrayUserPreferencesTests()
-        {
-            RegistryHelper.strRegKey = Registry.CurrentUser.Name + @"\" + _key + @"\";
-        }
-
-        public void Dispose()
-        {
-            RegistryHelper.strRegKey = _previousKey;
-            Registry.CurrentUser.DeleteSubKeyTree(_key, false);
-        }
-
         [Fact]
         public void ConfirmationTurnedOffStaysOffAndTheMainProgramsUnmountAllAnswerIsRead()
         {
