@@ -275,6 +275,11 @@ namespace DotNetCommon.ViewModel.Wizards
             if (grabDiskWizard.CanClose())
             {                
                 CurrentWizard = grabDiskWizard;
+                var grabPage = (MakeDiscImageVM)CurrentWizard.FirstPage.Model;
+                // The drive with the given letter is chosen before the page shows; without one the
+                // current drive stays.
+                grabPage.CurrentPhysicalDevice = grabPage.PhysicalDevices.FirstOrDefault(device => device.Value != null
+                    && letter.StartsWith(Char.ConvertFromUtf32(device.Value.GetLetter()), StringComparison.OrdinalIgnoreCase)) ?? grabPage.CurrentPhysicalDevice;
                 CurrentWizard.CurrentPage = CurrentWizard.FirstPage;
                 IsHideWizardPanel = false;
             }

@@ -110,7 +110,7 @@ namespace DotNetCommon.ViewModel.Wizards
                         this._progressPageVM.LogTextItems.Add(new LogTextItem(DTLocalization.GetString(8777), DateTime.Now.ToLongTimeString()));
                         Thread.Sleep(200);
                     }
-                });
+                }, true);
 
             if (bCreatePartitionResult)
             {
@@ -192,7 +192,7 @@ namespace DotNetCommon.ViewModel.Wizards
                     this._progressPageVM.LogTextItems.Add(new LogTextItem(DTLocalization.GetString(8777), DateTime.Now.ToLongTimeString()));
                     Thread.Sleep(200);
                 }
-            });
+            }, true);
 
             if (adminAccess)
             {

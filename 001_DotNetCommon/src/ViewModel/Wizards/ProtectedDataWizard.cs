@@ -199,7 +199,7 @@ namespace DotNetCommon.ViewModel.Wizards
                                         throw new ArgumentOutOfRangeException();
                                 }
                                 _progressPageVM.IsIndeterminate = false;
-                            });
+                            }, true);
                             return formatSuccess;
                         });
                     }

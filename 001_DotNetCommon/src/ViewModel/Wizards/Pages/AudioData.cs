@@ -9,8 +9,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
     {
         public AudioData(string path)
         {
+            Path = path;
             Size = new FileInfo(path).Length;
         }
+
+        public string Path { get; private set; }
 
         public long Size { get; private set; }
     }

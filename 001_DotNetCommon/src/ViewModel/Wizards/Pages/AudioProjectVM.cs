@@ -25,6 +25,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             EngineHelper.DaemonEngine.GetMediaManager().CreateAudioList(out m_AudioList);
         }
 
+        public ObservableCollection<AudioData> Tracks
+        {
+            get { return _tracks; }
+        }
+
         public string CDTextTitle
         {
             get { return _cdTextTitle; }

@@ -318,6 +318,15 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             return base.CanMoveToNextPage(resetErrorState, notifyLinkedModel);
         }
 
+        public override bool MoveNextPageCommandExecute()
+        {
+            BaseApp.m_License.CheckLicense(false, false);
+            if (!Wizard.CheckFeatureState())
+                return false;
+
+            return base.MoveNextPageCommandExecute();
+        }
+
         public override void SetDefaultValues()
         {
             _sourceItemsCollection.Clear();

@@ -33,6 +33,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             RefreshDestDevices();
         }
 
+        public ObservableCollection<ViewModelItemIPhysicalDevice> DestPhysicalDevices
+        {
+            get { return _destPhysicalDevices; }
+        }
+
         public ViewModelItemIPhysicalDevice CurrentDestPhysicalDevice
         {
             get { return _currentDestPhysicalDevice; }

@@ -654,12 +654,8 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         private void CheckIsRaspImage()
         {
-            // Any .img file is treated as a Raspberry Pi image. The flag is only ever set here,
-            // never cleared when a later path has another extension.
-            if (Path.GetExtension(_imagePath.Trim().ToLower()) == ".img")
-            {
-                IsRaspImage = true;
-            }
+            // Any .img file is treated as a Raspberry Pi image; any other extension clears the flag.
+            IsRaspImage = Path.GetExtension(_imagePath.Trim().ToLower()) == ".img";
         }
 
         private void RecalculateImageSize()

@@ -115,6 +115,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         #region File system
 
+        public List<ViewModelItem<DiskFileSystemType>> FileSystemCollection
+        {
+            get { return _fileSystemCollection; }
+        }
+
         public ViewModelItem<DiskFileSystemType> CurrentFileSystem
         {
             get { return _currentFileSystem; }
@@ -132,6 +137,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 new ViewModelItem<DiskFileSystemType>("ISO9660 + Joliet", DiskFileSystemType.fsJoliet),
                 new ViewModelItem<DiskFileSystemType>("UDF", DiskFileSystemType.fsUDF)
             };
+            OnPropertyChanged("FileSystemCollection");
             CurrentFileSystem = _fileSystemCollection.FirstOrDefault(fileSystem => CurrentFileSystem != null && fileSystem.Value == CurrentFileSystem.Value)
                                 ?? _fileSystemCollection[1];
         }

@@ -36,6 +36,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
         private bool _firstStepEnabled;
         private bool _closeEnabled;
         private int _forcedNextButtonTranslationId = -1;
+        private DTWizardPageBaseVM _linkedViewModelVM;
 
         public DTWizardPageBaseVM(DTWizardBase wizard)
         {
@@ -126,7 +127,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
         /// <summary>
         /// Options that belong to this page without a page of their own.
         /// </summary>
-        public DTWizardPageBaseVM LinkedViewModelVM { get; set; }
+        public DTWizardPageBaseVM LinkedViewModelVM
+        {
+            get { return _linkedViewModelVM; }
+            set { SetProperty(ref _linkedViewModelVM, value, "LinkedViewModelVM"); }
+        }
 
         /// <summary>
         /// Set while the page is showing; the reset to defaults then runs when it is hidden.
