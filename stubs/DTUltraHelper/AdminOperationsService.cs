@@ -1,4 +1,4 @@
-// Stand-in for the elevated helper program's service: each operation reports success; the media jobs report their end through the callback.
+// Stand-in for the elevated helper program's service: with no drive access, each disk operation reports that it could not reach the drive; the media jobs report that end through the callback.
 using System;
 using System.Collections.Generic;
 using EngineLib;
@@ -37,17 +37,17 @@ namespace DTUltraHelper
 
         public int CreateMBR(string physicalDeviceName, string driveLetter, int mbrType, ulong diskSize)
         {
-            return 0;
+            return (int)WriteFlashResult.DriveNotFound;
         }
 
         public int CreatePartition(string physicalDeviceName, string driveLetter, string label, bool isWindows, string partitionScheme, string bootType, string fileSystem, ulong diskSize)
         {
-            return 0;
+            return (int)WriteFlashResult.DriveNotFound;
         }
 
         public int SetMarkerOfBootablePartition(string driveLetter)
         {
-            return 0;
+            return (int)WriteFlashResult.DriveNotFound;
         }
 
         public bool CheckShellExtensions()
@@ -67,7 +67,7 @@ namespace DTUltraHelper
 
         public WriteFlashResult FormatDrive(string driveLetter, string fsType, string label, int quickFormat, int clusterSize)
         {
-            return WriteFlashResult.Succes;
+            return WriteFlashResult.DriveNotFound;
         }
 
         public bool CreateBootableFlash(string imagePath, string drive, string password, BootableImageOS os, int isUEFI, int OSIndex, int async)
@@ -103,8 +103,7 @@ namespace DTUltraHelper
 
         private void Finish()
         {
-            Callback.OnSetProgress(100);
-            Callback.OnFinish(0);
+            Callback.OnFinish((int)WriteFlashResult.DriveNotFound);
         }
     }
 }

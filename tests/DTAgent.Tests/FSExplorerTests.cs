@@ -82,6 +82,17 @@ namespace DTAgent.Tests
         }
 
         [Fact]
+        public void ExclusionsSetBeforeTheChildrenAreLoadedAreKept()
+        {
+            var root = new FSExplorerRootItem(_root, 0, true);
+            root.SetUncheckedChildren(new[] { _folder }.ToList());
+            root.CheckAndExpand().Wait();
+
+            Assert.Equal(new[] { _folder }, root.GetUncheckedChildren());
+            Assert.Equal(50, root.Size);
+        }
+
+        [Fact]
         public void StoppedRefreshReadsNothing()
         {
             var root = new FSExplorerRootItem(_root, 0, true);

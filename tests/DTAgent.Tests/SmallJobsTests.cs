@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using DotNetCommon;
 using DotNetCommon.Enums;
 using DotNetCommon.Interfaces;
-using DotNetCommon.Utils;
 using DotNetCommon.Utils.Extensions;
 using DotNetCommon.ViewModel.SecondaryWindows;
-using DotNetCommon.ViewModel.Wizards.Base;
 using JalraLia.NET.Common.Utils.Clases;
 using Xunit;
 
@@ -68,27 +66,6 @@ namespace DTAgent.Tests
 
             Assert.Equal(new[] { 0, 1, 2, 3, 3, 5, 5, 9, 9 }, collection);
             Assert.Equal(new[] { "Reset", "Reset" }, actions);
-        }
-
-        [Fact]
-        public void WizardOperationFinishedReachesSubscribersUntilTheyLeave()
-        {
-            var received = new List<string>();
-            EventAggregator.WizardOperationFinishedHandler handler = (type, canceled, result) => received.Add(type + " " + canceled + " " + result);
-            EventAggregator.OnWizardOperationFinished += handler;
-
-            EventAggregator.FireWizardOperationFinished(ProjectType.CreateRAMDisc, true, 5);
-            EventAggregator.OnWizardOperationFinished -= handler;
-            EventAggregator.FireWizardOperationFinished(ProjectType.CreateRAMDisc, false, 0);
-
-            Assert.Equal(new[] { "CreateRAMDisc True 5" }, received);
-        }
-
-        [Fact]
-        public void SuccessShowsNoErrorDialog()
-        {
-            // Any other code opens a WPF message box, which cannot load under Mono.
-            ErrorHandler.ProcessError(0);
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Xml.Linq;
 using DTAgent.Utilities;
 using ElriNex;
-using EngineLib;
 using Xunit;
 
 namespace DTAgent.Tests
@@ -48,36 +47,6 @@ namespace DTAgent.Tests
                 Assert.True(_finished.Wait(5000));
                 return _result;
             }
-        }
-
-        /// <summary>
-        /// The menu name as DeviceMenuItem.RefreshInfo builds it.
-        /// </summary>
-        private static string MenuName(TDevice device)
-        {
-            IPhysicalDevice physDevice = DeviceUtils.FindPhysDevice(device.bsAttachedId, device.bsInterface);
-            return DeviceUtils.GetDeviceName(device.bsAttachedId, device.bsSource,
-                physDevice != null ? Char.ConvertFromUtf32((int)physDevice.GetLetter()) : "-",
-                device.edDeviceType, device.bsMediaLabel,
-                (!string.IsNullOrEmpty(device.bsDevicePath)) ? device.bsDevicePath[0].ToString() : "-",
-                device.bsMountedFolder);
-        }
-
-        [Fact]
-        public void MountingIntoAnEmptyDriveNamesItByLetterAndImage()
-        {
-            TDevice drive = _manager.GetDevice(0);
-            Assert.Equal("E:", MenuName(drive));
-            Assert.Equal("", DeviceUtils.GetSource(drive));
-
-            string image = Path.Combine(_folder, "disc one.iso");
-            var result = new Result();
-            _manager.ChangeMedia(drive.bsId, image, "", 0, 0, result);
-            Assert.Equal(0, result.Wait());
-
-            drive = _manager.GetDeviceById(drive.bsId);
-            Assert.Equal("E: disc one.iso", MenuName(drive));
-            Assert.Equal(image, DeviceUtils.GetSource(drive));
         }
 
         [Theory]

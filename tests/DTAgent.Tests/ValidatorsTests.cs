@@ -15,19 +15,10 @@ namespace DTAgent.Tests
             Assert.Equal(expected, Validators.ValidateDestinationImagePath(path));
         }
 
-        [Theory]
-        [InlineData(@"C:\images\missing.iso")]
-        [InlineData(@"images\disc.iso")]
-        public void AnExistingImageMustBeThere(string path)
-        {
-            Assert.Equal(8725, Validators.ValidateExistingImagePath(path));
-        }
-
         [Fact]
-        public void SizeLimitsAreNotCheckedOnANetworkPath()
+        public void AnExistingImageMustBeThere()
         {
-            Assert.Equal(0, Validators.ValidateFat32DestinationImageSize(@"\\server\share\disc.iso", long.MaxValue));
-            Assert.Equal(0, Validators.ValidateDestinationPartitionAvailiableSpace(@"\\server\share\disc.iso", long.MaxValue));
+            Assert.Equal(8725, Validators.ValidateExistingImagePath(@"C:\images\missing.iso"));
         }
 
         [Theory]

@@ -11,6 +11,8 @@ namespace DotNetCommon.FSExplorer
     public class FSExplorerRootItem : FSExplorerFolderItem
     {
         private volatile bool _isStopRequested;
+        private bool _isLoaded;
+        private List<string> _pendingUncheckedPaths;
 
         public FSExplorerRootItem(string path, int indentationLevel, bool isRoot)
             : base(path, path, null, indentationLevel)
@@ -29,7 +31,8 @@ namespace DotNetCommon.FSExplorer
         }
 
         /// <summary>
-        /// Reads the tree in the background, ticks everything and expands the root.
+        /// Reads the tree in the background, ticks everything, expands the root and unticks the
+        /// paths set while it was loading.
         /// </summary>
         public async Task CheckAndExpand()
         {
@@ -39,6 +42,11 @@ namespace DotNetCommon.FSExplorer
                 SetCheckedDown(true);
             });
             IsExpanded = true;
+            _isLoaded = true;
+            if (_pendingUncheckedPaths != null)
+            {
+                SetUncheckedChildren(_pendingUncheckedPaths);
+            }
         }
 
         public Task CheckChildren()
@@ -63,6 +71,11 @@ namespace DotNetCommon.FSExplorer
 
         public void SetUncheckedChildren(List<string> paths)
         {
+            if (!_isLoaded)
+            {
+                _pendingUncheckedPaths = paths;
+                return;
+            }
             UncheckChildren(this, new HashSet<string>(paths, StringComparer.OrdinalIgnoreCase));
         }
 

@@ -13,26 +13,16 @@ namespace DotNetCommon.ViewModel.Base
         private readonly string _displayName;
         private T _value;
 
-        public ViewModelItem(int displayNameId, T value) : this(displayNameId, value, 0)
-        {
-        }
-
-        public ViewModelItem(int displayNameId, T value, int sortValue)
+        public ViewModelItem(int displayNameId, T value)
         {
             _displayNameId = displayNameId;
             _value = value;
-            SortValue = sortValue;
         }
 
-        public ViewModelItem(string displayName, T value) : this(displayName, value, 0)
-        {
-        }
-
-        public ViewModelItem(string displayName, T value, int sortValue)
+        public ViewModelItem(string displayName, T value)
         {
             _displayName = displayName;
             _value = value;
-            SortValue = sortValue;
         }
 
         public string DisplayName
@@ -45,7 +35,5 @@ namespace DotNetCommon.ViewModel.Base
             get { return _value; }
             set { SetProperty(ref _value, value, "Value"); }
         }
-
-        public int SortValue { get; private set; }
     }
 }

@@ -12,15 +12,7 @@ namespace DotNetCommon.ViewModel.Base
         {
         }
 
-        public ViewModelItemIPhysicalDevice(int displayNameCode, IPhysicalDevice value, int sortValue) : base(displayNameCode, value, sortValue)
-        {
-        }
-
         public ViewModelItemIPhysicalDevice(string displayName, IPhysicalDevice value) : base(displayName, value)
-        {
-        }
-
-        public ViewModelItemIPhysicalDevice(string displayName, IPhysicalDevice value, int sortValue) : base(displayName, value, sortValue)
         {
         }
 
