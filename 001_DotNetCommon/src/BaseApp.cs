@@ -655,10 +655,13 @@ namespace DotNetCommon
         private void OnDeviceChanged(string deviceId, bool IsVirtual, IntPtr context)
         {
             Tracer.TraceWrite("BaseApp OnDeviceChanged");
-            if (deviceChangedEvent != null)
+            // The subscribers are read once, so the last one leaving before the dispatcher runs
+            // does not leave a null to call.
+            DeviceChangedDelegate handler = deviceChangedEvent;
+            if (handler != null)
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(
-                    new Action(() => deviceChangedEvent(deviceId, IsVirtual, context)));
+                    new Action(() => handler(deviceId, IsVirtual, context)));
             }
         }
 
@@ -787,13 +790,15 @@ namespace DotNetCommon
                 {
                     FileInfo info = new FileInfo(filename);
                     // The watcher is created before the delete. If the file still exists right
-                    // after File.Delete, the call blocks until the delete event arrives.
+                    // after File.Delete, the call waits for the delete event, at most 5 seconds,
+                    // since the delete may finish before the wait starts.
                     FileSystemWatcher watcher = new FileSystemWatcher(info.Directory.FullName, info.Name);
                 
                     File.Delete(filename);
                     restartNeed = true;
                     if (File.Exists(filename))
-                        watcher.WaitForChanged(WatcherChangeTypes.Deleted);
+                        watcher.WaitForChanged(WatcherChangeTypes.Deleted, 5000);
+                    watcher.Dispose();
                 }
             }
             // This returns true only when a broken settings file was removed.

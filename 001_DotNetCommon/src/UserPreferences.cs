@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Reflection;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.Clases;
@@ -154,7 +155,10 @@ namespace DotNetCommon
 					PropertyInfo propertyInfo = GetType().GetProperty(property.Name);
 					if(propertyInfo != null)
 					{
-						propertyInfo.SetValue(this, Convert.ChangeType(property.DefaultValue, property.PropertyType), null);
+						// The default is stored as text; the type's own converter reads it, since an
+						// address type has no IConvertible conversion.
+						object defaultValue = property.DefaultValue is string ? TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString((string)property.DefaultValue) : property.DefaultValue;
+						propertyInfo.SetValue(this, defaultValue, null);
 					}
 				}
 				catch(Exception)

@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using DotNetCommon;
 using DotNetCommon.Enums;
 using DotNetCommon.Interfaces;
 using DotNetCommon.Utils.Extensions;
+using DotNetCommon.ViewModel.FileSystem;
 using DotNetCommon.ViewModel.SecondaryWindows;
 using JalraLia.NET.Common.Utils.Clases;
 using Xunit;
@@ -66,6 +69,34 @@ namespace DTAgent.Tests
 
             Assert.Equal(new[] { 0, 1, 2, 3, 3, 5, 5, 9, 9 }, collection);
             Assert.Equal(new[] { "Reset", "Reset" }, actions);
+        }
+
+        private static IEnumerable<int> FailingAfter(params int[] items)
+        {
+            foreach (int item in items)
+                yield return item;
+            throw new InvalidOperationException();
+        }
+
+        [Fact]
+        public void AFailedAddRangeOrSortStillResetsAndLaterChangesNotify()
+        {
+            var collection = new SortableObservableCollection<int>();
+            var actions = new List<string>();
+            collection.CollectionChanged += (s, e) => actions.Add(e.Action.ToString());
+
+            Assert.Throws<InvalidOperationException>(() => collection.AddRange(FailingAfter(3, 1)));
+            Assert.Throws<InvalidOperationException>(() => collection.Sort((x, y) => { throw new InvalidOperationException(); }));
+            collection.Add(2);
+
+            Assert.Equal(new[] { 3, 1, 2 }, collection);
+            Assert.Equal(new[] { "Reset", "Reset", "Add" }, actions);
+        }
+
+        [Fact]
+        public void ShellFileInfoKeepsTheIconIndexToFourBytes()
+        {
+            Assert.Equal(IntPtr.Size + 4, (int)Marshal.OffsetOf(typeof(SHFILEINFO), "dwAttributes"));
         }
 
         [Fact]

@@ -269,10 +269,9 @@ namespace DotNetCommon.AdminRightsFeatures
 
         public int SetMarkerOfBootablePartition(string driveLetter)
         {
-            // Zero is kept when the helper starts but Ping fails, so that case is
-            // indistinguishable from the call returning 0; only a helper that cannot start yields
-            // 1.
-            int result = 0;
+            // Starts at 1 and keeps it when the helper starts but does not answer Ping, as when
+            // it cannot start, so the caller sees a nonzero value rather than success.
+            int result = 1;
             if (IsAdminRigts)
             {
                 result = adminOperationsService.SetMarkerOfBootablePartition(driveLetter);

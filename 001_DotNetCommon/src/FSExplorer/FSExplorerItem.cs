@@ -168,8 +168,9 @@ namespace DotNetCommon.FSExplorer
             // This is set last so the refresh below sees the final path, folder flag and depth.
             IsVirtualizationEnabled = isVirtualizationEnabled;
 
-            // If virtualization is disabled - refresh child items immidately.
-            if (!IsVirtualizationEnabled)
+            // If virtualization is disabled - refresh child items of a folder immidately; a file
+            // has none to read.
+            if (!IsVirtualizationEnabled && IsFolder)
             {
                 // The returned task is not awaited; since InitChildren contains no await, the
                 // whole load runs synchronously here, and an exception from reading the folder is

@@ -42,7 +42,8 @@ namespace DotNetCommon.FSExplorer
         {
            
             var fEt = d as FSExplorerTreeView;
-            if (fEt == null)
+            // A cleared transport has nothing to point back at this view.
+            if (fEt == null || fEt.FSExplorerTransportForVM == null)
             {
                 return;
             }
@@ -162,7 +163,7 @@ namespace DotNetCommon.FSExplorer
             if (!string.IsNullOrWhiteSpace(RootPath))
             {
                 // Counts loads in flight. It is decremented in the continuation whether the load
-                // completed, faulted or was cancelled.
+                // completed, faulted or was cancelled; a fault is traced.
                 FSExplorerTransportForVM.NumOfRefreshThreads += 1;
 
                 // The continuation is marshalled to the UI thread because it touches tree items
@@ -172,6 +173,8 @@ namespace DotNetCommon.FSExplorer
                     (t) => ThreadHelper.ExecuteInMainDispatcher(() =>
                     {
                         FSExplorerTransportForVM.NumOfRefreshThreads -= 1;
+                        if (t.IsFaulted)
+                            Tracer.TraceWrite("Loading the folder tree failed: " + t.Exception.InnerException);
                         FSExplorerTreeViewDataContext.RestoreUncheckedItems();
 
                         if (_pendingSetExceptionList != null)

@@ -172,9 +172,15 @@ namespace DotNetCommon.FSExplorer
                     cancelAction();
                 }, true);
 
-                await rootItem.CheckAndExpand();
-
-                WaitDialog.TryCloseWaitDialog();
+                // The wait dialog closes even when the scan fails.
+                try
+                {
+                    await rootItem.CheckAndExpand();
+                }
+                finally
+                {
+                    WaitDialog.TryCloseWaitDialog();
+                }
                 // After the initial check-and-expand everything is ticked, so the label switches
                 // to the 5086 text.
                 _checkAllLocalizable.TranslationId = 5086;

@@ -69,6 +69,7 @@ namespace DotNetCommon.Utils
                     // NaN returns the height to normal layout sizing.
                     wb.Height = Double.NaN;
                     wb.Navigated -= WbOnNavigated;
+                    wb.LoadCompleted -= WbOnLoadCompleted;
                 }
             }
         }
@@ -92,11 +93,12 @@ namespace DotNetCommon.Utils
             WebBrowser wb = sender as WebBrowser;
             if (wb != null)
             {
+                // The handler is added again by the next navigation that needs it, so it is
+                // removed here whether sizing works or not.
+                wb.LoadCompleted -= WbOnLoadCompleted;
                 if (!AutoSizeBrowser(wb))
                 {
-                    // If sizing fails again, stop listening to LoadCompleted and make one last
-                    // attempt when the control is loaded.
-                    wb.LoadCompleted -= WbOnLoadCompleted;
+                    // If sizing fails again, make one last attempt when the control is loaded.
                     wb.Loaded += WbOnLoaded;
                 }
             }

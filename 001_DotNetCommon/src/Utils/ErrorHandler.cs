@@ -8,15 +8,15 @@ namespace DotNetCommon.Utils
 {
     /// <summary>
     /// Maps engine error codes to localized text and shows one modal error dialog per call. The
-    /// message is kept in a static field, so two calls from different threads can overwrite each
-    /// other's text before the dialog reads it.
+    /// message is kept per thread and handed to the dialog, so calls from different threads keep
+    /// their own text.
     /// </summary>
     public static class ErrorHandler
     {
         /// <summary>
-        /// Set by ProcessError and read later inside the dispatcher callback, not passed as an
-        /// argument.
+        /// Set by ProcessError on the calling thread and read by ShowErrorDialog on the same thread.
         /// </summary>
+        [ThreadStatic]
         private static string _errorMessage;
 
         /// <summary>
@@ -199,9 +199,10 @@ namespace DotNetCommon.Utils
         /// </summary>
         private static void ShowErrorDialog()
         {
+            string errorMessage = _errorMessage;
             ThreadHelper.ExecuteInMainDispatcher( () =>
             {
-                DTMessageBox.Show(_errorMessage, DTLocalization.GetString(5015), MessageBoxButton.OK, MessageBoxImage.Error );                
+                DTMessageBox.Show(errorMessage, DTLocalization.GetString(5015), MessageBoxButton.OK, MessageBoxImage.Error );
             }, true);
         }
     }

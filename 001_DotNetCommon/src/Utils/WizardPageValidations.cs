@@ -34,6 +34,7 @@ namespace DotNetCommon.Utils {
         if (Convert.ToInt64(page.SectorsCount) > UInt16.MaxValue) {
           page.ErrorText.TranslationId = 8883;
           page.ErrorText.FormatString = UInt16.MaxValue.ToString();
+          page.ErrorMessageImage = MessageBoxImage.Exclamation;
 
           return false;
         }

@@ -25,16 +25,24 @@ namespace JalraLia.NET.Common.Utils.Clases
             if (list == null)
                 return;
             _suppressNotification = true;
-            foreach (T item in list)
+            // The Reset is raised even when the sequence throws, so the items added so far are
+            // announced and later changes notify again.
+            try
             {
-                // Only CollectionChanged is suppressed. Count and Item[] PropertyChanged still
-                // fire for each added item.
-                Add(item);
+                foreach (T item in list)
+                {
+                    // Only CollectionChanged is suppressed. Count and Item[] PropertyChanged still
+                    // fire for each added item.
+                    Add(item);
+                }
             }
-            _suppressNotification = false;
-            OnCollectionChanged(
-                new NotifyCollectionChangedEventArgs(
-                    NotifyCollectionChangedAction.Reset));
+            finally
+            {
+                _suppressNotification = false;
+                OnCollectionChanged(
+                    new NotifyCollectionChangedEventArgs(
+                        NotifyCollectionChangedAction.Reset));
+            }
         }
         /// <summary>
         ///     排序.
@@ -45,11 +53,19 @@ namespace JalraLia.NET.Common.Utils.Clases
             if (Count > 0)
             {
                 _suppressNotification = true;
-                Quicksort(comparison);
-                _suppressNotification = false;
-                OnCollectionChanged(
-                    new NotifyCollectionChangedEventArgs(
-                        NotifyCollectionChangedAction.Reset));
+                // As in AddRange, a throwing comparison still ends with the Reset for the
+                // half-sorted order.
+                try
+                {
+                    Quicksort(comparison);
+                }
+                finally
+                {
+                    _suppressNotification = false;
+                    OnCollectionChanged(
+                        new NotifyCollectionChangedEventArgs(
+                            NotifyCollectionChangedAction.Reset));
+                }
             }
         }
         private void Quicksort(Comparison<T> comparison)

@@ -1512,12 +1512,9 @@ namespace DTAgent.ViewModels
                 return;
             }
 
-            currentIconNumber++;
-
-            if (currentIconNumber >= iconList.Count)
-            {
-                currentIconNumber = 0;
-            }
+            // The next frame number is wrapped before it is stored, so the UI thread reading
+            // TrayIcon never sees one past the last frame.
+            currentIconNumber = (currentIconNumber + 1) % iconList.Count;
 
             OnPropertyChanged("TrayIcon");
         }

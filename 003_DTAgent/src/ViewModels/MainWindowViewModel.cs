@@ -561,7 +561,8 @@ namespace DTAgent.ViewModels
 
         /// <summary>
         /// Retries the last unmount or remove with flag 1 instead of 0, asking first only while the
-        /// ConfirmImageIsInUse preference is on. COM errors here are ignored.
+        /// ConfirmImageIsInUse preference is on. A COM error here is treated as the service having
+        /// stopped.
         /// </summary>
         private void ProcessDeviceIsInUse()
         {
@@ -607,6 +608,7 @@ namespace DTAgent.ViewModels
             }
             catch (COMException)
             {
+                BaseApp.OnServiceStopped();
             }
         }
 

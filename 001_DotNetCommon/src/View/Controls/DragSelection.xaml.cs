@@ -155,7 +155,9 @@ namespace DotNetCommon.View.Controls
                         ProcessDragSelection();
                     }
                 }
+                // Moves of an armed or running drag stay with the selection band.
                 e.Handled = true;
+                return;
             }
             e.Handled = false;
         }

@@ -235,6 +235,9 @@ namespace DotNetCommon.View.Controls
 
             if (e.Key == Key.Escape)
             {
+                // Escape cancels: the edit box gets back the text saved when editing began, so the
+                // focus change that ends editing commits nothing new.
+                (sender as TextBox).Text = _oldText;
                 this.IsInEditMode = false;
                 if (OwnerObject != null)
                 {

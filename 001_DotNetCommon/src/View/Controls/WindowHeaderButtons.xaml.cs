@@ -81,11 +81,13 @@ namespace DotNetCommon.View.Controls
             // Register the Loaded event handler
             this.Loaded += WindowHeaderButtons_Loaded;
             //订阅窗体状态变化事件用于更新界面
-            EventAggregator.OnWindowStateChanged += () =>
-            {
-                OnPropertyChanged("MaximizeIcoDefault");
-                OnPropertyChanged("MaximizeIcoHover");
-            };
+            EventAggregator.OnWindowStateChanged += OnWindowStateChanged;
+        }
+
+        private void OnWindowStateChanged()
+        {
+            OnPropertyChanged("MaximizeIcoDefault");
+            OnPropertyChanged("MaximizeIcoHover");
         }
 
         // Event handler for the Loaded event
@@ -93,6 +95,9 @@ namespace DotNetCommon.View.Controls
         {
             _hostWindow = VisualTreeHelperExt.FindParent<Window>(this);
             _hostWindow.StateChanged += (o, args) => EventAggregator.FireWindowStateChanged();
+            // The static event would otherwise keep this control and its window alive after the
+            // window closes.
+            _hostWindow.Closed += (o, args) => EventAggregator.OnWindowStateChanged -= OnWindowStateChanged;
             //三个按钮共用的图标资源
             _normalizeIcoDefault = Application.Current.TryFindResource("IcoNormalizeDefault") as ImageSource;
             _normalizeIcoHover = Application.Current.TryFindResource("IcoNormalizeHover") as ImageSource;

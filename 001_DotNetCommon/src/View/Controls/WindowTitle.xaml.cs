@@ -88,21 +88,22 @@ namespace DotNetCommon.View.Controls
         {
             if (_hostWindow.WindowState == WindowState.Maximized && e.LeftButton == MouseButtonState.Pressed)
             {
-                // get the position of the mouse relative to the window
-                var relativeMousePosition = e.GetPosition(this);
+                // get the position of the mouse on the screen, in the same units as the window's Left
+                var mousePosition = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(PointToScreen(e.GetPosition(this)));
                 var previousWindowWidth = _hostWindow.RestoreBounds.Width;
                 // set the window to 0,0 so the restored size will be placed at the top left of the screen, before starting the drag.
-                var newWindowLeft = relativeMousePosition.X - previousWindowWidth / 2;
-                // Centers the restored width under the cursor. For example, cursor X 300 and
-                // restored width 800 give 300 - 400 = -100, which clamps to 0. The right clamp
-                // uses the virtual screen width, which spans all monitors.
-                if (newWindowLeft < 0)
+                var newWindowLeft = mousePosition.X - previousWindowWidth / 2;
+                // Centers the restored width under the cursor, on whichever monitor it is. For
+                // example, cursor X 300 and restored width 800 give 300 - 400 = -100, which clamps
+                // to the left edge of the virtual screen (0 when the primary monitor is leftmost).
+                // Both clamps use the virtual screen, which spans all monitors.
+                if (newWindowLeft < SystemParameters.VirtualScreenLeft)
                 {
-                    newWindowLeft = 0;
+                    newWindowLeft = SystemParameters.VirtualScreenLeft;
                 }
-                else if (newWindowLeft + previousWindowWidth > SystemParameters.VirtualScreenWidth)
+                else if (newWindowLeft + previousWindowWidth > SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth)
                 {
-                    newWindowLeft = SystemParameters.VirtualScreenWidth - previousWindowWidth;
+                    newWindowLeft = SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - previousWindowWidth;
                 }
 
                 // Left and Top are set before leaving Maximized so the restored window appears at

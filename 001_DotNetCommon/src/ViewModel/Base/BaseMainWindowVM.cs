@@ -130,9 +130,9 @@ namespace DotNetCommon.ViewModel.Base
 
         private void ShowHelp(string param)
         {
-            // Help goes to the active wizard when one is current, or when the wizard panel is
-            // visible and the request is the "global" one.
-            if ((!WizardHost.IsHideWizardPanel && param == "global") || (WizardHost.CurrentWizard != null))
+            // Help goes to the active wizard when the wizard panel is visible, the request is the
+            // "global" one and a wizard is current; otherwise the general help page opens.
+            if ((!WizardHost.IsHideWizardPanel && param == "global") && (WizardHost.CurrentWizard != null))
             {
                 WizardHost.CurrentWizard.WizardHelpCommand.Execute(null);
             }

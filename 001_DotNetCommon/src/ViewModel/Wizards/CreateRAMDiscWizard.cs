@@ -107,8 +107,8 @@ namespace DotNetCommon.ViewModel.Wizards
                         catch (COMException)
                         {
                             // If the service is gone, the callback never comes, so the wait below
-                            // is released here.
-                            BaseDSServiceApp.OnServiceStopped();
+                            // is released here. The service check shows its message on the UI thread.
+                            ThreadHelper.ExecuteInMainDispatcher(() => BaseDSServiceApp.OnServiceStopped(), true);
                             manualResetTimer.Set();
                         }
 						manualResetTimer.WaitOne();

@@ -54,6 +54,11 @@ namespace DotNetCommon.ViewModel.Wizards
                 {
                     return;
                 }
+                // The wizard switched away from is no longer active.
+                if (_currentWizard != null)
+                {
+                    _currentWizard.IsCurrentWizardActive = false;
+                }
                 _currentWizard = value;
                 if (_currentWizard != null)
                 {
@@ -149,7 +154,8 @@ namespace DotNetCommon.ViewModel.Wizards
 
         bool EraseCanExecute()
         {
-            return true;
+            // A second erase would replace the progress page of the one still running.
+            return !IsEraseInProgress;
         }
 
         void OnWizardOperationFinished(ProjectType projectType, bool isCanceling, int result)
@@ -208,12 +214,15 @@ namespace DotNetCommon.ViewModel.Wizards
             {
                 CurrentWizard = burnWizard;
                 CurrentWizard.CurrentPage = CurrentWizard.FirstPage;
-                // The path is set once the view loads. Each call adds another handler, and earlier
-                // ones stay attached.
-                CurrentWizard.FirstPage.View.Loaded += delegate
+                // The path is set once the view loads. The handler removes itself, so a later
+                // load, or a later call with another path, does not run it again.
+                RoutedEventHandler setImagePath = null;
+                setImagePath = delegate
                 {
                     ((BurnImageVM) CurrentWizard.FirstPage.Model).ImagePath = imagePath;
-                }; 
+                    burnWizard.FirstPage.View.Loaded -= setImagePath;
+                };
+                CurrentWizard.FirstPage.View.Loaded += setImagePath;
                 IsHideWizardPanel = false;
             }
             else

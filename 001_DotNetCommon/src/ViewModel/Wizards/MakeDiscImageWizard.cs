@@ -201,6 +201,8 @@ namespace DotNetCommon.ViewModel.Wizards
             // The password checkbox is reset after every finish event, so a password is never
             // carried over to the next run.
             MakeDiscImageVm.IsSetPasswordChecked = false;
+            // The grab is over, so a later finish event that this wizard did not start is ignored.
+            grabParameters = null;
         }
 
         #endregion Overrides

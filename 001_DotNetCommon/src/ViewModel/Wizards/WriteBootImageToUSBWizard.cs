@@ -293,11 +293,16 @@ namespace DotNetCommon.ViewModel.Wizards
                     if (nImgFixState == 0 || _writeBootUsbPage.IsWindowsToGo)
                     {
                       // Windows image is not compatible or it's a windows image with 'To Go'. Can't use COM Api here.
-                      BaseApp.AdminOperationsDecider.CreateBootableFlash(this._writeBootUsbPage.ImagePath,
+                      // A false return is logged and ends the write, as for Linux images.
+                      if (!BaseApp.AdminOperationsDecider.CreateBootableFlash(this._writeBootUsbPage.ImagePath,
                               this._writeBootUsbPage.CurrentPhysicalDevice.Value.Letter.ToString(),
                               this._writeBootUsbPage.Password,
                               osType,
-                              Convert.ToInt32(uefi), index, Convert.ToInt32(true));
+                              Convert.ToInt32(uefi), index, Convert.ToInt32(true)))
+                      {
+                        this._progressPageVM.LogTextItems.Add(new LogTextItem(DTLocalization.GetString(8777), DateTime.Now.ToLongTimeString()));
+                        WrUsbProgressCallbackHandler.OnFinish(1);
+                      }
                     }
                     else
                     {

@@ -320,7 +320,7 @@ namespace DotNetCommon.ViewModel.Wizards.Base
             // fail on index -1.
             if (forced || (CanMoveToPreviousPage && CurrentPageIndex > 0 && CurrentPage.Model.MovePrevPageCommandExecute()))
             {
-                CurrentPage.Model.OnHidePage();
+                // The CurrentPage setter hides the old page.
                 CurrentPage = Pages[CurrentPageIndex - 1];
                 res = true;
             }

@@ -616,9 +616,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
             // Converts the password to ASCII with an empty replacement fallback, so each non-ASCII
             // character is dropped. A shorter result means the password holds such characters,
-            // e.g. "pass€" becomes "pass" (4 < 5) and is rejected. A null Password would throw
-            // here.
-            if (Encoding.ASCII.GetString(Encoding.Convert(Encoding.UTF8, System.Text.Encoding.GetEncoding(Encoding.ASCII.EncodingName, new EncoderReplacementFallback(string.Empty), new DecoderExceptionFallback()), Encoding.UTF8.GetBytes(Password))).Length < Password.Length)
+            // e.g. "pass€" becomes "pass" (4 < 5) and is rejected. A null Password, which key
+            // files allow, has no characters to check.
+            if (Password != null && Encoding.ASCII.GetString(Encoding.Convert(Encoding.UTF8, System.Text.Encoding.GetEncoding(Encoding.ASCII.EncodingName, new EncoderReplacementFallback(string.Empty), new DecoderExceptionFallback()), Encoding.UTF8.GetBytes(Password))).Length < Password.Length)
             {
                 ErrorMessageImage = MessageBoxImage.Error;
                 ErrorText.TranslationId = 6185;

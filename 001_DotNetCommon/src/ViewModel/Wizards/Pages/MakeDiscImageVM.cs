@@ -194,19 +194,19 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                     // Index 3 holds the APE entry, which OnCurrentDiscTypeChanged adds only for
                     // audio CDs, so this branch relies on that entry being present.
                     CurrentImageType = AvailableImageTypes.ElementAt(3);
-                    return true;
                 }
-
-                secondPart = DTLocalization.GetString(4761); //Switch to multi session image?
-                if (DTMessageBox.Show(Wizard.WizardWindow, firstPart + secondPart, MessageBoxButton.YesNo, MessageBoxImage.Question)
-                    != MessageBoxResult.Yes)
+                else
                 {
-                    return false;
+                    secondPart = DTLocalization.GetString(4761); //Switch to multi session image?
+                    if (DTMessageBox.Show(Wizard.WizardWindow, firstPart + secondPart, MessageBoxButton.YesNo, MessageBoxImage.Question)
+                        != MessageBoxResult.Yes)
+                    {
+                        return false;
+                    }
+                    CurrentImageType = AvailableImageTypes.ElementAt(0);
                 }
-                // Answering Yes moves on at once with the first listed type, skipping the
-                // used-space check, folder creation and the base step below.
-                CurrentImageType = AvailableImageTypes.ElementAt(0);
-                return true;
+                // Answering Yes goes on with the new type through the used-space check, the
+                // extension refresh, folder creation and the base step below.
             }
 
             // There is a possibility that reading the source failed for any reason in

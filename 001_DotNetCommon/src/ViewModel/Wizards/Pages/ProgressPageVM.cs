@@ -1148,6 +1148,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             // Waits with no timeout; if this were called on the UI thread, the posted dialog could
             // never run.
             _event.WaitOne();
+            _event.Dispose();
             bRet = res;
             Text = pass;
         }
@@ -1181,6 +1182,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                             {
                                 _hostWindow.TaskbarItemInfo.ProgressState = TaskbarItemProgressState.Normal;
                             }
+                            IsIndeterminate = false;
 
                             if (WizardType == ProjectType.BurnImage)
                             {

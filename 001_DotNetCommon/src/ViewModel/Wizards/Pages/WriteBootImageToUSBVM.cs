@@ -391,8 +391,8 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             : base(wizard)
         {
             IsFormatting = true;
-            // Set before the file system so CheckFormatCondition runs once during construction; a
-            // later CheckIsWindowsImage call does not clear this flag for non-Windows images.
+            // Set before the file system so CheckFormatCondition runs once during construction;
+            // CheckIsWindowsImage later sets it from the chosen image.
             IsWindowImage = true; //set true here to set NTFS fs type initially for Windows images. Wait that init happens before CheckIsWindowsImage call
             FileSystem = HDDFS.NTFS;
 
@@ -536,7 +536,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             var result = GetUNCPath(ImagePath, out newImagePath);
             if (result == true)
             {
-                ImagePath = newImagePath;
+                // The field is set, not the property: the setter would put the USB type and boot
+                // type back to their defaults, losing the user's choices for the same image.
+                _imagePath = newImagePath;
             }
 
             // Each pass reads free space again and rechecks the image with the current Password.
@@ -635,9 +637,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
             _isWindows10Image = false;
 
+            IsWindowImage = _isWindows;
             if (_isWindows)
             {
-                IsWindowImage = true;
                 GetWindowsOsList();
                 if (_OSesList != null && _OSesList.Count > 0)
                 {

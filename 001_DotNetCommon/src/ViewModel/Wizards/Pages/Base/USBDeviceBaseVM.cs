@@ -241,9 +241,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
             // first, query devices via WMI. If it fails - set WmiAvailiable to false
             try
             {
-                var wmiSearcher =
-                    new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB' OR MediaType='Removable Media'");
-                foreach (var drive in wmiSearcher.Get())
+                // The searcher and the drive collection hold COM handles and are released after the scan.
+                using (var wmiSearcher =
+                    new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB' OR MediaType='Removable Media'"))
+                using (var wmiDrives = wmiSearcher.Get())
+                foreach (var drive in wmiDrives)
                 {
                     var wmiDrive = drive as ManagementObject;
                     if (wmiDrive == null) continue;
@@ -294,8 +296,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
 
                             // Once any logical disk on this physical drive reports Access == 1,
                             // isReadOnly stays true for every later volume of the same drive, but
-                            // volumes added before it keep false.
-                            isReadOnly = isReadOnly | ((ushort)logicalDisk["Access"] == 1);
+                            // volumes added before it keep false. A drive without media reports no Access
+                            // and counts as writable.
+                            isReadOnly = isReadOnly | ((logicalDisk["Access"] as ushort?) == 1);
                             var driveInfo = new DriveInfo((string)logicalDisk["Name"]);
 
 
