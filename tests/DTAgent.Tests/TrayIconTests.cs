@@ -14,9 +14,9 @@ namespace DTAgent.Tests
         public void TheTrayIconResourceIsIconData()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "003_DTAgent")))
+            while (!Directory.Exists(Path.Combine(dir.FullName, "DTAgent")))
                 dir = dir.Parent;
-            string appXaml = File.ReadAllText(Path.Combine(dir.FullName, "003_DTAgent", "src", "App", "App.xaml"));
+            string appXaml = File.ReadAllText(Path.Combine(dir.FullName, "DTAgent", "src", "App", "App.xaml"));
             string key = Regex.Match(appXaml, "x:Key=\"UltraAppIcon\" UriSource=\"pack://application:,,,/DTAgent;component/([^\"]+)\"").Groups[1].Value.ToLowerInvariant();
 
             // The tray-icon package makes the icon from the resource's stream this way.
