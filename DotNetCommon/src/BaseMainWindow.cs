@@ -58,8 +58,8 @@ namespace DotNetCommon
 
             // Registered message ids are the same for every process that registers the same
             // string, which lets an external installer post these to this window.
-            UninstallExit = RegisterWindowMessage("{F7F126C7-43D4-491c-AC47-9F0746EA80B2}");
-            RestoreWindow = RegisterWindowMessage("DAEMON Tools Lite");
+            UninstallExit = RegisterWindowMessage(BaseApp.UninstallExitMessage);
+            RestoreWindow = RegisterWindowMessage(BaseApp.MainWindowRestoreMessage);
             TranslationManager.Instance.LanguageChanged += (s, a) => UpdateLicense();
             SystemEvents.SessionEnding+=SystemEvents_SessionEnding;
             Loaded+=(o, s) =>
