@@ -64,8 +64,8 @@ namespace DotNetCommon.License
 			if (_licenseInfo.IsCheckActivationClean())
 			{
 				//	call activation window SingleInstance
-				uint num = DotNetCommon.BaseApp.RegisterWindowMessage("{70CE1D07-FF72-4D1A-AAED-F128025ECD57}");
-				BaseApp.PostMessage(new IntPtr(65535), num, 0, 0);
+				uint licenseChangedMsg = DotNetCommon.BaseApp.RegisterWindowMessage("{70CE1D07-FF72-4D1A-AAED-F128025ECD57}");
+				BaseApp.PostMessage(new IntPtr(65535), licenseChangedMsg, 0, 0);
 
 				// Once activation succeeds, the next page is chosen in this order: the update
 				// page, then the offer page, then Finish.

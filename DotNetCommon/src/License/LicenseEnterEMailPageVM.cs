@@ -87,8 +87,8 @@ namespace DotNetCommon.License
                 // The message is registered by name, so this string must match, character for
                 // character, the name the receiving side registers. It is posted before the
                 // refresh.
-                uint logoffMsg = BaseApp.RegisterWindowMessage("{0096367B-A96C-4803-91A0-733D59AB6220}");
-                BaseApp.PostMessage(new IntPtr(0xffff), logoffMsg, 0, 0);
+                uint licenseChangedMsg = BaseApp.RegisterWindowMessage(BaseApp.LicenseChangedMessage);
+                BaseApp.PostMessage(new IntPtr(0xffff), licenseChangedMsg, 0, 0);
 
                 RefreshLicenseInfo();
                 if (!String.IsNullOrEmpty(_licenseInfo.OfferHtml))

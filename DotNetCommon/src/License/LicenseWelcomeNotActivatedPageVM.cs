@@ -38,8 +38,8 @@ namespace DotNetCommon.License
                 {
                     // Posts the same registered message as paid activation does, but no header
                     // refresh follows here.
-                    uint logoffMsg = BaseApp.RegisterWindowMessage("{0096367B-A96C-4803-91A0-733D59AB6220}");
-                    BaseApp.PostMessage(new IntPtr(0xffff), logoffMsg, 0, 0);
+                    uint licenseChangedMsg = BaseApp.RegisterWindowMessage(BaseApp.LicenseChangedMessage);
+                    BaseApp.PostMessage(new IntPtr(0xffff), licenseChangedMsg, 0, 0);
 
                     if (!String.IsNullOrEmpty(_licenseInfo.OfferHtml))
                         OnShowWizardPageAction( LicenseWizardActions.LicenseErrorWithOffer);
