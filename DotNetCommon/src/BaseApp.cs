@@ -728,7 +728,7 @@ namespace DotNetCommon
             // all desktops as recipients.
             UInt32 msg = RegisterWindowMessage(ShutdownAgentMessage);
             UInt32 recps = 24; //BSM_APPLICATIONS | BSM_ALLDESKTOPS
-            BroadcastSystemMessage((uint) 0x00000032, ref recps, msg, 0, 0 );
+            BroadcastSystemMessage(0x00000032, ref recps, msg, 0, 0 );
         }
 
         private Thread waitForShutdownThread;
