@@ -837,8 +837,7 @@ namespace DotNetCommon.Licensing
 
         public Feature GetFeatureByGUID(string featureGuid)
         {
-            var feature = _features.FirstOrDefault(item => item.FeatureId == featureGuid);
-            return feature;
+            return _features.FirstOrDefault(item => item.FeatureId == featureGuid);
         }
 
         public void LearnMore(string featureGUID)
