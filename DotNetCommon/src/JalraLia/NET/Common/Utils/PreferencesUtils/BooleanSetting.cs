@@ -13,9 +13,9 @@ namespace JalraLia.NET.Common.Utils.PreferencesUtils
       /// A null BooleanSetting converts to false rather than throwing, so callers can test an unset
       /// setting directly.
       /// </summary>
-      public static implicit operator bool(BooleanSetting foo)
+      public static implicit operator bool(BooleanSetting setting)
       {
-         return foo != null && foo.Value;
+         return setting != null && setting.Value;
       }
 
       public static implicit operator BooleanSetting(bool value)
