@@ -327,9 +327,9 @@ namespace DotNetCommon.View.Controls
                 }
             }
 
-            foreach(var dissSelectedItem in selectedItems)
+            foreach(var selectedItem in selectedItems)
             {
-                deSelectedItems.Remove(dissSelectedItem);
+                deSelectedItems.Remove(selectedItem);
             }
             foreach (var deSellItem in deSelectedItems)
             {
