@@ -310,9 +310,9 @@ namespace DotNetCommon.View.Controls
 
         public static void OnTextBlockSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var textBox = sender as EditableTextBlock;
-            if (textBox == null) return;
-            textBox.IsTextTrimmed =  CalculateIsTextTrimmed(textBox);
+            var textBlock = sender as EditableTextBlock;
+            if (textBlock == null) return;
+            textBlock.IsTextTrimmed =  CalculateIsTextTrimmed(textBlock);
         }
         #endregion TextFormatProperties
 
