@@ -418,13 +418,13 @@ namespace DTAgent.ViewModels
         
         public void EnableAllBackupTasks()
         {
-            bool showMessageBox = true;
+            bool proceed = true;
             if ((bool)App.TrayBaseApp.UserPreferencesManager.ConfirmEnableBackupTasks)
             {
                 if (MessageBoxResult.Yes != DTMessageBox.Show(Application.Current.MainWindow, DTLocalization.GetString(6108), MessageBoxButton.YesNo, MessageBoxImage.Question, null))
-                    showMessageBox = false;
+                    proceed = false;
             }
-            if (showMessageBox)
+            if (proceed)
             {
                 try
                 {
@@ -449,13 +449,13 @@ namespace DTAgent.ViewModels
         
         public void DisableAllBackupTasks()
         {
-            bool showMessageBox = true;
+            bool proceed = true;
             if ((bool)App.TrayBaseApp.UserPreferencesManager.ConfirmEnableBackupTasks)
             {
                 if (MessageBoxResult.Yes != DTMessageBox.Show(Application.Current.MainWindow, DTLocalization.GetString(6107), MessageBoxButton.YesNo, MessageBoxImage.Question, null))
-                    showMessageBox = false;
+                    proceed = false;
             }
-            if (showMessageBox)
+            if (proceed)
             {
                 try
                 {
