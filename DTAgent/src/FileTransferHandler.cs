@@ -678,8 +678,7 @@ namespace DTAgent
             // tag and the key of baseInfoDic. String.GetHashCode is not guaranteed stable across
             // processes or runtimes, so the id is only meaningful within this running agent, and
             // two different tasks can collide on the same id.
-            Int32 id = (info.bsId + info.bsSourceDevId + info.bsDestDevId).GetHashCode();
-            return id;
+            return (info.bsId + info.bsSourceDevId + info.bsDestDevId).GetHashCode();
         }
 
         /// <summary>

@@ -155,8 +155,7 @@ namespace DTAgent.ViewModels
         {
             get
             {
-                var C = DevicesCollection.Count;
-                if (C > 0 && IsDTLite)
+                if (DevicesCollection.Count > 0 && IsDTLite)
                     return Visibility.Visible;
                 return Visibility.Collapsed;
             }

@@ -209,9 +209,8 @@ namespace DTAgent.ViewModels
             {
                 if (item.Key == devId)
                 {
-                    var dev = item.Value;
                     SerializableMap input = new SerializableMap();
-                    input.LoadMap(dev);
+                    input.LoadMap(item.Value);
                     input.GetValue("name", out string name);
                     input.GetValue("bal", out string bal);
                     input.GetValue("tal", out string tal);
