@@ -322,7 +322,7 @@ namespace DTAgent.ViewModels
             {
                 if (_vdAction == DeviceUtils.VDAction.VD_DEVICE_UNMOUNT)
                 {
-                    if ((bool)BaseApp.UserPreferencesManager.ConfirmImageIsInUse)
+                    if (BaseApp.UserPreferencesManager.ConfirmImageIsInUse)
                     {
                         if (MessageBoxWithDoNotShowFromSettings.Show(BaseApp.m_MainWnd, DTLocalization.GetString(6379), message,
                             MessageBoxButton.YesNo, MessageBoxImage.Question, null, BaseApp.UserPreferencesManager.ConfirmImageIsInUse) == MessageBoxResult.Yes)
@@ -341,7 +341,7 @@ namespace DTAgent.ViewModels
                 }
                 else if (_vdAction == DeviceUtils.VDAction.VD_DEVICE_REMOVE)
                 {
-                    if ((bool)BaseApp.UserPreferencesManager.ConfirmImageIsInUse)
+                    if (BaseApp.UserPreferencesManager.ConfirmImageIsInUse)
                     {
                         if (MessageBoxWithDoNotShowFromSettings.Show(BaseApp.m_MainWnd, DTLocalization.GetString(4927), message,
                             MessageBoxButton.YesNo, MessageBoxImage.Question, null, BaseApp.UserPreferencesManager.ConfirmImageIsInUse) == MessageBoxResult.Yes)

@@ -418,7 +418,7 @@ namespace DTAgent.ViewModels
         public void EnableAllBackupTasks()
         {
             bool proceed = true;
-            if ((bool)App.TrayBaseApp.UserPreferencesManager.ConfirmEnableBackupTasks)
+            if (App.TrayBaseApp.UserPreferencesManager.ConfirmEnableBackupTasks)
             {
                 if (MessageBoxResult.Yes != DTMessageBox.Show(Application.Current.MainWindow, DTLocalization.GetString(6108), MessageBoxButton.YesNo, MessageBoxImage.Question, null))
                     proceed = false;
@@ -449,7 +449,7 @@ namespace DTAgent.ViewModels
         public void DisableAllBackupTasks()
         {
             bool proceed = true;
-            if ((bool)App.TrayBaseApp.UserPreferencesManager.ConfirmEnableBackupTasks)
+            if (App.TrayBaseApp.UserPreferencesManager.ConfirmEnableBackupTasks)
             {
                 if (MessageBoxResult.Yes != DTMessageBox.Show(Application.Current.MainWindow, DTLocalization.GetString(6107), MessageBoxButton.YesNo, MessageBoxImage.Question, null))
                     proceed = false;
@@ -511,7 +511,7 @@ namespace DTAgent.ViewModels
             // path leaves it locked because the process is ending anyway.
             TrayBaseApp.bTrayIsLocked = true;
             bool close = true;
-            if ((bool)App.TrayBaseApp.UserPreferencesManager.ConfirmExitTray)
+            if (App.TrayBaseApp.UserPreferencesManager.ConfirmExitTray)
             {
                 // Passing ConfirmExitTray lets the "do not show again" box update the same
                 // preference.
@@ -565,7 +565,7 @@ namespace DTAgent.ViewModels
         public void UnmountAll()
         {
             bool res = true;
-            if ((bool)App.TrayBaseApp.UserPreferencesManager.ConfirmUnmountAll)
+            if (App.TrayBaseApp.UserPreferencesManager.ConfirmUnmountAll)
             {
                 res = MessageBoxWithDoNotShowFromSettings.Show(TrayBaseApp.m_MainWnd, JalraLia.NET.Common.Localization.DTLocalization.GetString(4139), null, MessageBoxButton.YesNo, MessageBoxImage.Question, null, TrayBaseApp.UserPreferencesManager.ConfirmUnmountAll, MessageBoxResult.None, false, 0d) == MessageBoxResult.Yes;
             }
@@ -605,7 +605,7 @@ namespace DTAgent.ViewModels
         public void RemoveAll()
         {
             bool res = true;
-            if ((bool)App.TrayBaseApp.UserPreferencesManager.ConfirmUnmountAll)
+            if (App.TrayBaseApp.UserPreferencesManager.ConfirmUnmountAll)
             {
                 res = MessageBoxWithDoNotShowFromSettings.Show(TrayBaseApp.m_MainWnd, JalraLia.NET.Common.Localization.DTLocalization.GetString(4964), null, MessageBoxButton.YesNo, MessageBoxImage.Question, null, TrayBaseApp.UserPreferencesManager.ConfirmUnmountAll, MessageBoxResult.None, false, 0d) == MessageBoxResult.Yes;
             }
@@ -1249,7 +1249,7 @@ namespace DTAgent.ViewModels
                 string msg = JalraLia.NET.Common.Localization.DTLocalization.GetString(1512);
                 msg = msg.Replace("{0}", imageName + "\n");
 
-                if ((bool)TrayBaseApp.UserPreferencesManager.ConfirmImageIsInUse)
+                if (TrayBaseApp.UserPreferencesManager.ConfirmImageIsInUse)
                 {
                     if (MessageBoxWithDoNotShowFromSettings.Show(TrayBaseApp.m_MainWnd, JalraLia.NET.Common.Localization.DTLocalization.GetString(4927), msg, MessageBoxButton.YesNo, MessageBoxImage.Question, null, TrayBaseApp.UserPreferencesManager.ConfirmImageIsInUse, MessageBoxResult.None, false, 0d) == MessageBoxResult.Yes)
                     {
@@ -1426,7 +1426,7 @@ namespace DTAgent.ViewModels
         {
             // This mirrors ProcessDeviceIsInUse: locks are forced only when the in-use
             // confirmation is disabled.
-            TrayBaseApp.deviceManager.UnmountAll((bool) TrayBaseApp.UserPreferencesManager.ConfirmImageIsInUse
+            TrayBaseApp.deviceManager.UnmountAll(TrayBaseApp.UserPreferencesManager.ConfirmImageIsInUse
                                                                      ? TIgnoreLock.ilNone
                                                                      : TIgnoreLock.ilAll, this);
         }

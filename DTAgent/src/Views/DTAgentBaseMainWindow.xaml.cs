@@ -187,7 +187,7 @@ namespace DTAgent.Views
             if (!BaseApp.bSilentClose)
             {
                 // Show confirm message
-                if ((bool)BaseApp.UserPreferencesManager.ConfirmExitTray)
+                if (BaseApp.UserPreferencesManager.ConfirmExitTray)
                 {
                     BaseApp.bTrayIsLocked = true;
                     if (DTClient.View.SecondaryWindows.MessageBoxWithDoNotShowFromSettings.Show(
