@@ -243,9 +243,9 @@ namespace DTAgent.ViewModels
                     };
                     try
                     {
-                        // Browse access is set to 2 while the transfer level is kept as it was;
+                        // Browse access is set to enBlock while the transfer level is kept as it was;
                         // browsing of this machine by the device is then stopped.
-                        BaseApp.networkDeviceManager.UpdateAuthDevice(d.Id, 2, (int)d.TransferAccessLevel);// deny
+                        BaseApp.networkDeviceManager.UpdateAuthDevice(d.Id, (int)FileTransfer.eAccessLevel.enBlock, (int)d.TransferAccessLevel);// deny
                         BaseApp.networkDeviceManager.StopBrowsingMe(d.Id);
                         return;
                     }
