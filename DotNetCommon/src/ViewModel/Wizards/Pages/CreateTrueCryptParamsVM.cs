@@ -553,7 +553,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             _keyFilesSupports = true;
             // Falls back to value 2 and to "NewTC" when no stored setting exists. The integer is
             // cast to HDDFS unchecked, so a stored value outside the enum is kept as is.
-            FileSystem = (HDDFS)RegistryHelper.GetValue("GuiNamespace", "TCHDDFS", 2);
+            FileSystem = (HDDFS)RegistryHelper.GetValue("GuiNamespace", "TCHDDFS", (int)HDDFS.NTFS);
             DriveLabel = RegistryHelper.GetString("GuiNamespace", "TCLabel", "NewTC");
             IsFormatting = true;
             IsMountAfterCreation = true;

@@ -150,7 +150,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             {
                 Size = 1000;
             }
-            SizeMeasurement = (SizeMeasurement)RegistryHelper.GetValue("GuiNamespace", "TCSizeMeasure", 2);
+            SizeMeasurement = (SizeMeasurement)RegistryHelper.GetValue("GuiNamespace", "TCSizeMeasure", (int)SizeMeasurement.MB);
 
             ImagePath = Settings.IsCustomFoldersChecked ? Settings.TCCustomFolder : Settings.TCLastFolder;
             ImagePath = EngineHelper.CorrectPathAndGetUniqueFileName(ImagePath + "NewTrueCrypt.tc");

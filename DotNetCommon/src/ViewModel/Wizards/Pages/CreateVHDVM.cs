@@ -247,7 +247,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 			_prevPageExists = false;
 			// Registry defaults apply on first run: measurement 2, file system 2, partition style
 			// 1, dynamic and removable both on.
-			SizeMeasurement = (SizeMeasurement)RegistryHelper.GetValue("GuiNamespace", "VHDSizeMeasure", 2);
+			SizeMeasurement = (SizeMeasurement)RegistryHelper.GetValue("GuiNamespace", "VHDSizeMeasure", (int)SizeMeasurement.MB);
 
 			try
 			{
@@ -261,9 +261,9 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 			}
 			DynamicIsChecked = Convert.ToBoolean(RegistryHelper.GetValue("GuiNamespace", "VHDDynamicState", 1));
 			DriveLabel = RegistryHelper.GetString("GuiNamespace", "VHDLabel", "NewVHD");
-			FileSystem = (HDDFS)RegistryHelper.GetValue("GuiNamespace", "HDDFS", 2);
+			FileSystem = (HDDFS)RegistryHelper.GetValue("GuiNamespace", "HDDFS", (int)HDDFS.NTFS);
 			MountAsRemovable = Convert.ToBoolean(RegistryHelper.GetValue("GuiNamespace", "MountAsRemovable", 1));
-			VHD_MBR = (HDDTD)RegistryHelper.GetValue("GuiNamespace", "HDDTD", 1);
+			VHD_MBR = (HDDTD)RegistryHelper.GetValue("GuiNamespace", "HDDTD", (int)HDDTD.MBR);
 
 			// Fixed and dynamic are kept as opposites here, and so are the two mount modes; the
 			// setters themselves never enforce this.
