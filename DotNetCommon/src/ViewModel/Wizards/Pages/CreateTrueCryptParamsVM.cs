@@ -423,11 +423,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         private void Browse()
         {
-            SaveFileDialog path = new SaveFileDialog();
+            SaveFileDialog dialog = new SaveFileDialog();
             string extension = ".tc";
             string filter = DTLocalization.GetString(64591);
             filter += " (*" + extension + ")|*" + extension;
-            path.Filter = filter;
+            dialog.Filter = filter;
             // Seeds the dialog from the current path. If ImagePath is null or invalid, FileInfo
             // throws and a default file name is used instead.
             try
@@ -436,19 +436,19 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
                 if (_file.Directory != null && _file.Directory.Exists)
                 {
-                    path.InitialDirectory = _file.Directory.FullName;
+                    dialog.InitialDirectory = _file.Directory.FullName;
                 }
-                path.FileName = _file.Name;
+                dialog.FileName = _file.Name;
             }
             catch (Exception)
             {
-                path.FileName = "NewTrueCrypt.tc";
+                dialog.FileName = "NewTrueCrypt.tc";
             }
 
-            bool? result = path.ShowDialog();
+            bool? result = dialog.ShowDialog();
             if (result == true)
             {
-                ImagePath = path.FileName;
+                ImagePath = dialog.FileName;
             }
         }
 
@@ -566,16 +566,16 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             for (int i = 0; i < info.HashesCount; i++)
             {
                 int _id;
-                string _items;
-                info.GetHashInfo(i, out _id, out _items);
-                _hashAlgorithms.Add(new ViewModelItem<int>(_items, _id));
+                string _name;
+                info.GetHashInfo(i, out _id, out _name);
+                _hashAlgorithms.Add(new ViewModelItem<int>(_name, _id));
             }
             for (int i = 0; i < info.EncriptionAlgorithmsCount; i++)
             {
                 int _id;
-                string _items;
-                info.GetEncriptionAlgorithmInfo(i, out _id, out _items);
-                _cryptAlgorithms.Add(new ViewModelItem<int>(_items, _id));
+                string _name;
+                info.GetEncriptionAlgorithmInfo(i, out _id, out _name);
+                _cryptAlgorithms.Add(new ViewModelItem<int>(_name, _id));
             }
             // Selects the first listed algorithm by default. This throws if the engine reports no
             // hashes or no encryption algorithms.

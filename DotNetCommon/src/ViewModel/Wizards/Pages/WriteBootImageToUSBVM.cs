@@ -82,11 +82,11 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                     int result = WNetGetConnection(localMountPath.Substring(0, 2), sb, ref size);
                     if (result == 0)
                     {
-                        var dirInfo = Path.GetPathRoot(localMountPath);
+                        var pathRoot = Path.GetPathRoot(localMountPath);
                         // The part of the full path after the drive root is appended to the remote
                         // share name, e.g. "Z:\iso\a.iso" mapped to "\\srv\share" gives
                         // "\\srv\share\iso\a.iso".
-                        var filePath = Path.GetFullPath(localMountPath).Substring(dirInfo.Length);
+                        var filePath = Path.GetFullPath(localMountPath).Substring(pathRoot.Length);
                         uncPath = Path.Combine(sb.ToString().TrimEnd(), filePath);
                         return true;
                     }
@@ -457,7 +457,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 return false;
 
             long sz = CurrentPhysicalDevice.Value.TotalFreeSpace;
-            MountResult test = MountResult.mrFailed;
+            MountResult checkResult = MountResult.mrFailed;
 
             // CheckImageFile is repeated until it reports success or an invalid password; an
             // invalid password is accepted here because the password prompt happens later in
@@ -465,14 +465,14 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             // result keeps the loop calling again.
             do
             {
-                EngineHelper.DaemonEngine.GetMediaManager().CheckImageFile(ImagePath, Password, sz, out test);
+                EngineHelper.DaemonEngine.GetMediaManager().CheckImageFile(ImagePath, Password, sz, out checkResult);
 
-                if (test == MountResult.mrFailed)
+                if (checkResult == MountResult.mrFailed)
                 {
                     ErrorText.TranslationId = 8147;
                     return false;
                 }
-            } while (test != MountResult.mrInvalidPassword && test != MountResult.mrSuccess);
+            } while (checkResult != MountResult.mrInvalidPassword && checkResult != MountResult.mrSuccess);
 
             // ErrorText and image are set to an informational message on the success path, so the
             // base check that follows shows this text unless the Windows To Go size warning below
