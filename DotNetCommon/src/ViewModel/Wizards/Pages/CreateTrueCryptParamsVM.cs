@@ -445,8 +445,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
                 dialog.FileName = "NewTrueCrypt.tc";
             }
 
-            bool? result = dialog.ShowDialog();
-            if (result == true)
+            if (dialog.ShowDialog() == true)
             {
                 ImagePath = dialog.FileName;
             }

@@ -224,8 +224,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 				saveFileDialog.FileName = "NewVHD.vhd";
 			}
 
-			var result = saveFileDialog.ShowDialog();
-			if (result == true)
+			if (saveFileDialog.ShowDialog() == true)
 				ImagePath = saveFileDialog.FileName;
 		}
 

@@ -121,10 +121,8 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             {
             }
 
-            bool? result = openFileDialog.ShowDialog();
-
             //set image path if file was selected
-            if (result == true)
+            if (openFileDialog.ShowDialog() == true)
             {
                 ImagePath = openFileDialog.FileName;
             }
@@ -533,8 +531,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             MountResult OpenImageResult = MountResult.mrFailed;
             string newImagePath;
             // Check UNC path
-            var result = GetUNCPath(ImagePath, out newImagePath);
-            if (result == true)
+            if (GetUNCPath(ImagePath, out newImagePath))
             {
                 // The field is set, not the property: the setter would put the USB type and boot
                 // type back to their defaults, losing the user's choices for the same image.
