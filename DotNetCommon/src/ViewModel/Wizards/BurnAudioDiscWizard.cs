@@ -46,7 +46,7 @@ namespace DotNetCommon.ViewModel.Wizards
 
             _audioProjectVM = new AudioProjectVM(this, true, false);
             pages.Add(new Base.WizardPageViewAndModel(WizardViewFactory.CreateAudioProjectPage(), _audioProjectVM));
-            _progressPageVM = new ProgressPageVM((Base.DTWizardBase) this);
+            _progressPageVM = new ProgressPageVM(this);
             pages.Add(new Base.WizardPageViewAndModel(WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 

@@ -86,7 +86,7 @@ namespace DotNetCommon.ViewModel.Wizards
                             System.Globalization.NumberStyles.HexNumber);
                         // The cast keeps only the low 16 bits, so a count above 65535 wraps
                         // instead of failing.
-                        ushort sectorsCount = (ushort) (_writeDataProjectVM.SectorsCount);
+                        ushort sectorsCount = (ushort)_writeDataProjectVM.SectorsCount;
 
                         // Boot parameters are stored on the project tree itself, so they must be
                         // set before BurnTree or BurnProtectedTree reads the tree.

@@ -102,7 +102,7 @@ namespace DotNetCommon.ViewModel.Wizards
                 {
                     this.saveImageParameters.SetSplitInfo(Convert.ToInt32(_editImageAdvancedOptionsVM.IsSplitFileChecked), (int)_editImageAdvancedOptionsVM.SplitSize);
                 }
-                if (Convert.ToBoolean(_editImageAdvancedOptionsVM.IsSetPasswordChecked) && _editImageAdvancedOptionsVM.IsSetPasswordEnabled)
+                if (_editImageAdvancedOptionsVM.IsSetPasswordChecked && _editImageAdvancedOptionsVM.IsSetPasswordEnabled)
                 {
                     this.saveImageParameters.SetPassword(Convert.ToInt32(_editImageAdvancedOptionsVM.IsSetPasswordChecked), _editImageAdvancedOptionsVM.Password);
                 }
@@ -151,7 +151,7 @@ namespace DotNetCommon.ViewModel.Wizards
         {
             if (saveImageParameters != null && !bCancelled && result == 0)
             {
-                if (Convert.ToBoolean(_editImageAdvancedOptionsVM.IsAddToICEnabled))
+                if (_editImageAdvancedOptionsVM.IsAddToICEnabled)
                 {
                     ITreeItems rootIC;
                     EngineHelper.DaemonEngine.GetImageCatalog().GetRootFolder(out rootIC);

@@ -101,7 +101,7 @@ namespace DotNetCommon.ViewModel.Wizards
                 {
                     saveImageParameters.SetSplitInfo(Convert.ToInt32(_editImageAdvancedOptionsVM.IsSplitFileChecked), (int)_editImageAdvancedOptionsVM.SplitSize);
                 }
-                if (Convert.ToBoolean(_editImageAdvancedOptionsVM.IsSetPasswordChecked) && _editImageAdvancedOptionsVM.IsSetPasswordEnabled)
+                if (_editImageAdvancedOptionsVM.IsSetPasswordChecked && _editImageAdvancedOptionsVM.IsSetPasswordEnabled)
                 {
                     saveImageParameters.SetPassword(Convert.ToInt32(_editImageAdvancedOptionsVM.IsSetPasswordChecked), _editImageAdvancedOptionsVM.Password);
                 }

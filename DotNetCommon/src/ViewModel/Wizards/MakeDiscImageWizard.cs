@@ -116,7 +116,7 @@ namespace DotNetCommon.ViewModel.Wizards
                         // int.
                         grabParameters.SetSplitInfo(Convert.ToInt32(MakeDiscImageVm.IsSplitFileChecked), (int)MakeDiscImageVm.SplitSize);
                     }
-                    if (Convert.ToBoolean(MakeDiscImageVm.IsSetPasswordChecked) && MakeDiscImageVm.IsSetPasswordEnabled)
+                    if (MakeDiscImageVm.IsSetPasswordChecked && MakeDiscImageVm.IsSetPasswordEnabled)
                     {
                         grabParameters.SetPassword(Convert.ToInt32(MakeDiscImageVm.IsSetPasswordChecked), MakeDiscImageVm.Password);
                     }
