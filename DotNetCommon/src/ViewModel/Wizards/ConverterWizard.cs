@@ -80,10 +80,10 @@ namespace DotNetCommon.ViewModel.Wizards
                 for (int i = 0; i < converterParamsPage.SourceItemsCollection.Count; i++)
                 {
                     string strSourcePath = (converterParamsPage.SourceItemsCollection.ElementAt(i)).Path;
-                    string errorMessage = "";
-                    Validators.ValidateImagePath(converterParamsPage.DestinationImagePath, out errorMessage);
+                    string validPath = "";
+                    Validators.ValidateImagePath(converterParamsPage.DestinationImagePath, out validPath);
                     // The destination path is replaced by the output string of ValidateImagePath.
-                    converterParamsPage.DestinationImagePath = errorMessage;
+                    converterParamsPage.DestinationImagePath = validPath;
 
                     // A trailing backslash is added so that the file name can be appended
                     // directly.
