@@ -114,11 +114,9 @@ namespace DotNetCommon.ViewModel.Wizards
 
             if (bCreatePartitionResult)
             {
-                string mainText = "";
                 ThreadHelper.ExecuteInMainDispatcher(() =>
                 {
-                    mainText = DTLocalization.GetString(6061);
-                    WaitDialog.ShowDialogStatic(mainText);
+                    WaitDialog.ShowDialogStatic(DTLocalization.GetString(6061));
                     this._progressPageVM.LogTextItems.Add(new LogTextItem(DTLocalization.GetString(6061), DateTime.Now.ToLongTimeString()));
                 });
                 Thread.Sleep(200);

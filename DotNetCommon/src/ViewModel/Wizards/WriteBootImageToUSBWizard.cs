@@ -112,8 +112,6 @@ namespace DotNetCommon.ViewModel.Wizards
           // callbacks during partitioning have no handler to reach.
           BaseApp.AdminOperationsDecider.CallbackInstance = WrUsbProgressCallbackHandler;
 
-          string mainText = null;
-
           // Partitioning runs off the UI thread because CreatePartition blocks until the service
           // finishes. UI work inside it goes through ExecuteInMainDispatcher.
           Task<bool> createPartitionTask = Task<bool>.Factory.StartNew(() =>
@@ -143,8 +141,7 @@ namespace DotNetCommon.ViewModel.Wizards
 
             ThreadHelper.ExecuteInMainDispatcher(() =>
             {
-              mainText = DTLocalization.GetString(6061);
-              WaitDialog.ShowDialogStatic(mainText, null);
+              WaitDialog.ShowDialogStatic(DTLocalization.GetString(6061), null);
               this._progressPageVM.LogTextItems.Add(new LogTextItem(DTLocalization.GetString(6061), DateTime.Now.ToLongTimeString()));
             }, true);
 
