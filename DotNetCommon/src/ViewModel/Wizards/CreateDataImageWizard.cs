@@ -109,15 +109,14 @@ namespace DotNetCommon.ViewModel.Wizards
                 {
                     // The load segment is hex text, e.g. "07C0" gives 0x07C0 (1984). Text that is
                     // not hex, or is over FFFF, throws here before the save starts.
-                    ushort loadSegmentUint = ushort.Parse(WriteDataProjectVM.LoadSegment, System.Globalization.NumberStyles.HexNumber);
-                    uint SectorsCountUint = WriteDataProjectVM.SectorsCount;
+                    ushort loadSegment = ushort.Parse(WriteDataProjectVM.LoadSegment, System.Globalization.NumberStyles.HexNumber);
 
                     // Boot settings are put on the project tree itself, which is the tree already
                     // given to the parameters above.
                     WriteDataProjectVM.ProjectTree.SetBootParameters(
                             WriteDataProjectVM.CurrentEmulationType.Value,
-                            loadSegmentUint,
-                            (ushort)SectorsCountUint);
+                            loadSegment,
+                            (ushort)WriteDataProjectVM.SectorsCount);
                 }
                 saveImageParameters.SetOutputFileName(_editImageAdvancedOptionsVM.ImagePath);
                 saveImageParameters.SetAsynchronous(Convert.ToInt32(true));
