@@ -48,7 +48,7 @@ namespace DotNetCommon.ViewModel.Wizards
         {
            // Subscribed for the wizard's lifetime. The handler runs for every make-image finish
            // event, including ones raised while this wizard is not active.
-           EventAggregator.OnMakeDiscImageFinished += new EventAggregator.MakeDiscImageFinishedHandler(EventAggregator_OnMakeDiscImageSucceded);
+           EventAggregator.OnMakeDiscImageFinished += new EventAggregator.MakeDiscImageFinishedHandler(EventAggregator_OnMakeDiscImageFinished);
         }
 
         #endregion Constructor
@@ -153,7 +153,7 @@ namespace DotNetCommon.ViewModel.Wizards
            base.OnShowPage(newPageViewAndModelPair);
         }
 
-        private void EventAggregator_OnMakeDiscImageSucceded(bool bCancelled, int result)
+        private void EventAggregator_OnMakeDiscImageFinished(bool bCancelled, int result)
         {            
             // A null grabParameters means no grab was started from this wizard, so foreign finish
             // events are ignored.
