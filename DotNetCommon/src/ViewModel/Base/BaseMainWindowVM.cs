@@ -603,8 +603,8 @@ namespace DotNetCommon.ViewModel.Base
 
             // The panel is hidden only when the given wizard is the current one; other wizards can
             // still be reset while hidden.
-            var ToResetState = WizardHost.CurrentWizard != null && WizardHost.CurrentWizard.WizardType == wizardType;
-            if (ToResetState)
+            var isCurrentWizard = WizardHost.CurrentWizard != null && WizardHost.CurrentWizard.WizardType == wizardType;
+            if (isCurrentWizard)
             {
                 // The page is told it is hiding before the panel state changes.
                 WizardHost.CurrentWizard.CurrentPage.Model.OnHidePage();
