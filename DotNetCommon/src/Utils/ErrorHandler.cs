@@ -76,19 +76,19 @@ namespace DotNetCommon.Utils
                 {
                     // Starts empty. Each of the four case labels matches exactly one of the ifs
                     // below, so it is always replaced before use.
-                    string bador = "";
+                    string busType = "";
                     if (errorCode == (int)EngineErrorCodes.UnknownSCSI)
-                        bador = "SCSI";
+                        busType = "SCSI";
                     if (errorCode == (int)EngineErrorCodes.UnknownIDE)
-                        bador = "IDE";
+                        busType = "IDE";
                     if (errorCode == (int)EngineErrorCodes.UnknownDT)
-                        bador = "DT";
+                        busType = "DT";
                     if (errorCode == (int)EngineErrorCodes.UnknownHDD)
-                        bador = "HDD";
+                        busType = "HDD";
                     // The second string carries a "{0}" placeholder, filled by plain Replace
                     // rather than string.Format. Braces elsewhere in the translated text are
                     // therefore left as written.
-                    _errorMessage = DTLocalization.GetString(4897, true) + "\n" + DTLocalization.GetString(8782, true).Replace("{0}", bador);
+                    _errorMessage = DTLocalization.GetString(4897, true) + "\n" + DTLocalization.GetString(8782, true).Replace("{0}", busType);
                     break;
                 }
                 case (int) EngineErrorCodes.ClearDeviceConfigurationError:
@@ -139,7 +139,7 @@ namespace DotNetCommon.Utils
 	                _errorMessage = DTLocalization.GetString(4919, true);
                     break;
                 }
-                case (int)(EngineErrorCodes.USBEmulation):
+                case (int) EngineErrorCodes.USBEmulation:
                 {
                     // Two localized fragments joined by a space into one sentence.
                     _errorMessage = DTLocalization.GetString(64003, true) + " " + DTLocalization.GetString(1515, true);
