@@ -13,7 +13,7 @@ namespace DotNetCommon.Utils
     public class SenderGoogleAnalytics
     {
         private string m_tid;
-        private string m_сid;
+        private string m_cid;
         private string m_productId;
         private string m_locale;
         private bool m_bSendStat;
@@ -21,7 +21,7 @@ namespace DotNetCommon.Utils
         public SenderGoogleAnalytics()
         {
             m_tid = "UA-XXXXXXXX-X";
-            m_сid = GetUniqueIdOfClient();
+            m_cid = GetUniqueIdOfClient();
             m_productId = "DTLite";
             m_locale = Thread.CurrentThread.CurrentCulture.Name;
             // A missing registry value defaults to 1, so sending is on unless the user has turned
@@ -112,7 +112,7 @@ namespace DotNetCommon.Utils
                 return;
             }
 
-            string str_url_base = string.Format("http://www.google-analytics.com/collect?v=1&tid={0}&cid={1}&an={2}&ul={3}", m_tid, m_сid, m_productId, m_locale);
+            string str_url_base = string.Format("http://www.google-analytics.com/collect?v=1&tid={0}&cid={1}&an={2}&ul={3}", m_tid, m_cid, m_productId, m_locale);
             str_url_base += str_params;
 
             // A new thread is started per hit so the caller never waits on the network.
