@@ -52,7 +52,7 @@ namespace DotNetCommon.Utils
         public static void FireScrollingIntoView(AudioData item)
         {
             if (OnScrollingIntoView != null)
-                OnScrollingIntoView((item));
+                OnScrollingIntoView(item);
         }
 
         public delegate void MountFinishedHandler(string fileName, bool succeeded);

@@ -346,7 +346,7 @@ namespace ToastNotificationControl.ViewModels
         {
             if (Type == DTToastTemplateType.Authorization && AuthRequests > 0)
             {
-                Parent.ToastActionHandler.AuthDevice(DeviceId, ((int)(AuthType)), false, false);
+                Parent.ToastActionHandler.AuthDevice(DeviceId, (int)AuthType, false, false);
             }
             else if(Type == DTToastTemplateType.TaskPreparation)
             {
