@@ -11,22 +11,22 @@ namespace DotNetCommon.Utils.Extensions {
         /// everything else is rounded up to whole MB. For example, 1.5 MB (1572864 bytes) becomes 2
         /// MB.
         /// </summary>
-        public static void SetSize(this ISizeSelectionControls ISizeSelectionControls, long size)
+        public static void SetSize(this ISizeSelectionControls controls, long size)
         {
             if (size < Math.Pow(1024, 2))
             {
-                ISizeSelectionControls.Size = 64;
-                ISizeSelectionControls.SizeMeasurement = SizeMeasurement.MB;
+                controls.Size = 64;
+                controls.SizeMeasurement = SizeMeasurement.MB;
             }
             else if (size > Math.Pow(1024, 3) * 10)
             {
-                ISizeSelectionControls.Size = (uint)Math.Ceiling(size / Math.Pow(1024, 3));
-                ISizeSelectionControls.SizeMeasurement = SizeMeasurement.GB;
+                controls.Size = (uint)Math.Ceiling(size / Math.Pow(1024, 3));
+                controls.SizeMeasurement = SizeMeasurement.GB;
             }
             else
             {
-                ISizeSelectionControls.Size = (uint)Math.Ceiling(size / Math.Pow(1024, 2));
-                ISizeSelectionControls.SizeMeasurement = SizeMeasurement.MB;
+                controls.Size = (uint)Math.Ceiling(size / Math.Pow(1024, 2));
+                controls.SizeMeasurement = SizeMeasurement.MB;
             }
         }
     }
