@@ -152,10 +152,6 @@ namespace DotNetCommon.Utils
         public const Int32 VIRTUAL_SCSI_EMPTY_IMAGE_FILE = 0x0000200B;
         public const Int32 VIRTUAL_SCSI_CUE_NOT_EXIST = 0x0000200C;
         public const Int32 VIRTUAL_SCSI_NO_ARCHIVE_VOLUMES = 0x0000200D;
-        /// <summary>
-        /// These identifiers keep the MASHINE and SUPPORED spellings. References must use the same
-        /// spelling.
-        /// </summary>
         public const Int32 VIRTUAL_MASHINE_DISK_NOT_SUPPORTED = 0x00002012;
         public const Int32 VIRTUAL_MASHINE_DISK_SNAPSHOTS_NOT_SUPPORTED = 0x00002013;
         public const Int32 VIRTUAL_MASHINE_DISK_READONLY_NOT_SUPPORED = 0x00002014;
