@@ -205,16 +205,16 @@ namespace DotNetCommon.AdminRightsFeatures
         {
             // Starts at 1 and keeps it when the helper starts but does not answer Ping, so the
             // caller sees a nonzero value rather than success.
-            int rebootRequired = 1;
+            int result = 1;
             if (IsAdminRigts)
             {
-                rebootRequired = adminOperationsService.CreateMBR(physicalDeviceName, driveLetter, mbrType, diskSize);
+                result = adminOperationsService.CreateMBR(physicalDeviceName, driveLetter, mbrType, diskSize);
             }
             else if (StartWCFService())
             {
                 if (Ping())
                 {
-                    rebootRequired = PipeProxy.CreateMBR(physicalDeviceName, driveLetter, mbrType, diskSize);
+                    result = PipeProxy.CreateMBR(physicalDeviceName, driveLetter, mbrType, diskSize);
                 }
                 else
                 {
@@ -225,10 +225,10 @@ namespace DotNetCommon.AdminRightsFeatures
             {
                 // When the helper cannot be started at all, the result is the Windows-format error
                 // code cast to int, which differs from the Ping-failure value of 1.
-                rebootRequired = (int)WriteFlashResult.WriteFlashErrorWinFormat;
+                result = (int)WriteFlashResult.WriteFlashErrorWinFormat;
             }
 
-            return rebootRequired;
+            return result;
         }
 
         public int CreatePartition(string physicalDeviceName, string driveLetter, string label, bool isWindows, string partitionScheme, string bootType, string fileSystem, ulong diskSize)
