@@ -216,7 +216,7 @@ namespace DotNetCommon.FSExplorer
 
             foreach (var rootItem in RootItems)
             {
-                CheckFilesInFolder(rootItem);
+                UncheckCachedItemsInFolder(rootItem);
             }
         }
 
@@ -248,7 +248,7 @@ namespace DotNetCommon.FSExplorer
 
         private List<string> _uncheckedList;
 
-        private void CheckFilesInFolder(BaseFSExplorerItem folder)
+        private void UncheckCachedItemsInFolder(BaseFSExplorerItem folder)
         {
             var children = (folder as FSExplorerFolderItem).Children;
             if (children == null)
@@ -264,7 +264,7 @@ namespace DotNetCommon.FSExplorer
 
                 if (item.IsFolder)
                 {
-                    CheckFilesInFolder(item);
+                    UncheckCachedItemsInFolder(item);
                 }
             }
         }
