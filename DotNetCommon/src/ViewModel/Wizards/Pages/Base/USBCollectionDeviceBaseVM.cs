@@ -359,7 +359,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
                 if (CurrentPhysicalDevice == null || CurrentPhysicalDevice.Value == null)
                     return null;
                 // The size shown is the drive's TotalSize, not its free space.
-                return EngineHelper.GetFileSizeString((long)MaxSpace);
+                return EngineHelper.GetFileSizeString(MaxSpace);
             }
         }
 
@@ -517,7 +517,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
             get
             {
                 return (CurrentPhysicalDevice != null && CurrentPhysicalDevice.Value != null) ?
-                    ((double)(UsedSpace) / MaxSpace) * 100 : 0;
+                    ((double)UsedSpace / MaxSpace) * 100 : 0;
 
             }
         }
