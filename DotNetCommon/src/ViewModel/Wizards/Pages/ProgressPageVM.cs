@@ -365,10 +365,10 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         public bool IsIndeterminate
         {
-            get { return bErasing; }
+            get { return _isIndeterminate; }
             set
             {
-                bErasing = value;
+                _isIndeterminate = value;
                 OnPropertyChanged("IsIndeterminate");
                 OnPropertyChanged("PreviousButtonVisibility");
                 OnPropertyChanged("ProgressPercentageEnabled");
@@ -1661,7 +1661,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         public ObservableCollection<LogTextItem> LogTextItems;
 
-        private bool bErasing;
+        private bool _isIndeterminate;
         private Visibility _visibilityLogListView;
         private bool makeTaskBar = false;
         private LogTextItem _selectedLogItem;
