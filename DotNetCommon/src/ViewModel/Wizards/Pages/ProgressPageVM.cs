@@ -1127,13 +1127,13 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
             int res = 0;
             CurrDispatcher.BeginInvoke(new Action(delegate
             {
-                DevicePasswordRequest ssr = new DevicePasswordRequest();
-                ssr.Owner = _hostWindow;
-                ssr.ImagePath = DTLocalization.GetString(4198) + " \n" + ImageFile;
-                ssr.ShowDialog();
-                if (ssr.WindowResult == MessageBoxResult.OK)
+                DevicePasswordRequest passwordDialog = new DevicePasswordRequest();
+                passwordDialog.Owner = _hostWindow;
+                passwordDialog.ImagePath = DTLocalization.GetString(4198) + " \n" + ImageFile;
+                passwordDialog.ShowDialog();
+                if (passwordDialog.WindowResult == MessageBoxResult.OK)
                 {
-                    pass = ssr.Password;
+                    pass = passwordDialog.Password;
                     res = 1;
                 }
                 else
