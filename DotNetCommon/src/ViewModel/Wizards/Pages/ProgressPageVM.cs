@@ -979,7 +979,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages
 
         protected override void SetMainWindowButtonText()
         {
-            _mainWindowButtonText.TranslationId = 8460;
+            _mainWindowButtonText.TranslationId = MainWindowButtonTextId;
         }
 
         public override Visibility ReopenWizardButtonVisibility

@@ -22,7 +22,7 @@ namespace DotNetCommon.ViewModel.Wizards.Pages.Base
         // Button texts of a page that sets none of its own.
         private const int NextButtonTextId = 5081;
         private const int PreviousButtonTextId = 5003;
-        private const int MainWindowButtonTextId = 8460;
+        protected const int MainWindowButtonTextId = 8460;
 
         private readonly DTWizardBase _wizard;
         private readonly Localizable _errorText = new Localizable(0);
